@@ -1,0 +1,72 @@
+using TorsaTo.Models;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace TorsaTo.ViewModels
+{
+    public class ClientApplicationViewModel : BaseViewModel
+    {
+        private string database;   
+        public IList<string> DatabaseList { get; set; }      
+        public ClientApplicationViewModel()
+        {
+            Title = "Change Company";
+            DatabaseList = new List<string>();
+
+            // The picker list holds one entry per known client application, in the same order,
+            // duplicates included.
+            foreach (ClientApplication clientApp in App.clientApplications)
+            {
+                this.DatabaseList.Add(clientApp.Database);
+            }
+        }
+        public async Task<bool> Authenticate()
+        {
+            try
+            {
+                // Authenticates the stored credentials against the currently selected Database.
+                IsAuthenticated = await ZendeRexDataStore.Authenticate(App.Credentials, this.Database);
+
+                // Lists are populated even when authentication returns false.
+                ZendeRexDataStore.PopulateLists();
+
+                return IsAuthenticated;
+            }
+            catch (Exception ex)
+            {
+                // Rethrowing keeps only the message; the original exception type and stack trace
+                // are lost.
+                throw new Exception(ex.Message);
+            }
+        }
+
+        public String Database
+        {
+            set
+            {
+                database = value;
+                OnPropertyChanged("Database");
+            }
+            get
+            {
+                return database;
+            }
+        }
+
+        public Boolean IsAuthenticated
+        {
+            set
+            {
+                // Stored on App so the authenticated state is shared across the whole app.
+                App.IsAuthenticated = value;
+                OnPropertyChanged("IsAuthenticated");
+            }
+            get
+            {
+                return App.IsAuthenticated;
+            }
+        }
+    }
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using TorsaTo.Models;
+using TorsaTo.ViewModels;
+using TorsaTo.Services;
+using Xamarin.Forms;
+using Syncfusion.XForms.Popup;
+using AutoMapper;
+using System.Collections.ObjectModel;
+using Akavache;
+using Microsoft.AppCenter.Crashes;
+
+namespace TorsaTo.ViewModels {
+    /// <summary>
+    /// One stock take and its line items. Items are loaded only for this stock take's Oid.
+    /// </summary>
+    public class StockTakeDetailViewModel : BaseViewModel {
+
+        #region Variables
+        #endregion
+        private readonly IMapper _mapper;
+        private ObservableCollection<StockTakeItemDetailViewModel> stockTakeItem;
+        public Command LoadItemsCommand { get; set; }
+        public bool IsNewStockTake { get; set; }
+        public bool IsItemsVisible
+        {
+            // Items are hidden while the stock take has not been saved yet.
+            get { return !IsNewStockTake; }
+        }
+
+        public bool InProgress { get; set; }
+        public Guid Oid { get; set; }
+        public DateTime DateTimeCaptured { get; set; }
+        public Guid? User { get; set; }
+        public Guid? InventoryLocation { get; set; }
+        public bool? Approved { get; set; }
+
+        public string Description
+        {
+            get
+            {
+                string inventoryLocationString = "";
+                string dateTimeCapturedString = "";
+                // With no location set, both parts stay empty and the text reads "Stock Take for
+                // at ". If the location is not found in the list, the location part is null and
+                // shows as blank.
+                if (InventoryLocation != null)
+                {
+                    var dateTimeCaptured = DateTimeCaptured;
+                    inventoryLocationString = LocalRepository.InventoryLocationList.Where(i => i.Oid == InventoryLocation).Select(i => i.Location).FirstOrDefault();
+                    dateTimeCapturedString = DateTimeCaptured.ToString();
+
+                }
+                return $"Stock Take for {inventoryLocationString} at {dateTimeCapturedString}";
+            }
+        }
+
+        public ObservableCollection<StockTakeItemDetailViewModel> StockTakeItem
+        {
+            get { return stockTakeItem; }
+            set
+            {
+                stockTakeItem = value;
+                OnPropertyChanged("StockTakeItem");
+            }
+        }
+
+        public async Task UpdateStockTakeItem(StockTakeItemDetailViewModel stockTakeItemDetailViewModel)
+        {
+
+            // Updates are sent to the server only for saved stock takes. For a new stock take,
+            // edits stay local.
+            if (!(this.IsNewStockTake))
+            {
+                await ZendeRexDataStore.UpdateStockTakeItemAsync(_mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel));
+            }
+        }
+
+        public async Task CreateStockTakeItem(StockTakeItemDetailViewModel stockTakeItemDetailViewModel)
+        {
+            try
+            {
+                // The item is added to the list and cached before the server call. If creation
+                // fails, it stays there. The error is tracked, but no alert is shown.
+                StockTakeItem.Add(stockTakeItemDetailViewModel);
+                var cache = Akavache.BlobCache.LocalMachine;
+                await cache.Invalidate("stockTakeItems");
+                // The cache key holds only this stock take's items. The server fetch under the
+                // same key holds all items, which are filtered by Oid when they arrive.
+                await cache.InsertObject("stockTakeItems", StockTakeItem);
+                await ZendeRexDataStore.CreateStockTakeItemAsync(_mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel));
+                await ExecuteLoadItemsCommand();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+            }
+            
+        }
+
+        public async Task ExecuteLoadItemsCommand()
+        {
+            if (IsBusy)
+                return;
+
+            IsBusy = true;
+
+            try
+            {
+                PopulateStockTakeItemList();
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+        }
+
+        public void PopulateStockTakeItemList()
+        {
+            try
+            {
+                var cache = Akavache.BlobCache.LocalMachine;
+                // With a zero threshold, every cached copy counts as stale, so the cached items
+                // are shown first and then replaced by the fetched ones.
+                cache.GetAndFetchLatest("stockTakeItems", ZendeRexDataStore.GetRemoteStockTakeItemsAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
+                    .Subscribe(stockTakeItems => { StockTakeItem = new ObservableCollection<StockTakeItemDetailViewModel>(_mapper.Map<IEnumerable<StockTakeItemDetailViewModel>>(stockTakeItems.Where(i => i.StockTake == Oid))); });
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
+                throw;
+            }
+        }
+
+        private bool FilterStockTakeItem(StockTakeItem i)
+        {
+            // Returns false for items with no stock take, so they never match this one.
+            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+                return false;
+
+            return ((Guid)i.StockTake == Oid);
+        }
+
+        private async void LoadItemsCommand_Pressed()
+        {
+            await ExecuteLoadItemsCommand();
+        }
+
+        private bool filterItems(StockTakeItem i)
+        {
+            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+                return false;
+
+            return ((Guid)i.StockTake == Oid);
+        }
+
+
+
+        #region Methods
+        private bool filterStockTakes(StockTakeItem i)
+        {
+            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+                return false;
+
+            return ((Guid)i.StockTake == Oid);
+        }
+
+        private bool filter(StockTakeItem i)
+        {
+            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+                return false;
+
+            return ((Guid)i.StockTake == Oid);
+        }
+        #endregion
+    }
+}
