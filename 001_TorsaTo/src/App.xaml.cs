@@ -35,6 +35,7 @@ namespace TorsaTo
             mapper = AppBootstrapper.CreateMapper();
 
             DependencyService.Register<Configuration.Configuration>();
+            DependencyService.Register<Services.ZendeRexDataStore>();
 
             // This check uses the same expiry rule, so a stale token leads to the login page.
             if (!IsAuthenticated)

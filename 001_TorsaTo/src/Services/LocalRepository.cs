@@ -1,15 +1,8 @@
-using TorsaTo.CustomControls;
-using TorsaTo.Infrastructure;
-using TorsaTo.Infrastructure.AutoMapping;
-using TorsaTo.Infrastructure.FilterDescriptors;
-using TorsaTo.Infrastructure.WebApi;
-using TorsaTo.Infrastructure.WebApi.DtoParameters;
 using TorsaTo.Models;
 using TorsaTo.ViewModels;
 using TorsaTo.Views;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
-using Syncfusion.SfPopupLayout.XForms;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Runtime.CompilerServices;

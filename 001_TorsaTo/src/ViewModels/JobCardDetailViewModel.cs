@@ -1,5 +1,4 @@
 using TorsaTo.Services;
-using TorsaTo.Validations;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +12,6 @@ using Akavache;
 using System.Net.Http;
 using System.ComponentModel.DataAnnotations;
 using TorsaTo.Views;
-using TorsaTo.ApiService;
 using Xamarin.Essentials;
 using System.Data;
 using System.Runtime.CompilerServices;
@@ -633,6 +631,11 @@ namespace TorsaTo.ViewModels
                     OnPropertyChanged("StatusList");
                 }
             }
+        }
+
+        public ObservableCollection<MobilePropertyOverride> MobilePropertyOverrideList
+        {
+            get { return LocalRepository.MobilePropertyOverrideList; }
         }
 
         public ObservableCollection<string> StatusDescriptionList

@@ -7,10 +7,10 @@ using TorsaTo.Models;
 using TorsaTo.ViewModels;
 using TorsaTo.Services;
 using Xamarin.Forms;
-using Syncfusion.XForms.Popup;
 using AutoMapper;
 using System.Collections.ObjectModel;
 using Akavache;
+using System.Reactive.Linq;
 using Microsoft.AppCenter.Crashes;
 
 namespace TorsaTo.ViewModels {
@@ -24,6 +24,32 @@ namespace TorsaTo.ViewModels {
         private readonly IMapper _mapper;
         private ObservableCollection<StockTakeItemDetailViewModel> stockTakeItem;
         public Command LoadItemsCommand { get; set; }
+
+        /// <summary>
+        /// AutoMapper also builds stock takes through this constructor, so every instance gets
+        /// its mapper, an item list and the load command here.
+        /// </summary>
+        public StockTakeDetailViewModel()
+        {
+            _mapper = AppBootstrapper.CreateMapper();
+            StockTakeItem = new ObservableCollection<StockTakeItemDetailViewModel>();
+            LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommand());
+        }
+
+        /// <summary>
+        /// Starts a new stock take now, by the signed-in user, at the user's inventory location,
+        /// with no items.
+        /// </summary>
+        public void InitialiseData()
+        {
+            Oid = Guid.NewGuid();
+            DateTimeCaptured = DateTime.Now;
+            User = App.CurrentUser.Oid;
+            InProgress = true;
+            InventoryLocation = App.CurrentUser.AssignedInventoryLocation;
+            StockTakeItem = new ObservableCollection<StockTakeItemDetailViewModel>();
+        }
+
         public bool IsNewStockTake { get; set; }
         public bool IsItemsVisible
         {

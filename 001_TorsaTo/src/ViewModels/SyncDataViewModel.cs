@@ -3,7 +3,6 @@ using TorsaTo.Services;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
-using Syncfusion.SfPopupLayout.XForms;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
@@ -89,9 +88,8 @@ namespace TorsaTo.ViewModels
                                         c.SyncResult = true;
                                     }
                                 }
-                                // An Info operation is sent as a create. An entry whose operation
-                                // is neither Update nor Info is not sent and stays in the cache.
-                                if (c.Operation == CacheOperation.Info)
+                                // Create and Info operations are sent as a create.
+                                if (c.Operation == CacheOperation.Create || c.Operation == CacheOperation.Info)
                                 {
                                     ResultString += "\n" + "Creating " + c.ObjectType.Name + " \n";
                                     var sendResult = await ZendeRexDataStore.CreateRemoteObjectAsync(c.Url, c.Object);

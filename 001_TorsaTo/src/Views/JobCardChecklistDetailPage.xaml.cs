@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TorsaTo.ViewModels;
 using TorsaTo.Helpers;
 using Xamarin.Forms;
@@ -21,6 +22,43 @@ namespace TorsaTo.Views {
         StackLayout stackLayout;
 
         JobCardChecklistDetailViewModel viewModel;
+
+        /// <summary>
+        /// Builds a status picker and one field per checklist item, grouped and in order: a switch
+        /// for a yes/no item (data type 1), a text editor for any other.
+        /// </summary>
+        public JobCardChecklistDetailPage(JobCardChecklistDetailViewModel viewModel)
+        {
+            InitializeComponent();
+
+            this.viewModel = viewModel;
+            BindingContext = this.viewModel;
+
+            var statusPicker = new Picker { Title = "Status" };
+            statusPicker.SetBinding(Picker.ItemsSourceProperty, "StatusDescriptionList");
+            statusPicker.SetBinding(Picker.SelectedItemProperty, "StatusDescription", BindingMode.OneWay);
+            stackLayout = new StackLayout { Padding = 10, Children = { statusPicker } };
+
+            foreach (var group in viewModel.JobCardChecklistItems.OrderBy(i => i.GroupOrder).ThenBy(i => i.Order).GroupBy(i => i.GroupName))
+            {
+                if (!string.IsNullOrEmpty(group.Key))
+                    stackLayout.Children.Add(new Label { Text = group.Key, FontAttributes = FontAttributes.Bold });
+
+                foreach (var item in group)
+                {
+                    stackLayout.Children.Add(new Label { Text = string.IsNullOrEmpty(item.Units) ? item.Label : $"{item.Label} ({item.Units})" });
+                    View field = item.DataType == 1
+                        ? new Switch { IsToggled = bool.TryParse(item.Value, out var on) && on }
+                        : (View)new Editor { Text = item.Value, AutoSize = EditorAutoSizeOption.TextChanges };
+                    field.BindingContext = item;
+                    stackLayout.Children.Add(field);
+                }
+            }
+
+            scrollView.Content = stackLayout;
+            // Attached last, so filling the picker does not count as a choice.
+            statusPicker.SelectedIndexChanged += OnSelectedStatusChanged;
+        }
 
         public void OnSelectedStatusChanged(object sender, EventArgs eventArgs) {
             viewModel.GetSelectedStatus(((Picker)sender).SelectedItem.ToString());

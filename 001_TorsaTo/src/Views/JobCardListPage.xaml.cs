@@ -7,6 +7,7 @@ namespace TorsaTo.Views
     using Xamarin.Forms.Xaml;
     using TorsaTo.Models;
     using Syncfusion.ListView.XForms;
+    using SwipeEndedEventArgs = Syncfusion.ListView.XForms.SwipeEndedEventArgs;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JobCardListPage : ContentPage

@@ -5,13 +5,27 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TorsaTo.Services;
+using Syncfusion.SfAutoComplete.XForms;
+using Syncfusion.XForms.PopupLayout;
+using AutoMapper;
+using Syncfusion.XForms.TabView;
+using Microsoft.AppCenter;
+using Microsoft.AppCenter.Crashes;
+using SelectionChangedEventArgs = Syncfusion.SfAutoComplete.XForms.SelectionChangedEventArgs;
 
 namespace TorsaTo.Views
 {
+    using System.Collections.Generic;
+    using System.ComponentModel;
+
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class JobCardTabbedDetailPage : ContentPage
     {
         JobCardDetailViewModel viewModel;
+        /// <summary>
+        /// Suppresses team-employee selection handling while the constructor wires up controls, so
+        /// initial XAML selections are not treated as user edits.
+        /// </summary>
         bool IsLoading = false;
 
         public JobCardTabbedDetailPage(JobCardDetailViewModel viewModel, bool IsNew)
@@ -20,6 +34,8 @@ namespace TorsaTo.Views
             {
                 InitializeComponent();
 
+                SetItemTemplates();
+
                 SubscribeAll();
 
                 this.viewModel = viewModel;
@@ -27,6 +43,19 @@ namespace TorsaTo.Views
                 BindingContext = this.viewModel;
 
                 this.IsLoading = true;
+
+                TeamEmployeeAutoComplete.SelectionChanged += OnSelectedTeamEmployeeChanged;
+
+                LocationAutoComplete.SelectionChanged += OnSelectedLocationChanged;
+
+                JobTypePicker.SelectedIndexChanged += OnSelectedJobTypeChanged;
+
+                StatusPicker.SelectedIndexChanged += OnSelectedStatusChanged;
+
+                MainTabView.SelectionChanged += (s, e) =>
+                {
+                    ResetItemSource();
+                };
 
                 this.IsLoading = false;
 
@@ -70,6 +99,8 @@ namespace TorsaTo.Views
             {
                 InitializeComponent();
 
+                SetItemTemplates();
+
                 SubscribeAll();
 
                 // With no view model given, an empty one is built from null.
@@ -79,6 +110,19 @@ namespace TorsaTo.Views
 
                 this.IsLoading = true;
 
+                TeamEmployeeAutoComplete.SelectionChanged += OnSelectedTeamEmployeeChanged;
+
+                LocationAutoComplete.SelectionChanged += OnSelectedLocationChanged;
+
+                JobTypePicker.SelectedIndexChanged += OnSelectedJobTypeChanged;
+
+                StatusPicker.SelectedIndexChanged += OnSelectedStatusChanged;
+
+                MainTabView.SelectionChanged += (s, e) =>
+                {
+                    ResetItemSource();
+                };
+
                 this.IsLoading = false;
             }
             catch (Exception e)
@@ -86,6 +130,17 @@ namespace TorsaTo.Views
                 throw new Exception(e.Message);
             }
         }
+
+        /// <summary>
+        /// Workorder detail
+        /// </summary>
+        #region Constructor
+
+        public JobCardTabbedDetailPage(string workOrderId)
+        {
+            this.InitializeComponent();
+        }
+        #endregion
 
         /// <summary>
         /// Child pages open modally in their own NavigationPage so each has its own toolbar;
@@ -397,6 +452,395 @@ namespace TorsaTo.Views
             // The client is looked up by the selected item's string form, so that text has to
             // match what GetSelectedClient expects.
             viewModel.GetSelectedClient(autoComplete.SelectedItem.ToString());
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+        }
+        public void OnSelectedTeamEmployeeChanged(object sender, SelectionChangedEventArgs eventArgs)
+        {
+            if (!IsLoading)
+            {
+                if (eventArgs.AddedItems != null)
+                {
+                    // AddedItems and RemovedItems are passed as their ToString() text, not as item
+                    // objects.
+                    viewModel.AddSelectedTeamEmployee(eventArgs.AddedItems.ToString());
+                }
+            
+                if (eventArgs.RemovedItems != null)
+                {
+                    viewModel.RemoveSelectedTeamEmployee(eventArgs.RemovedItems.ToString());
+                }
+                // Runs after both additions and removals, even when neither list was set.
+                viewModel.UpdateAssignedToPersistent();
+            }
+
+        }
+        public void OnSelectedLocationChanged(object sender, System.EventArgs eventArgs)
+        {
+            viewModel.GetSelectedLocation(LocationAutoComplete.SelectedItem?.ToString());
+        }
+        public void OnSelectedJobTypeChanged(object sender, System.EventArgs eventArgs)
+        {
+            // SelectedItem is dereferenced without a null check, so a cleared picker selection
+            // throws here.
+            viewModel.GetSelectedJobType(JobTypePicker.SelectedItem.ToString());
+        }
+        public void OnSelectedStatusChanged(object sender, System.EventArgs eventArgs)
+        {
+            viewModel.GetSelectedStatus(StatusPicker.SelectedItem.ToString());
+        }
+        public void OnBookedTimeChanged(object sender, System.EventArgs eventArgs)
+        {
+        }
+        public void OnBookedTimeEndChanged(object sender, System.EventArgs eventArgs)
+        {
+        }
+        public void Navigate_Clicked(object sender, System.EventArgs eventArgs)
+        {
+            if (viewModel != null)
+            {
+                viewModel.Navigate();
+            }
+        }
+
+        /// <summary>
+        /// Each list shows its rows through the template built by its factory below.
+        /// </summary>
+        private void SetItemTemplates()
+        {
+            JobCardNotesListView.ItemTemplate = LoadDataTemplate();
+            JobCardTimeLogListView.ItemTemplate = CreateDateRangeTemplate();
+            JobCardItemsListView.ItemTemplate = new DataTemplate(new StockItemTemplate().LoadDataTemplate);
+            JobCardChecklistsListView.ItemTemplate = CreateDescriptionItemTemplate();
+            JobCardEquipmentListView.ItemTemplate = CreateEquipmentItemTemplate();
+            JobCardImagesListView.ItemTemplate = new DataTemplate(LoadImageDataTemplate);
+            JobCardSignaturesListView.ItemTemplate = new DataTemplate(CreateImageItemCell);
+        }
+
+        #region Help Methods.
+        /// <summary>
+        /// List item data template
+        /// </summary>
+        /// <returns>returns data template</returns>
+        public Xamarin.Forms.DataTemplate LoadDataTemplate()
+        {
+            // The factory runs once for each cell the list creates, so every row gets its own
+            // labels and layout instead of sharing one set.
+            Xamarin.Forms.DataTemplate template = new Xamarin.Forms.DataTemplate(() =>
+            {
+                Xamarin.Forms.ViewCell viewCell = new Xamarin.Forms.ViewCell();
+                Xamarin.Forms.StackLayout parentStackLayout = new Xamarin.Forms.StackLayout { Padding = 10 };
+                Xamarin.Forms.Label label = new Xamarin.Forms.Label { FontSize = 16, LineBreakMode = LineBreakMode.NoWrap };
+                label.SetBinding(Xamarin.Forms.Label.TextProperty, "Description");
+                // The style is looked up by key and reapplied if the resource changes. FontSize
+                // set directly on the label outranks any font size in the style.
+                label.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemDetailTextStyle");
+                Xamarin.Forms.Label label1 = new Xamarin.Forms.Label { FontSize = 8, LineBreakMode = LineBreakMode.NoWrap };
+                label1.SetBinding(Xamarin.Forms.Label.TextProperty, "UserDisplayName");
+                label1.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemTextStyle");
+                Xamarin.Forms.Label label2 = new Xamarin.Forms.Label { FontSize = 8, LineBreakMode = LineBreakMode.NoWrap };
+                // With no string format on this binding, the date shows in its default text form.
+                label2.SetBinding(Xamarin.Forms.Label.TextProperty, "DateTime");
+                label2.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemTextStyle");
+
+                // The order of adding sets the order from top to bottom: description, then user
+                // name, then date.
+                parentStackLayout.Children.Add(label);
+                parentStackLayout.Children.Add(label1);
+                parentStackLayout.Children.Add(label2);
+                viewCell.View = parentStackLayout;
+                return viewCell;
+            });
+
+            return template;
+        }
+        #endregion
+
+        private DataTemplate CreateDateRangeTemplate()
+        {
+            // The factory runs once per list cell, giving each row its own labels and layout.
+            return new DataTemplate(() =>
+            {
+                var startDateLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.NoWrap
+                };
+                startDateLabel.SetBinding(Label.TextProperty, "StartDate");
+                // The style is applied as a dynamic resource, so it follows later changes to the
+                // resource dictionary; the explicit FontSize set afterwards overrides the style's
+                // size, keeping the start date at 16.
+                startDateLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
+                startDateLabel.FontSize = 16;
+
+                var endDateLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.NoWrap
+                };
+                endDateLabel.SetBinding(Label.TextProperty, "EndDate");
+                endDateLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+                // Set after the style for the same reason, so the end date stays at 8, smaller
+                // than the start date above it.
+                endDateLabel.FontSize = 8;
+
+                var layout = new StackLayout
+                {
+                    Padding = new Thickness(10)
+                };
+                layout.Children.Add(startDateLabel);
+                layout.Children.Add(endDateLabel);
+
+                // Returns a ViewCell because list templates expect cells, not bare views.
+                return new ViewCell
+                {
+                    View = layout
+                };
+            });
+        }
+
+        private sealed partial class StockItemTemplate
+        {
+            /// <summary>
+            /// Builds one ViewCell per stock item row. The return type is object because a
+            /// DataTemplate's load function returns object.
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                var stockCodeLabel = new Label();
+                Grid.SetColumn(stockCodeLabel, 0);
+                Grid.SetRow(stockCodeLabel, 0);
+                stockCodeLabel.SetBinding(Label.TextProperty, "ItemStockCode");
+                stockCodeLabel.LineBreakMode = LineBreakMode.NoWrap;
+                // The style comes from a dynamic resource, so a theme change restyles the row. The
+                // FontSize and FontAttributes set directly below override the style's values.
+                stockCodeLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemDetailTextStyle");
+                stockCodeLabel.FontSize = 16;
+                stockCodeLabel.FontAttributes = FontAttributes.Italic;
+
+                var descriptionLabel = new Label();
+                Grid.SetColumn(descriptionLabel, 0);
+                Grid.SetRow(descriptionLabel, 1);
+                descriptionLabel.SetBinding(Label.TextProperty, "Description");
+                descriptionLabel.LineBreakMode = LineBreakMode.NoWrap;
+                descriptionLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+                descriptionLabel.FontSize = 12;
+                // The bound IsParentStyle value must convert to FontAttributes, or the binding
+                // leaves the default.
+                descriptionLabel.SetBinding(Label.FontAttributesProperty, "IsParentStyle");
+
+                var quantityLabel = new Label();
+                Grid.SetColumn(quantityLabel, 1);
+                Grid.SetRow(quantityLabel, 1);
+                // A Quantity of 3 shows as "Qty: 3".
+                quantityLabel.SetBinding(Label.TextProperty, new Binding("Quantity", stringFormat: "Qty: {0}"));
+                quantityLabel.LineBreakMode = LineBreakMode.NoWrap;
+                quantityLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+                quantityLabel.FontSize = 12;
+                quantityLabel.SetBinding(Label.FontAttributesProperty, "IsParentStyle");
+
+                // The star widths split the row 70:30. On a 300-wide row, the code and description
+                // get 210 and the quantity gets 90.
+                var grid = new Grid
+                {
+                    RowDefinitions = { new RowDefinition { Height = GridLength.Auto } },
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition { Width = new GridLength(70, GridUnitType.Star) },
+                        new ColumnDefinition { Width = new GridLength(30, GridUnitType.Star) }
+                    }
+                };
+                grid.Children.Add(stockCodeLabel);
+                grid.Children.Add(descriptionLabel);
+                grid.Children.Add(quantityLabel);
+
+                var stackLayout = new StackLayout
+                {
+                    Padding = new Thickness(10)
+                };
+                stackLayout.Children.Add(grid);
+
+                return new ViewCell
+                {
+                    View = stackLayout
+                };
+            }
+        }
+
+        /// <summary>
+        /// Creates the list item template that shows a description.
+        /// </summary>
+        /// <returns>The data template.</returns>
+        private DataTemplate CreateDescriptionItemTemplate()
+        {
+            // The factory runs once per realized cell, so each row gets its own label and layout.
+            return new DataTemplate(() =>
+            {
+                var descriptionLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.NoWrap
+                };
+                // Binds to the row item's Description property; a missing property leaves the text
+                // empty.
+                descriptionLabel.SetBinding(Label.TextProperty, "Description");
+                // A dynamic resource reference re-applies the style if the "ListItemTextStyle"
+                // resource is replaced at runtime, unlike a static lookup.
+                descriptionLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+                // The explicit font size is set after the style is attached, so it overrides any
+                // FontSize the ListItemTextStyle supplies; the style still governs color and other
+                // properties.
+                descriptionLabel.FontSize = 16;
+
+                var itemLayout = new StackLayout
+                {
+                    Padding = new Thickness(10)
+                };
+                itemLayout.Children.Add(descriptionLabel);
+
+                return new ViewCell
+                {
+                    View = itemLayout
+                };
+            });
+        }
+
+        private DataTemplate CreateEquipmentItemTemplate()
+        {
+            // The factory runs once per realised row, so each cell gets its own labels bound to
+            // that row's equipment item.
+            return new DataTemplate(() =>
+            {
+                var layout = new StackLayout { Padding = new Thickness(10) };
+
+                layout.Children.Add(CreateItemLabel("SerialNumber", "ListItemDetailTextStyle", NamedSize.Medium));
+                layout.Children.Add(CreateItemLabel("Make", "ListItemTextStyle", NamedSize.Small));
+                layout.Children.Add(CreateItemLabel("Model", "ListItemTextStyle", NamedSize.Small));
+                layout.Children.Add(CreateItemLabel("DateBookedIn", "ListItemTextStyle", NamedSize.Small));
+
+                return new ViewCell { View = layout };
+            });
+        }
+
+        private static Label CreateItemLabel(string path, string styleKey, NamedSize size)
+        {
+            // NoWrap keeps each value on one line; long text is clipped rather than growing the
+            // row.
+            var label = new Label { LineBreakMode = LineBreakMode.NoWrap };
+            label.SetBinding(Label.TextProperty, path);
+            label.SetDynamicResource(VisualElement.StyleProperty, styleKey);
+            // Set after the dynamic style, so this explicit size takes precedence over any
+            // FontSize the shared style defines.
+            label.FontSize = Device.GetNamedSize(size, typeof(Label));
+            return label;
+        }
+
+        /// <summary>
+        /// Loads the data template.
+        /// </summary>
+        /// <returns>The data template.</returns>
+        private object LoadImageDataTemplate()
+        {
+            // Builds a fresh cell tree on each call, so every list item gets its own image and
+            // labels; handing back one shared instance would make items overwrite each other.
+            var image = new Image()
+            {
+                HorizontalOptions = LayoutOptions.Center,
+                Aspect = Aspect.AspectFit
+            };
+            // Resolves against each item's BindingContext; an item without an ImageStream property
+            // shows no picture.
+            image.SetBinding(Image.SourceProperty, "ImageStream");
+            // Only iOS and Android get a fixed height; other platforms leave HeightRequest unset
+            // and size the image from the source.
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                image.HeightRequest = 150;
+            }
+            else if (Device.RuntimePlatform == Device.Android)
+            {
+                image.HeightRequest = 100;
+            }
+
+            var descriptionLabel = new Label()
+            {
+                LineBreakMode = LineBreakMode.NoWrap
+            };
+            descriptionLabel.SetBinding(Label.TextProperty, "Description");
+            // A local FontSize takes precedence over a style setter, so the 8 set below wins over
+            // any size in ListItemTextStyle.
+            descriptionLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+            descriptionLabel.FontSize = 8;
+
+            var timeStampLabel = new Label()
+            {
+                LineBreakMode = LineBreakMode.NoWrap
+            };
+            timeStampLabel.SetBinding(Label.TextProperty, "TimeStamp");
+            timeStampLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+            timeStampLabel.FontSize = 8;
+
+            return new ViewCell()
+            {
+                View = new StackLayout()
+                {
+                    Children =
+                    {
+                        image,
+                        descriptionLabel,
+                        timeStampLabel
+                    },
+                    Padding = 10
+                }
+            };
+        }
+
+        /// <summary>
+        /// Builds one photo row: the image bound to ImageStream with its TimeStamp beneath, on each
+        /// item's binding context.
+        /// </summary>
+        private static ViewCell CreateImageItemCell()
+        {
+            var layout = new StackLayout
+            {
+                Padding = new Thickness(10)
+            };
+
+            var image = new Image
+            {
+                Aspect = Aspect.AspectFit,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            image.SetBinding(Image.SourceProperty, "ImageStream");
+            // Only iOS and Android get a fixed height; any other platform leaves the image at its
+            // natural size.
+            switch (Device.RuntimePlatform)
+            {
+                case Device.iOS:
+                    image.HeightRequest = 150;
+                    break;
+                case Device.Android:
+                    image.HeightRequest = 100;
+                    break;
+            }
+            layout.Children.Add(image);
+
+            var timeStampLabel = new Label
+            {
+                LineBreakMode = LineBreakMode.NoWrap
+            };
+            timeStampLabel.SetBinding(Label.TextProperty, "TimeStamp");
+            // Applied as a dynamic resource, so the style follows later changes to
+            // ListItemTextStyle.
+            timeStampLabel.SetDynamicResource(VisualElement.StyleProperty, "ListItemTextStyle");
+            // Set after the style, so this size overrides any the style gives.
+            timeStampLabel.FontSize = 8;
+            layout.Children.Add(timeStampLabel);
+
+            return new ViewCell
+            {
+                View = layout
+            };
         }
     }
 }

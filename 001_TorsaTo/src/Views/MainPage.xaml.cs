@@ -1,7 +1,5 @@
 using AutoMapper;
 
-using TorsaTo.Extensions;
-
 using Microsoft.AppCenter.Crashes;
 
 using System;

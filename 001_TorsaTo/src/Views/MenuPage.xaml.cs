@@ -21,6 +21,14 @@ namespace TorsaTo.Views
         List<HomeMenuItem> menuItems;
         string connectionStatus;
 
+        public MenuPage()
+        {
+            InitializeComponent();
+
+            InitialiseMenu();
+            ListViewMenu.ItemSelected += ListViewMenu_ItemSelected;
+        }
+
         /// <summary>
         /// The mode is kept in LocalRepository, so this property only forwards it and raises change
         /// notification.

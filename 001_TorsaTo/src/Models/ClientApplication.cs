@@ -1,0 +1,7 @@
+namespace TorsaTo.Models
+{
+    public class ClientApplication
+    {
+        public string Database { get; set; }
+    }
+}

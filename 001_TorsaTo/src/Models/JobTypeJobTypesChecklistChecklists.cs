@@ -1,0 +1,9 @@
+using System;
+
+namespace TorsaTo.Models
+{
+    public class JobTypeJobTypesChecklistChecklists
+    {
+        public Guid Checklists { get; set; }
+    }
+}

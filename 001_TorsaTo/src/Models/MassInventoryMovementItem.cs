@@ -1,0 +1,14 @@
+using System;
+
+namespace TorsaTo.Models
+{
+    public class MassInventoryMovementItem
+    {
+        public Guid Oid { get; set; }
+        public Guid MassInventoryMovement { get; set; }
+        public Guid? Item { get; set; }
+        public string ItemStockCode { get; set; }
+        public string ItemDescription { get; set; }
+        public double Quantity { get; set; }
+    }
+}

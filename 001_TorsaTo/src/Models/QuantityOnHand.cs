@@ -1,0 +1,9 @@
+using System;
+
+namespace TorsaTo.Models
+{
+    public class QuantityOnHand
+    {
+        public Guid Oid { get; set; }
+    }
+}
