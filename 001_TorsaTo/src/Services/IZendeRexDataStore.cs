@@ -43,6 +43,7 @@ namespace TorsaTo.Services
         Task UpdateNoteAsync(JobCardNote jobCardNote);
         Task CreateJobCardEquipmentAsync(JobCardEquipment jobCardEquipment);
         Task UpdateJobCardEquipmentAsync(JobCardEquipment jobCardEquipment);
+        Task<IEnumerable<Equipment>> GetRemoteEquipmentAsync();
         Task CreateEquipmentAsync(Equipment equipment);
         Task UpdateEquipmentAsync(Equipment equipment);
         Task<IEnumerable<StockTake>> GetRemoteStockTakesAsync();

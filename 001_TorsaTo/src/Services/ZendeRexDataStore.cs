@@ -790,9 +790,9 @@ namespace TorsaTo.Services
 
         public async Task UpdateNoteAsync(JobCardNote jobCardNote)
         {
-            // Remove and then Add moves the note to the end of the list. Remove finds it by
-            // Equals, so it relies on the object's equality semantics.
-            LocalRepository.JobCardNotesFull.Remove(jobCardNote);
+            // Remove and then Add moves the note to the end of the list. Remove finds it by Oid,
+            // because a notes refresh may have replaced the stored copy since it was listed.
+            LocalRepository.JobCardNotesFull.Remove(LocalRepository.JobCardNotesFull.FirstOrDefault(n => n.Oid == jobCardNote.Oid));
             LocalRepository.JobCardNotesFull.Add(jobCardNote);
             await BlobCache.LocalMachine.Invalidate("jobCardNotes");
             await BlobCache.LocalMachine.InsertObject("jobCardNotes", LocalRepository.JobCardNotesFull);
@@ -1095,7 +1095,7 @@ namespace TorsaTo.Services
 
         /// <summary>
         /// Treats the API as reachable only when its swagger page returns a success status. A
-        /// network error throws rather than returning false.
+        /// network error counts as unreachable.
         /// </summary>
         public async Task<bool> GetApiStatus()
         {
@@ -1114,7 +1114,6 @@ namespace TorsaTo.Services
             catch (Exception e)
             {
                 Crashes.TrackError(e);
-                throw;
             }
 
             return false;
@@ -1486,6 +1485,7 @@ namespace TorsaTo.Services
             if (LocalRepository.JobCardImages.Where(i => i.Oid == jobCardImage.Oid).FirstOrDefault() == null)
             {
                 LocalRepository.JobCardImages.Add(jobCardImage);
+                LocalRepository.JobCardImagesFull.Add(jobCardImage);
                 await CreateObjectAsync<JobCardImage>(jobCardImage);
             }
         }

@@ -17,7 +17,7 @@ namespace TorsaTo.ViewModels
 
             // The picker list holds one entry per known client application, in the same order,
             // duplicates included.
-            foreach (ClientApplication clientApp in App.clientApplications)
+            foreach (ClientApplication clientApp in App.clientApplications ?? new List<ClientApplication>())
             {
                 this.DatabaseList.Add(clientApp.Database);
             }

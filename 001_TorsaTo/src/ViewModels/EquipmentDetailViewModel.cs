@@ -42,6 +42,9 @@ namespace TorsaTo.ViewModels
             else
             {
                 Equipment = equipment;
+                // An existing unit offers its client's locations and its make's models at once.
+                PopulateLocationList();
+                PopulateModelList();
             }
 
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Akavache;
 using Microsoft.AppCenter.Crashes;
 using TorsaTo.Models;
 using TorsaTo.Services;
@@ -36,14 +38,15 @@ namespace TorsaTo.ViewModels
 
         /// <summary>
         /// The store adds the equipment to the shared list and the cache before sending it. The
-        /// list is announced again in case the store has replaced it since the page bound it.
+        /// register is then reloaded, so the list shows the description, client company and
+        /// location name the service gives the unit.
         /// </summary>
         async Task CreateEquipment(Equipment equipment)
         {
             try
             {
                 await ZendeRexDataStore.CreateEquipmentAsync(equipment);
-                OnPropertyChanged(nameof(EquipmentList));
+                LoadEquipment();
             }
             catch (Exception ex)
             {
@@ -57,13 +60,33 @@ namespace TorsaTo.ViewModels
             try
             {
                 await ZendeRexDataStore.UpdateEquipmentAsync(equipment);
-                OnPropertyChanged(nameof(EquipmentList));
+                LoadEquipment();
             }
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
                 await Application.Current.MainPage.DisplayAlert("Error", $"An error has occurred while updating the equipment. The error is {ex.Message}", "OK");
             }
+        }
+
+        /// <summary>
+        /// The cached register is shown first, then the fetched one; a failed fetch (offline)
+        /// leaves the cached one.
+        /// </summary>
+        void LoadEquipment()
+        {
+            var cache = BlobCache.LocalMachine;
+            cache.GetAndFetchLatest("equipment", ZendeRexDataStore.GetRemoteEquipmentAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
+                .Subscribe(equipment =>
+                {
+                    if (equipment == null)
+                    {
+                        cache.Invalidate("equipment");
+                        return;
+                    }
+                    LocalRepository.EquipmentList = new ObservableCollection<Equipment>(equipment);
+                    OnPropertyChanged(nameof(EquipmentList));
+                });
         }
     }
 }

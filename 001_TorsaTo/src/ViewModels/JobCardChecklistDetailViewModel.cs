@@ -50,6 +50,14 @@ namespace TorsaTo.ViewModels
         }
 
         /// <summary>
+        /// The description of the checklist's status, which the status picker shows.
+        /// </summary>
+        public string StatusDescription
+        {
+            get { return LocalRepository.StatusList.Where(s => s.Oid == JobCardChecklist.Status).Select(s => s.StatusDescription).FirstOrDefault(); }
+        }
+
+        /// <summary>
         /// An unknown description falls back to the default status. If there is no default either,
         /// the status is left unchanged.
         /// </summary>

@@ -127,6 +127,7 @@ namespace TorsaTo.ViewModels
                     JobCard.Oid = Guid.NewGuid();
                     JobCard.User = App.CurrentUser.Oid;
                     StatusDescription = defaultStatus?.StatusDescription ?? "";
+                    JobCard.Status = defaultStatus?.Oid ?? Guid.Empty;
                     // A new card is booked from now for one hour, e.g. 14:20 to 15:20.
                     BookedTime = DateTime.Now;
                     BookedTimeEnd = DateTime.Now.AddHours(1);

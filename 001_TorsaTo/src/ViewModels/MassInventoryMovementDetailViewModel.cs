@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Akavache;
 using AutoMapper;
 using Microsoft.AppCenter.Crashes;
-using Newtonsoft.Json;
 using TorsaTo.Models;
 using TorsaTo.Services;
 
@@ -77,15 +76,8 @@ namespace TorsaTo.ViewModels
             {
                 massInventoryMovementItem = value;
                 OnPropertyChanged("MassInventoryMovementItem");
-                OnPropertyChanged("MassInventoryMovementItems");
             }
         }
-
-        /// <summary>
-        /// The name the page binds; the same collection as MassInventoryMovementItem.
-        /// </summary>
-        [JsonIgnore]
-        public ObservableCollection<MassInventoryMovementItemDetailViewModel> MassInventoryMovementItems => MassInventoryMovementItem;
 
         /// <summary>
         /// Returns the Oid of the location with this text, or null when there is none.
@@ -102,13 +94,14 @@ namespace TorsaTo.ViewModels
 
         /// <summary>
         /// Lines of a new movement are sent with the movement when it is saved, so only lines of a
-        /// saved movement go to the server here.
+        /// saved movement go to the server here. A listed line is no longer new, so saving it again edits it.
         /// </summary>
         public async Task CreateMassInventoryMovementItem(MassInventoryMovementItemDetailViewModel massInventoryMovementItemDetailViewModel)
         {
             try
             {
                 MassInventoryMovementItem.Add(massInventoryMovementItemDetailViewModel);
+                massInventoryMovementItemDetailViewModel.IsNewItem = false;
                 if (!IsNew)
                 {
                     await ZendeRexDataStore.CreateMassInventoryMovementItemAsync(_mapper.Map<MassInventoryMovementItem>(massInventoryMovementItemDetailViewModel));

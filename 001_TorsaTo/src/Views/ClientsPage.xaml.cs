@@ -47,10 +47,11 @@ namespace TorsaTo.Views
 
         void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Clearing the search box shows the full list again.
+            // Clearing the search box shows the full list again, bound so that a reloaded list
+            // still reaches the view.
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                ClientsListView.ItemsSource = viewModel.Clients;
+                ClientsListView.SetBinding(ListView.ItemsSourceProperty, nameof(viewModel.Clients));
                 return;
             }
 

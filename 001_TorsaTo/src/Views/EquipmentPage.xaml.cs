@@ -46,9 +46,9 @@ namespace TorsaTo.Views
         {
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                // Clearing the search replaces the XAML binding with the list itself, so later
-                // reassignment of EquipmentList will not reach the view.
-                EquipmentListView.ItemsSource = viewModel.EquipmentList;
+                // Clearing the search restores the binding, so a reloaded EquipmentList still
+                // reaches the view.
+                EquipmentListView.SetBinding(ListView.ItemsSourceProperty, nameof(viewModel.EquipmentList));
             }
             else
             {

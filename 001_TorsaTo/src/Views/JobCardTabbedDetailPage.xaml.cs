@@ -384,6 +384,9 @@ namespace TorsaTo.Views
             MessagingCenter.Subscribe<JobCardItemDetailPage, JobCardItem>(this, "SaveItem", async (sender, jobCardItem) =>
             {
                 await viewModel.CreateJobCardItem(jobCardItem);
+                // Deleting signatures first may finish after this page reappeared, so the lists
+                // are rebound once the item is stored.
+                ResetItemSource();
             });
 
             MessagingCenter.Subscribe<JobCardImageDetailPage, JobCardImage>(this, "UpdateImage", async (sender, jobCardImage) =>

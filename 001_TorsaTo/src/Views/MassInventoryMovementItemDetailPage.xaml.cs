@@ -80,6 +80,7 @@ namespace TorsaTo.Views
             if (separatorIndex > 0)
             {
                 var text = autoComplete.Text.Substring(0, separatorIndex - 1);
+                viewModel.GetSelectedItem(text);
             }
         }
 

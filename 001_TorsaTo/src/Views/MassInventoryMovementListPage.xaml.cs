@@ -14,12 +14,9 @@ namespace TorsaTo.Views
         public MassInventoryMovementListPage()
         {
             InitializeComponent();
-            // The XAML also sets a BindingContext, so this assignment has to come after
-            // InitializeComponent to replace it; the list's bindings then resolve against this
-            // view model.
+            // The list's bindings resolve against this view model.
             BindingContext = viewModel = new MassInventoryMovementViewModel();
 
-            pullToRefresh.Refreshing += PullToRefresh_Refreshing;
             viewModel.ExecuteLoadMassInventoryMovementsCommand();
 
             // Only messages sent by a MassInventoryMovementDetailPage with this exact key reach

@@ -75,6 +75,7 @@ namespace TorsaTo.Views
                 return;
 
             var id = (int)((HomeMenuItem)e.SelectedItem).Id;
+            ListViewMenu.SelectedItem = null;
             // The value 6 is compared against the cast enum value, so this branch assumes
             // MenuItemType.GoOnlineOffline is 6; reordering that enum sends the toggle to
             // NavigateFromMenu instead.

@@ -77,6 +77,7 @@ namespace TorsaTo.Views
             // Also drops the character just before the marker: "AB12 -:- Bolt" gives index 5, so
             // the code is "AB12".
             var stockCode = autoComplete.Text.Substring(0, lengthOfStockCode - 1);
+            viewModel.GetSelectedItem(stockCode);
         }
         public void OnSelectedLocationChanged(object sender, EventArgs eventArgs)
         {

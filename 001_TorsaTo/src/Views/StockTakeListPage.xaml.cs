@@ -23,8 +23,6 @@ namespace TorsaTo.Views
             // that the bindings and the viewModel field share one instance.
             BindingContext = viewModel = new StockTakeViewModel();
 
-            pullToRefresh.Refreshing += PullToRefresh_Refreshing;
-
             viewModel.ExecuteLoadStockTakesCommand();
 
             // Only messages sent by a StockTakeDetailPage with these exact names reach the

@@ -46,6 +46,8 @@ namespace ScreenHost
                 Device.Info = new PhoneInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, PhoneResources>();
+                // The XAML loader registers its resource loader with DependencyService, so it is loaded before the scan.
+                Registrar.ExtraAssemblies = new[] { typeof(Xamarin.Forms.Xaml.Extensions).Assembly };
                 Registrar.RegisterAll(new Type[0]);
                 MessagingCenter.Subscribe<Page, AlertArguments>(context, Page.AlertSignalName, (p, a) => Dialogs.Add(a));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(context, Page.ActionSheetSignalName, (p, a) => Dialogs.Add(a));
@@ -273,28 +275,6 @@ namespace ScreenHost
             public override void Post(SendOrPostCallback d, object state)
             {
                 PhonePlatform.Post(() => d(state));
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (OnMainThread)
-                {
-                    d(state);
-                    return;
-                }
-                using var done = new ManualResetEventSlim();
-                PhonePlatform.Post(() =>
-                {
-                    try
-                    {
-                        d(state);
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                });
-                done.Wait();
             }
 
             public override void OperationStarted()

@@ -1,5 +1,5 @@
 // Stand-in for the phone's platform services (what Xamarin.Forms' Android platform registers): device
-// info, named sizes, system styles, timers, the animation ticker, hashes, streams and the app's file store.
+// info, named sizes, system styles, timers, the animation ticker, hashes and streams.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -50,18 +50,8 @@ namespace ScreenHost
 
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
         {
-            switch (size)
-            {
-                case NamedSize.Micro: return 10;
-                case NamedSize.Small: return 14;
-                case NamedSize.Medium: return 17;
-                case NamedSize.Large: return 22;
-                case NamedSize.Body: return 16;
-                case NamedSize.Title: return 24;
-                case NamedSize.Subtitle: return 16;
-                case NamedSize.Caption: return 12;
-                default: return 14;
-            }
+            // Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption.
+            return new double[] { 14, 10, 14, 17, 22, 16, 14, 24, 16, 12 }[(int)size];
         }
 
         public Color GetNamedColor(string name)
@@ -76,7 +66,8 @@ namespace ScreenHost
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            return new PhoneStorage();
+            // Only the platform's image loaders cache files here, and no renderer loads images on this phone.
+            throw new NotSupportedException("the screen host loads no images");
         }
 
         public void OpenUriAction(Uri uri)
@@ -152,64 +143,6 @@ namespace ScreenHost
         protected override void DisableTimer()
         {
             enabled = false;
-        }
-    }
-
-    // The app's own files, under the stand-ins' storage root.
-    sealed class PhoneStorage : IIsolatedStorageFile
-    {
-        static string Root
-        {
-            get
-            {
-                var root = Environment.GetEnvironmentVariable("STANDIN_DATA_DIR");
-                if (string.IsNullOrEmpty(root))
-                {
-                    root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                }
-                if (string.IsNullOrEmpty(root))
-                {
-                    root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
-                }
-                return Path.Combine(root, "ScreenHost");
-            }
-        }
-
-        static string Full(string path)
-        {
-            return Path.Combine(Root, path.TrimStart('/'));
-        }
-
-        public Task CreateDirectoryAsync(string path)
-        {
-            Directory.CreateDirectory(Full(path));
-            return Task.CompletedTask;
-        }
-
-        public Task<bool> GetDirectoryExistsAsync(string path)
-        {
-            return Task.FromResult(Directory.Exists(Full(path)));
-        }
-
-        public Task<bool> GetFileExistsAsync(string path)
-        {
-            return Task.FromResult(File.Exists(Full(path)));
-        }
-
-        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
-        {
-            return Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
-        }
-
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
-        {
-            return OpenFileAsync(path, mode, access, FileShare.Read);
-        }
-
-        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
-            return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
     }
 }

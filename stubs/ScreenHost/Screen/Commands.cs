@@ -22,7 +22,6 @@ namespace ScreenHost
 
         static readonly string[] numbered = { "tap", "type", "pick", "row", "swipe", "refresh", "date", "time", "draw" };
         string promptText;
-        int strokes;
 
         /// <summary>Runs one command, lets the app finish what it does, and returns the message and the new screen; null at quit.</summary>
         public string Do(string line)
@@ -106,7 +105,7 @@ namespace ScreenHost
             words = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || !int.TryParse(words[0], out int n) || n < 1 || n > controls.Count)
             {
-                return $"no control {(words.Length > 0 ? words[0] : "given")}: {verb} takes a number from the screen";
+                return words.Length == 0 ? $"{verb} takes a control's number" : $"no control {words[0]} on the screen";
             }
             var (target, kind) = controls[n - 1];
             var arg = words.Length > 1 ? words[1].Trim() : "";
@@ -115,7 +114,7 @@ namespace ScreenHost
                 return $"{n} is disabled";
             }
             var result = Act(verb, target, arg, n);
-            return result ?? $"{n} is a {kind}: it cannot take {verb}";
+            return result ?? $"{n} ({kind}) does not take {verb}";
         }
 
         // Null when the control does not take the command.
@@ -150,15 +149,27 @@ namespace ScreenHost
                     return "";
                 case ("type", SfAutoComplete auto):
                     auto.Text = arg;
+                    if (arg.Length > 0)
+                    {
+                        dropDowns.Add(auto);
+                    }
+                    else
+                    {
+                        dropDowns.Remove(auto);
+                    }
                     return "";
                 case ("pick", Picker picker):
                     return Choose(picker.Items, arg, n, i => picker.SelectedIndex = i);
                 case ("pick", SfAutoComplete auto):
                     var suggestions = auto.Suggestions.ToList();
-                    return Choose(suggestions.Select(s => Display(auto, s)).ToList(), arg, n, i => auto.Select(suggestions[i]));
+                    return Choose(suggestions.Select(s => Display(auto, s)).ToList(), arg, n, i =>
+                    {
+                        dropDowns.Remove(auto);
+                        auto.Select(suggestions[i]);
+                    });
                 case ("pick", SfTabView tabs):
                     var visible = tabs.Items.Where(t => t.IsVisible).ToList();
-                    return Choose(visible.Select(t => t.Title).ToList(), arg, n, i => tabs.SelectedIndex = tabs.Items.IndexOf(visible[i]));
+                    return Choose(visible.Select(TabName).ToList(), arg, n, i => tabs.SelectedIndex = tabs.Items.IndexOf(visible[i]));
                 case ("pick", TabbedPage tabs):
                     return Choose(tabs.Children.Select(t => t.Title).ToList(), arg, n, i => tabs.CurrentPage = tabs.Children[i]);
                 case (_, View list) when (verb == "row" || verb == "swipe") && IsList(list):
@@ -194,9 +205,10 @@ namespace ScreenHost
                     return "";
                 case ("draw", SfImageEditor editor):
                     // One stroke, a little lower each time.
-                    strokes++;
-                    editor.Draw(new Point(20, 20 + 15 * strokes), new Point(180, 40 + 15 * strokes));
-                    return $"drew stroke {strokes}";
+                    drawn.TryGetValue(editor, out int lines);
+                    drawn[editor] = ++lines;
+                    editor.Draw(new Point(20, 20 + 15 * lines), new Point(180, 40 + 15 * lines));
+                    return "";
             }
             return null;
         }

@@ -21,6 +21,8 @@ namespace ScreenHost
         readonly List<(object Target, string Kind)> controls = new List<(object, string)>();
         readonly StringBuilder text = new StringBuilder();
         List<Page> chain = new List<Page>();
+        readonly HashSet<SfAutoComplete> dropDowns = new HashSet<SfAutoComplete>();
+        readonly Dictionary<SfImageEditor, int> drawn = new Dictionary<SfImageEditor, int>();
         SfPopupLayout openPopup;
 
         public string Render()
@@ -88,6 +90,12 @@ namespace ScreenHost
             return "\"" + value + "\"";
         }
 
+        // A tab shown by its image alone is named by the image's file.
+        static string TabName(SfTabItem item)
+        {
+            return string.IsNullOrEmpty(item.Title) ? $"(image {(item.ImageSource as FileImageSource)?.File})" : item.Title;
+        }
+
         static bool Tappable(View view)
         {
             return view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -115,19 +123,21 @@ namespace ScreenHost
                     break;
                 case SfTabView tabs:
                     Add(tabs, "tabs", label, string.Join(" | ", tabs.Items.Where(i => i.IsVisible)
-                        .Select(i => tabs.Items.IndexOf(i) == tabs.SelectedIndex ? i.Title + "*" : i.Title)));
+                        .Select(i => tabs.Items.IndexOf(i) == tabs.SelectedIndex ? TabName(i) + "*" : TabName(i))));
                     if (tabs.SelectedIndex >= 0 && tabs.SelectedIndex < tabs.Items.Count)
                     {
                         Walk(tabs.Items[tabs.SelectedIndex], null);
                     }
                     break;
                 case SfAutoComplete auto:
-                    var suggestions = string.IsNullOrEmpty(auto.Text) ? new List<string>() : auto.Suggestions.Select(i => Display(auto, i)).ToList();
-                    Add(auto, "autocomplete", label ?? auto.Watermark, Quote(auto.Text) + (suggestions.Count == 0 || suggestions.SequenceEqual(new[] { auto.Text })
+                    // The suggestions drop down while the user types, until one is picked.
+                    var suggestions = dropDowns.Contains(auto) ? auto.Suggestions.Select(i => Display(auto, i)).ToList() : new List<string>();
+                    Add(auto, "autocomplete", label ?? auto.Watermark, Quote(auto.Text) + (suggestions.Count == 0
                         ? "" : " suggests " + string.Join(" | ", suggestions.Take(10)) + (suggestions.Count > 10 ? $" (+{suggestions.Count - 10})" : "")), auto.IsEnabled);
                     break;
                 case SfImageEditor editor:
-                    Add(editor, "drawing", label, editor.Source == null ? "blank" : "on an image", editor.IsEnabled);
+                    drawn.TryGetValue(editor, out int lines);
+                    Add(editor, "drawing", label, $"{(editor.Source == null ? "blank" : "on an image")}, {lines} strokes drawn", editor.IsEnabled);
                     break;
                 case SfListView list:
                     AddList(list, label, list.ItemTemplate, list.AllowSwiping ? "swipe" : null);
@@ -142,7 +152,7 @@ namespace ScreenHost
                     Add(button, "button", label, button.Text, button.IsEnabled);
                     break;
                 case ImageButton button:
-                    Add(button, "button", label, "(image)", button.IsEnabled);
+                    Add(button, "button", label, $"(image {(button.Source as FileImageSource)?.File})", button.IsEnabled);
                     break;
                 case Label caption:
                     var value = caption.FormattedText?.ToString() ?? caption.Text;
@@ -247,10 +257,6 @@ namespace ScreenHost
             {
                 case TextCell cell:
                     return string.Join(" | ", new[] { cell.Text, cell.Detail }.Where(t => !string.IsNullOrEmpty(t)));
-                case SwitchCell cell:
-                    return $"{cell.Text} | {(cell.On ? "on" : "off")}";
-                case EntryCell cell:
-                    return $"{cell.Label} | {cell.Text}";
                 case ViewCell cell:
                     return RowText(cell.View);
                 case Element element:
@@ -266,7 +272,8 @@ namespace ScreenHost
             {
                 yield break;
             }
-            var value = element is Label label ? label.FormattedText?.ToString() ?? label.Text : null;
+            var value = element is Label label ? label.FormattedText?.ToString() ?? label.Text
+                : element is Image image ? (image.Source == null || image.Source.IsEmpty ? "(no image)" : "(image)") : null;
             if (!string.IsNullOrEmpty(value))
             {
                 yield return value;
