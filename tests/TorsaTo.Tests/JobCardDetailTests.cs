@@ -1,49 +1,275 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ScreenHost;
+using Syncfusion.SfAutoComplete.XForms;
+using Syncfusion.SfImageEditor.XForms;
 using TorsaTo.Models;
 using TorsaTo.Services;
 using TorsaTo.ViewModels;
 using TorsaTo.Views;
 using Xamarin.Forms;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace TorsaTo.Tests
 {
+    /// <summary>What a technician records on a job card: notes, items, checklists, signatures, photos, equipment.</summary>
     [Collection("App")]
     public class JobCardDetailTests
     {
+        private static readonly Guid MainWarehouse = new Guid("1e4c0000-000a-4000-8000-000000000001");
+        private static readonly Guid Completed = new Guid("5a100000-000a-4000-8000-000000000004");
+        private static readonly Guid WaterLeak = new Guid("fa070000-000a-4000-8000-000000000002");
         private readonly AppSession session;
-        private readonly ITestOutputHelper output;
 
-        public JobCardDetailTests(AppSession session, ITestOutputHelper output)
+        public JobCardDetailTests(AppSession session)
         {
             this.session = session;
-            this.output = output;
+            App.IsAuthenticated = false;
         }
 
-        [Fact]
-        public void Scratch()
+        private static Page Top => ((NavigationPage)PhonePlatform.TopPage()).CurrentPage;
+
+        private static JobCardDetailViewModel Card(Page page) => (JobCardDetailViewModel)page.BindingContext;
+
+        private static void Do(Action touch)
+        {
+            PhonePlatform.Post(touch);
+            PhonePlatform.Pump();
+        }
+
+        private static void Save(Page page) => Do(() => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == "Save")).Activate());
+
+        private static void Tap(Page page, string text) => Do(() => ((IButtonController)Walk(page).OfType<Button>().Single(b => b.Text == text)).SendClicked());
+
+        private static IEnumerable<Element> Walk(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Walk));
+
+        private static ListView List(Page page, string name) => page.FindByName<ListView>(name);
+
+        private static List<T> Rows<T>(Page page, string name) => List(page, name).ItemsSource.Cast<T>().ToList();
+
+        /// <summary>What the web service holds for the card, fetched as the app fetches.</summary>
+        private static List<T> Stored<T>(Guid card) => PhonePlatform.Run(async () => (await new ZendeRexDataStore().GetRemoteObjectsAsync<T>("/jobcard/" + card)).ToList());
+
+        /// <summary>
+        /// Signs in, has the list page create a Service card for Pieter Botha (which adds the job
+        /// type's checklists) and opens it as View Job does.
+        /// </summary>
+        private JobCardTabbedDetailPage OpenCard()
         {
             session.StartApp();
             session.SignIn();
-            var card = LocalRepository.JobCardList.First(j => j.JobCardNumber == "JC-1001");
-            var vm = new JobCardDetailViewModel(card);
-            var ivm = new JobCardItemDetailViewModel(vm);
-            output.WriteLine("user loc " + App.CurrentUser?.AssignedInventoryLocation);
-            output.WriteLine("inv " + string.Join(",", LocalRepository.InventoryLocationList.Select(l => l.Oid + "=" + l.Location)));
-            try { output.WriteLine("desc " + ivm.LocationDescription); } catch (Exception e) { output.WriteLine(e.ToString()); }
-            var page = new JobCardItemDetailPage(ivm);
-            var picker = page.FindByName<Picker>("LocationPicker");
-            output.WriteLine("picker " + picker.SelectedItem + " idx " + picker.SelectedIndex + " items " + string.Join(",", picker.Items) + " src " + picker.ItemsSource);
-            var p2 = new Picker();
-            p2.SetBinding(Picker.ItemsSourceProperty, "InventoryLocationDescriptionList");
-            p2.SetBinding(Picker.SelectedItemProperty, "LocationDescription");
-            p2.BindingContext = ivm;
-            output.WriteLine("p2 " + p2.SelectedItem + " idx " + p2.SelectedIndex);
-            p2.SelectedIndex = 0;
-            output.WriteLine("p2 " + p2.SelectedItem + " idx " + p2.SelectedIndex + " vm " + ivm.LocationDescription);
+            var card = new JobCardDetailViewModel();
+            card.GetSelectedClient("Pieter Botha");
+            card.GetSelectedLocation(card.LocationDescriptionList.First());
+            card.GetSelectedJobType("Service");
+            var list = (JobCardViewModel)((NavigationPage)((MainPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext;
+            PhonePlatform.Run(() => list.CreateJobCard(card.JobCard));
+            var page = new JobCardTabbedDetailPage(new JobCardDetailViewModel(card.JobCard), false);
+            Do(() => Application.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(page)));
+            return page;
+        }
+
+        private static JobCardItemDetailPage AddItem(JobCardTabbedDetailPage page, string pick = null)
+        {
+            Tap(page, "Add item");
+            var itemPage = (JobCardItemDetailPage)Top;
+            if (pick != null)
+            {
+                Do(() => itemPage.FindByName<SfAutoComplete>("autoComplete").Select(pick));
+            }
+            return itemPage;
+        }
+
+        [Fact]
+        public void NotesAreListedWithTheirAuthorStoredAndEdited()
+        {
+            var page = OpenCard();
+            foreach (var text in new[] { "Arrived on site", "Unit serviced" })
+            {
+                Tap(page, "Add note");
+                Top.FindByName<Editor>("Note").Text = text;
+                Save(Top);
+            }
+            var first = Rows<JobCardNote>(page, "JobCardNotesListView").Single(n => n.Description == "Arrived on site");
+            Assert.Equal("Thabo Nkosi", first.UserDisplayName);
+
+            Do(() => List(page, "JobCardNotesListView").SelectedItem = first);
+            Top.FindByName<Editor>("Note").Text = "Arrived at 09:00";
+            Save(Top);
+
+            var expected = new[] { "Arrived at 09:00", "Unit serviced" };
+            Assert.Equal(expected, Rows<JobCardNote>(page, "JobCardNotesListView").Select(n => n.Description).OrderBy(d => d));
+            Assert.Equal(expected, Stored<JobCardNote>(Card(page).Oid).Select(n => n.Description).OrderBy(d => d));
+            Assert.Equal(expected, new JobCardDetailViewModel(Card(page).JobCard).JobCardNotes.Select(n => n.Description).OrderBy(d => d));
+        }
+
+        [Fact]
+        public void ANoteIsAddedOncePerOid()
+        {
+            var card = Card(OpenCard());
+            var note = new JobCardNoteDetailViewModel(card.JobCard, "Once").JobCardNote;
+            PhonePlatform.Run(() => card.CreateJobCardNote(note));
+            PhonePlatform.Run(() => card.CreateJobCardNote(note));
+            Assert.Single(card.JobCardNotes);
+            Assert.Single(Stored<JobCardNote>(card.Oid));
+        }
+
+        [Fact]
+        public void ItemIsRequiredThenSavedListedAndEdited()
+        {
+            var page = OpenCard();
+            PhonePlatform.Run(() => Card(page).CreateJobCardSignatureAsync(new JobCardSignatureDetailViewModel(Card(page).JobCard, "Pieter Botha").JobCardSignature));
+            var itemPage = AddItem(page);
+            Save(itemPage);
+            Assert.Equal("Item is required", itemPage.FindByName<Label>("JobCardItemDetailViewModel_ItemError").Text);
+            Assert.Same(itemPage, Top);
+
+            Do(() => itemPage.FindByName<SfAutoComplete>("autoComplete").Select("KIT-INST -:- Installation kit"));
+            Save(itemPage);
+            var item = Assert.Single(Rows<JobCardItem>(page, "JobCardItemsListView"));
+            Assert.Equal("KIT-INST", item.ItemStockCode);
+
+            Do(() => List(page, "JobCardItemsListView").SelectedItem = item);
+            Walk(Top).OfType<Entry>().Single(e => e.Placeholder == "Quantity").Text = "3";
+            Do(() => Top.FindByName<Picker>("LocationPicker").SelectedItem = "Main Warehouse");
+            Save(Top);
+            var stored = Assert.Single(Stored<JobCardItem>(Card(page).Oid));
+            Assert.Equal(("KIT-INST", 3.0, (Guid?)MainWarehouse), (stored.ItemStockCode, stored.Quantity, stored.InventoryLocation));
+        }
+
+        [Fact]
+        public void PickedStockCodeIsCutFromItsChoiceAndFillsTheItem()
+        {
+            var itemPage = AddItem(OpenCard(), "GAS-R32 -:- R32 refrigerant (kg)");
+            var item = ((JobCardItemDetailViewModel)itemPage.BindingContext).JobCardItem;
+            Assert.Equal(("GAS-R32", "R32 refrigerant (kg)", 1.0, (double?)320, (double?)540), (item.ItemStockCode, item.Description, item.Quantity, item.CostPrice, item.SellingPrice));
+            Assert.Equal(LocalRepository.ItemList.Single(i => i.StockCode == "GAS-R32").Oid, item.Item);
+        }
+
+        [Theory]
+        [InlineData(true, 15.0)]
+        [InlineData(false, 14.0)]
+        public void NewItemTakesItsVatFromTheSettings(bool registered, double percentage)
+        {
+            var page = OpenCard();
+            App.Settings = new Settings { VatRegistered = registered, VatPercentage = percentage };
+            var itemPage = AddItem(page);
+            var item = ((JobCardItemDetailViewModel)itemPage.BindingContext).JobCardItem;
+            Assert.Equal((registered, percentage / 100), (item.Vat, item.VatPercentage));
+            Assert.Equal(registered, itemPage.FindByName<Switch>("switch").IsToggled);
+        }
+
+        [Fact]
+        public void ViewChildItemsListsTheComponentsOfThePickedItem()
+        {
+            var itemPage = AddItem(OpenCard(), "KIT-INST -:- Installation kit");
+            Tap(itemPage, "View child items");
+            var children = ((ChildItemsViewModel)Top.BindingContext).ChildItems;
+            Assert.Equal(new[] { "PIPE-CU-6 x3", "BRK-WALL x1" }, children.Select(c => c.ChildItemStockCode + " x" + c.Quantity));
+        }
+
+        [Theory]
+        [InlineData("item", true)]
+        [InlineData("checklist", true)]
+        [InlineData("item", false)]
+        public void ItemAndChecklistChangesRemoveTheSignaturesWhenTheSettingsSaySo(string change, bool delete)
+        {
+            var card = Card(OpenCard());
+            App.Settings = new Settings { ChangesToJobCardDeleteSignatureMobile = delete };
+            PhonePlatform.Run(() => card.CreateJobCardSignatureAsync(new JobCardSignatureDetailViewModel(card.JobCard, "Pieter Botha").JobCardSignature));
+            PhonePlatform.Run(() => change == "item"
+                ? card.CreateJobCardItem(new JobCardItemDetailViewModel(card).JobCardItem)
+                : card.UpdateJobCardChecklistAsync(card.JobCardChecklists.First()));
+            Assert.Equal(delete ? 0 : 1, card.JobCardSignatures.Count);
+            Assert.Equal(delete ? 0 : 1, Stored<JobCardSignature>(card.Oid).Count);
+        }
+
+        [Fact]
+        public void ChecklistPageBuildsItsFieldsAndSavesValuesAndStatus()
+        {
+            var page = OpenCard();
+            var checklists = Rows<JobCardChecklist>(page, "JobCardChecklistsListView");
+            Assert.Equal(new[] { "Site Safety", "Service Report" }, checklists.Select(c => c.Description));
+            Do(() => List(page, "JobCardChecklistsListView").SelectedItem = checklists[1]);
+
+            var checklistPage = Top;
+            var fields = ((StackLayout)((ScrollView)((ContentPage)checklistPage).Content).Content).Children;
+            Assert.Equal(
+                new[] { "Not Started", "Readings", "Refrigerant pressure (bar)", "editor", "Work done", "Filter replaced", "False", "Comments", "editor" },
+                fields.Select(f => f is Picker p ? p.SelectedItem : f is Label l ? l.Text : f is Switch s ? s.IsToggled.ToString() : f is Editor ? "editor" : f.GetType().Name));
+            ((Editor)fields[3]).Text = "4.2";
+            ((Switch)fields[6]).IsToggled = true;
+            Do(() => ((Picker)fields[0]).SelectedItem = "Completed");
+            Save(checklistPage);
+            var stored = Stored<JobCardChecklist>(Card(page).Oid).Single(c => c.Description == "Service Report");
+            Assert.Equal(Completed, stored.Status);
+            Assert.Equal(new[] { "4.2", "True", "" }, stored.JobCardChecklistItem.OrderBy(i => i.Order).Select(i => i.Value));
+
+            // Site Safety is still not completed, so the card cannot be completed.
+            Do(() => page.FindByName<Picker>("StatusPicker").SelectedItem = "Completed");
+            Card(page).Resolution = "Serviced";
+            Save(page);
+            Assert.Equal("Please complete all checklists before saving", page.FindByName<Label>("ValidationHeader").Text);
+        }
+
+        [Fact]
+        public void SignatureNeedsANameAndSendsTheDrawing()
+        {
+            var page = OpenCard();
+            Tap(page, "Add signature");
+            var signaturePage = Top;
+            signaturePage.FindByName<SfImageEditor>("FileImage").Draw(new Point(20, 40), new Point(180, 60));
+            Save(signaturePage);
+            Assert.True(signaturePage.FindByName<Label>("JobCardSignatureDetailViewModel_DescriptionError").IsVisible);
+            Assert.Same(signaturePage, Top);
+
+            signaturePage.FindByName<Editor>("Description").Text = "Pieter Botha";
+            Save(signaturePage);
+            var listed = Assert.Single(Rows<JobCardSignature>(page, "JobCardSignaturesListView"));
+            var stored = Assert.Single(Stored<JobCardSignature>(Card(page).Oid));
+            Assert.Equal("Pieter Botha", stored.Description);
+            Assert.Equal(listed.Image, stored.Image);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, stored.Image.Take(4));
+        }
+
+        [Fact]
+        public void PhotoIsAddedEditedAndStillThereWhenTheCardIsReopened()
+        {
+            var page = OpenCard();
+            Tap(page, "Add image");
+            Assert.Equal(9, ((JobCardImageDetailViewModel)Top.BindingContext).Image.Length);
+            Walk(Top).OfType<Editor>().Single().Text = "Broken fan blade";
+            Save(Top);
+
+            Do(() => List(page, "JobCardImagesListView").SelectedItem = Rows<JobCardImage>(page, "JobCardImagesListView").Single());
+            Walk(Top).OfType<Editor>().Single().Text = "Broken fan blade, close-up";
+            Save(Top);
+            Assert.Equal("Broken fan blade, close-up", Assert.Single(Stored<JobCardImage>(Card(page).Oid)).Description);
+            Assert.Equal("Broken fan blade, close-up", Assert.Single(new JobCardDetailViewModel(Card(page).JobCard).JobCardImages).Description);
+        }
+
+        [Fact]
+        public void EquipmentOfTheCardsClientIsAddedListedAndEdited()
+        {
+            var page = OpenCard();
+            Tap(page, "Add equipment");
+            var equipmentPage = Top;
+            var equipment = equipmentPage.FindByName<Picker>("EquipmentPicker");
+            Assert.All(equipment.Items, d => Assert.Equal(Card(page).Client, LocalRepository.EquipmentList.First(e => e.Description == d).Client));
+            Do(() => equipment.SelectedItem = "Daikin FTXM35 (DK-35-00981)");
+            Do(() => equipmentPage.FindByName<Picker>("FaultTypePicker").SelectedItem = "Water leak");
+            Walk(equipmentPage).OfType<Editor>().First().Text = "Drips onto carpet";
+            Walk(equipmentPage).OfType<DatePicker>().First().Date = new DateTime(2026, 12, 15);
+            Save(equipmentPage);
+            var row = Assert.Single(Rows<JobCardEquipment>(page, "JobCardEquipmentListView"));
+            Assert.Equal(("DK-35-00981", (DateTime?)new DateTime(2026, 12, 15)), (row.SerialNumber, row.DateBookedIn));
+
+            Do(() => List(page, "JobCardEquipmentListView").SelectedItem = row);
+            Walk(Top).OfType<Editor>().Last().Text = "Cleaned drain line";
+            Save(Top);
+            var stored = Assert.Single(Stored<JobCardEquipment>(Card(page).Oid));
+            Assert.Equal(("DK-35-00981", (Guid?)WaterLeak, "Drips onto carpet", "Cleaned drain line"), (stored.SerialNumber, stored.FaultType, stored.FaultDescription, stored.RepairsDone));
         }
     }
 }

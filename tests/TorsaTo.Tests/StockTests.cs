@@ -32,6 +32,7 @@ namespace TorsaTo.Tests
         public StockTests(AppSession session)
         {
             this.session = session;
+            App.IsAuthenticated = false;
         }
 
         [Fact]
@@ -47,7 +48,7 @@ namespace TorsaTo.Tests
         {
             Open("Stock Take");
             Do("tap", "(image");
-            var stockTake = (StockTakeDetailViewModel)PhonePlatform.TopPage().BindingContext;
+            var stockTake = Shown<StockTakeDetailViewModel>();
             Assert.Contains("Stock Take for Van 1 at", screen.Render());
             Assert.True(stockTake.Oid != Guid.Empty && stockTake.InProgress && stockTake.StockTakeItem.Count == 0);
             Assert.Equal((App.CurrentUser.Oid, Van), (stockTake.User.Value, stockTake.InventoryLocation.Value));
@@ -89,7 +90,7 @@ namespace TorsaTo.Tests
         {
             Open("Stock Take");
             Do("tap", "(image");
-            var oid = ((StockTakeDetailViewModel)PhonePlatform.TopPage().BindingContext).Oid;
+            var oid = Shown<StockTakeDetailViewModel>().Oid;
             Do("tap", "Save");
             OpenStockTake(oid, "Finish");
             Assert.False(Server<StockTake>("StockTakes").Single(s => s.Oid == oid).InProgress);
@@ -112,7 +113,7 @@ namespace TorsaTo.Tests
         {
             Open("Inventory Movement");
             Do("tap", "(image");
-            var movement = (MassInventoryMovementDetailViewModel)PhonePlatform.TopPage().BindingContext;
+            var movement = Shown<MassInventoryMovementDetailViewModel>();
             Do("pick", "[From Location]", "Main Warehouse");
             Do("tap", "Save");
             Assert.Contains("To location is required", screen.Render());
@@ -240,6 +241,7 @@ namespace TorsaTo.Tests
             session.SignIn();
             signedIn?.Invoke();
             screen = new Screen();
+            screen.Render();
             screen.Do("menu");
             Row(menuItem);
         }
@@ -256,7 +258,7 @@ namespace TorsaTo.Tests
             var movement = new MassInventoryMovement { Oid = Guid.NewGuid(), DateOfIssue = DateTime.Now, FromLocation = MainWarehouse, ToLocation = Van };
             Open("Inventory Movement", () => Post("MassInventoryMovements", movement));
             Row($"No.: {Server<MassInventoryMovement>("MassInventoryMovements").Single(m => m.Oid == movement.Oid).PickingSlipNumber} |");
-            return (MassInventoryMovementDetailViewModel)PhonePlatform.TopPage().BindingContext;
+            return Shown<MassInventoryMovementDetailViewModel>();
         }
 
         private void PickItem(string search, string choice, string quantity)
@@ -265,6 +267,12 @@ namespace TorsaTo.Tests
             Do("pick", "[Item Search]", choice);
             Do("type", "[Quantity]", quantity);
             Do("tap", "Save");
+        }
+
+        /// <summary>The view model of the modal page on top.</summary>
+        private static T Shown<T>()
+        {
+            return (T)((NavigationPage)PhonePlatform.TopPage()).CurrentPage.BindingContext;
         }
 
         private T ListPage<T>()

@@ -317,9 +317,8 @@ namespace TorsaTo.ViewModels
 
             if (selectedItem != null)
             {
-                // This assignment only changes the local parameter and has no effect outside the
-                // method.
-                Description = selectedItem.Description;
+                // The picked equipment's serial number is shown on the Equipment tab.
+                SerialNumber = selectedItem.SerialNumber;
                 Equipment = selectedItem.Oid;
             }
         }

@@ -1598,7 +1598,7 @@ namespace TorsaTo.ViewModels
 
                 if (_employee != null)
                 {
-                    var jc_teamEmployee = TeamEmployeeList.Where(t => t.Employee == _employee.Oid)?.FirstOrDefault();
+                    var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Employee == _employee.Oid)?.FirstOrDefault();
 
                     if (jc_teamEmployee == null)
                     {
@@ -1623,7 +1623,7 @@ namespace TorsaTo.ViewModels
 
                     if (_team != null)
                     {
-                        var jc_teamEmployee = TeamEmployeeList.Where(t => t.Team == _team.Oid)?.FirstOrDefault();
+                        var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Team == _team.Oid)?.FirstOrDefault();
                         if (jc_teamEmployee == null)
                         {
                             jc_teamEmployee = new Models.TeamEmployee()

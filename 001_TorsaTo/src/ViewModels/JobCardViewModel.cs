@@ -376,10 +376,10 @@ namespace TorsaTo.ViewModels
             var jobCardsCount = jobCardsWithConflict.Count();
 
             // Two bookings overlap when the other card's start or end falls within this card's
-            // start-to-end range, bounds included. For example, with this card booked 09:00–11:00,
-            // a card booked 10:30–12:00 matches and 11:00–12:00 matches. A card booked
-            // 08:00–12:00, which encloses this one, matches neither test.
-            var conflict = jobCardsWithConflict.Where((j) => ((j.BookedTime >= jobCard.BookedTime && j.BookedTime <= jobCard.BookedTimeEnd) || ((j.BookedTimeEnd >= jobCard.BookedTime && j.BookedTimeEnd <= jobCard.BookedTimeEnd)))).FirstOrDefault();
+            // start-to-end range, bounds included, or the other card spans this one. For example,
+            // with this card booked 09:00–11:00, cards booked 10:30–12:00, 11:00–12:00 and
+            // 08:00–12:00 all match.
+            var conflict = jobCardsWithConflict.Where((j) => ((j.BookedTime >= jobCard.BookedTime && j.BookedTime <= jobCard.BookedTimeEnd) || ((j.BookedTimeEnd >= jobCard.BookedTime && j.BookedTimeEnd <= jobCard.BookedTimeEnd)) || (j.BookedTime <= jobCard.BookedTime && j.BookedTimeEnd >= jobCard.BookedTimeEnd))).FirstOrDefault();
 
             if (conflict != null)
             {

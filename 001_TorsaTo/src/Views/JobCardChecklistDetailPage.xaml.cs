@@ -36,7 +36,7 @@ namespace TorsaTo.Views {
 
             var statusPicker = new Picker { Title = "Status" };
             statusPicker.SetBinding(Picker.ItemsSourceProperty, "StatusDescriptionList");
-            statusPicker.SetBinding(Picker.SelectedItemProperty, "StatusDescription", BindingMode.OneWay);
+            statusPicker.SetBinding(Picker.SelectedItemProperty, "StatusDescription");
             stackLayout = new StackLayout { Padding = 10, Children = { statusPicker } };
 
             foreach (var group in viewModel.JobCardChecklistItems.OrderBy(i => i.GroupOrder).ThenBy(i => i.Order).GroupBy(i => i.GroupName))

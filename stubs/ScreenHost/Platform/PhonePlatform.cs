@@ -65,10 +65,17 @@ namespace ScreenHost
             SynchronizationContext.SetSynchronizationContext(context);
         }
 
-        /// <summary>Creates the application on the main thread, starts it and runs until it is idle.</summary>
+        /// <summary>Creates the application on the main thread, starts it and runs until it is idle; what an earlier app left queued is dropped.</summary>
         public static T StartApp<T>(Func<T> create) where T : Application
         {
             Init();
+            lock (gate)
+            {
+                queue.Clear();
+                timers.Clear();
+            }
+            Dialogs.Clear();
+            operations = 0;
             modals.Clear();
             T app = create();
             app.NavigationProxy.Inner = modals;
@@ -162,26 +169,51 @@ namespace ScreenHost
             }
         }
 
-        /// <summary>Runs work on the main thread and pumps until it has finished and the app is idle; rethrows its exception.</summary>
+        /// <summary>Runs work on the main thread, pumps until it has finished and the app is idle, and rethrows its exception.</summary>
         public static T Run<T>(Func<Task<T>> work)
         {
-            Task<T> task = null;
-            Post(() => task = work());
-            if (!PumpUntil(() => task != null && task.IsCompleted, TimeSpan.FromMinutes(1)))
+            var task = Start(work);
+            if (!task.IsCompleted)
             {
-                throw new TimeoutException("the work did not finish on the main thread");
+                throw new InvalidOperationException("the work waits for an answer to a dialog (PhonePlatform.Dialogs)");
             }
-            Pump();
             return task.GetAwaiter().GetResult();
         }
 
+        /// <summary>As Run&lt;T&gt;, but returns while the work waits for an answer to a dialog; answer it, then Pump.</summary>
         public static void Run(Func<Task> work)
         {
-            Run(async () =>
+            var task = Start(async () =>
             {
                 await work();
                 return true;
             });
+            if (task.IsCompleted)
+            {
+                task.GetAwaiter().GetResult();
+            }
+        }
+
+        static Task<T> Start<T>(Func<Task<T>> work)
+        {
+            Task<T> task = null;
+            Post(() =>
+            {
+                try
+                {
+                    task = work();
+                }
+                catch (Exception e)
+                {
+                    task = Task.FromException<T>(e);
+                }
+            });
+            if (!PumpUntil(() => task != null && (task.IsCompleted || Dialogs.Count > 0), TimeSpan.FromMinutes(1)))
+            {
+                throw new TimeoutException("the work did not finish on the main thread within a minute");
+            }
+            Pump();
+            return task;
         }
 
         /// <summary>The page on top: the last modal page, else the application's main page.</summary>
@@ -284,7 +316,11 @@ namespace ScreenHost
 
             public override void OperationCompleted()
             {
-                Interlocked.Decrement(ref operations);
+                // An earlier app's handler may end after StartApp reset the count.
+                if (Interlocked.Decrement(ref operations) < 0)
+                {
+                    Interlocked.Increment(ref operations);
+                }
             }
 
             public override SynchronizationContext CreateCopy()
