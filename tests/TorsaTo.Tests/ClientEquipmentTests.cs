@@ -61,9 +61,12 @@ namespace TorsaTo.Tests
             return ((IEnumerable)page.FindByName<ListView>(page is ClientsPage ? "ClientsListView" : "EquipmentListView").ItemsSource).Cast<T>().ToList();
         }
 
+        /// <summary>Types the choice in an autocomplete and picks it from the suggestions it offers.</summary>
         private static void Pick(Page page, string name, string item)
         {
-            Do(() => page.FindByName<SfAutoComplete>(name).Select(item));
+            var box = page.FindByName<SfAutoComplete>(name);
+            Do(() => box.Text = item);
+            Do(() => box.Select(box.Suggestions.Single(s => (string)s == item)));
         }
 
         /// <summary>Sends a record to the web service as another device would (before this one signs in).</summary>
@@ -120,18 +123,21 @@ namespace TorsaTo.Tests
             var page = Open("Clients");
             Search(page, "x");
             Search(page, "");
-            var email = Guid.NewGuid().ToString("N") + "@example.com";
-            Tap(page, "Add");
-            var detail = Top;
-            detail.FindByName<Entry>("FirstName").Text = "Thandi";
-            detail.FindByName<Entry>("LastName").Text = "Mokoena";
-            detail.FindByName<Entry>("Email").Text = email;
-            detail.FindByName<Entry>("Street").Text = "9 Long Street";
-            Tap(detail, "Save");
+            var id = Guid.NewGuid().ToString("N");
+            foreach (var name in new[] { "Thandi", "Sipho" })
+            {
+                Tap(page, "Add");
+                var detail = Top;
+                detail.FindByName<Entry>("FirstName").Text = name;
+                detail.FindByName<Entry>("LastName").Text = "Mokoena";
+                detail.FindByName<Entry>("Email").Text = name + id + "@example.com";
+                detail.FindByName<Entry>("Street").Text = "9 Long Street";
+                Tap(detail, "Save");
+                Assert.IsType<MainPage>(PhonePlatform.TopPage());
+            }
 
-            Assert.IsType<MainPage>(PhonePlatform.TopPage());
-            Assert.Contains(email, Server("Clients"));
-            Assert.Contains(Rows<Client>(page), c => c.Email == email && c.Street == "9 Long Street");
+            Assert.Contains("Sipho" + id, Server("Clients"));
+            Assert.Equal(2, Rows<Client>(page).Count(c => c.Email.EndsWith(id + "@example.com") && c.Street == "9 Long Street"));
         }
 
         [Theory]
@@ -204,6 +210,8 @@ namespace TorsaTo.Tests
         public void AddingEquipmentSendsItAndListsItWithTheServiceDescription()
         {
             var page = Open("Equipment");
+            Search(page, "x");
+            Search(page, "");
             Tap(page, "Add");
             var detail = Top;
             var serial = "SN-" + Guid.NewGuid().ToString("N").Substring(0, 8);

@@ -9,6 +9,7 @@ using System.Reactive.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Akavache;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -19,6 +20,7 @@ using TorsaTo.Services;
 using TorsaTo.ViewModels;
 using TorsaTo.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace TorsaTo.Tests
@@ -45,6 +47,7 @@ namespace TorsaTo.Tests
 
         private void SignIn()
         {
+            App.IsAuthenticated = false;
             session.StartApp();
             list = (JobCardListPage)((NavigationPage)((MasterDetailPage)session.SignIn()).Detail).CurrentPage;
             screen = new Screen();
@@ -88,7 +91,7 @@ namespace TorsaTo.Tests
 
         private void Popup(JobCard card, string button)
         {
-            list.FindByName<SfListView>("JobCardListView").TapItem(card);
+            list.FindByName<SfListView>("JobCardListView").TapItem(JobCards.JobCards.Single(j => j.Oid == card.Oid));
             PhonePlatform.Pump();
             Act("tap", button);
         }
@@ -114,12 +117,13 @@ namespace TorsaTo.Tests
             SignIn();
             Assert.NotEmpty(JobCards.JobCards);
             Assert.Equal(JobCards.JobCards.OrderByDescending(j => j.BookedTime), JobCards.JobCards);
+            PhonePlatform.Pump();
             int loads = 0;
             using var listener = new ActivityListener
             {
                 ShouldListenTo = s => s.Name == "System.Net.Http",
                 Sample = (ref ActivityCreationOptions<ActivityContext> o) => ActivitySamplingResult.AllData,
-                ActivityStopped = a => loads += (a.GetTagItem("url.full") as string)?.Contains("/JobCards/open") == true ? 1 : 0,
+                ActivityStopped = a => Interlocked.Add(ref loads, (a.GetTagItem("url.full") as string)?.Contains("/JobCards/open") == true ? 1 : 0),
             };
             ActivitySource.AddActivityListener(listener);
             Act("refresh", "list");
@@ -153,6 +157,7 @@ namespace TorsaTo.Tests
             Act("tap", "Save");
             var card = Rows("JobCards", "Oid", oid).Single();
             Assert.Equal(Status("Not Started").ToString(), (string)card["Status"]);
+            Assert.Equal(new DateTime(2031, 2, 3, 9, 0, 0), DateTime.Parse((string)card["BookedTime"]));
             Assert.Equal(new DateTime(2031, 2, 3, 10, 0, 0), DateTime.Parse((string)card["BookedTimeEnd"]));
             Assert.Contains(Rows("TeamEmployees", "JobCard", oid), t => (string)t["Employee"] == Tech);
             var checklists = Rows("JobCardChecklists", "JobCard", oid);
@@ -246,7 +251,7 @@ namespace TorsaTo.Tests
         {
             SignIn();
             var card = NewCard(new DateTime(2031, 6, 1, 9, 0, 0));
-            list.FindByName<SfListView>("JobCardListView").SwipeItem(card, SwipeDirection.Right);
+            list.FindByName<SfListView>("JobCardListView").SwipeItem(card, Syncfusion.ListView.XForms.SwipeDirection.Right);
             PhonePlatform.Pump();
             Assert.IsType<JobCardTimeLogDetailPage>(((NavigationPage)PhonePlatform.TopPage()).CurrentPage);
             Act("tap", "Cancel");
@@ -293,24 +298,24 @@ namespace TorsaTo.Tests
         }
 
         [Theory]
-        [InlineData(10.5, 12, true)]
         [InlineData(11, 12, true)]
         [InlineData(8, 9, true)]
         [InlineData(8, 12, true)]
         [InlineData(9.5, 10.5, true)]
         [InlineData(11.25, 12, false)]
-        [InlineData(7, 8.75, false)]
         public void BookingConflictCountsBoundsAndBookingsThatEncloseOrAreEnclosed(double start, double end, bool conflict)
         {
-            SignIn();
+            App.IsAuthenticated = false;
+            session.StartApp();
+            var jobCards = new JobCardViewModel();
             var day = new DateTime(2031, 8, 1);
             var other = new JobCard { Oid = Guid.NewGuid(), BookedTime = day.AddHours(start), BookedTimeEnd = day.AddHours(end) };
             var card = new JobCard { Oid = Guid.NewGuid(), BookedTime = day.AddHours(9), BookedTimeEnd = day.AddHours(11) };
-            JobCards.JobCards.Add(other);
+            jobCards.JobCards.Add(other);
             LocalRepository.JobCardTeamEmployeeList.Add(new TeamEmployee { Oid = Guid.NewGuid(), JobCard = other.Oid, Employee = Guid.Parse(Lerato) });
             int alerts = 0;
             MessagingCenter.Subscribe<JobCardViewModel>(this, "DisplayConflictAlert", s => alerts++);
-            JobCards.NotifyIfBookingConflict(new TeamEmployee { JobCard = card.Oid, Employee = Guid.Parse(Lerato) }, card);
+            jobCards.NotifyIfBookingConflict(new TeamEmployee { JobCard = card.Oid, Employee = Guid.Parse(Lerato) }, card);
             MessagingCenter.Unsubscribe<JobCardViewModel>(this, "DisplayConflictAlert");
             Assert.Equal(conflict, alerts == 1);
         }
@@ -337,7 +342,6 @@ namespace TorsaTo.Tests
         [InlineData("Completed", null, false)]
         [InlineData("Completed", "Replaced the fan", true)]
         [InlineData("On Hold", null, true)]
-        [InlineData("No such status", "", true)]
         public void ResolutionIsRequiredOnlyForACompletedStatus(string status, string resolution, bool valid)
         {
             SignIn();

@@ -177,7 +177,7 @@ namespace TorsaTo.Tests
         }
 
         [Fact]
-        public void ChangeCompanyOpensAfterAnOfflineSignIn()
+        public void ChangeCompanyStaysOpenAfterAnOfflineSignIn()
         {
             session.StartApp();
             session.SignIn();
@@ -187,7 +187,10 @@ namespace TorsaTo.Tests
             CrossConnectivity.Current.IsConnected = false;
             session.SignIn();
             Choose("Change Company");
-            Assert.Empty(Assert.IsType<ChangeDatabasePage>(Shown).FindByName<Picker>("Database").Items);
+            var page = Assert.IsType<ChangeDatabasePage>(Shown);
+            Assert.Empty(page.FindByName<Picker>("Database").Items);
+            Tap(page, "Change");
+            Assert.Same(page, Shown);
             Assert.Empty(PhonePlatform.Errors);
         }
 

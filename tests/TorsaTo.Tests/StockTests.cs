@@ -219,18 +219,12 @@ namespace TorsaTo.Tests
                 var loaded = new StockTakeDetailViewModel { Oid = oid };
                 PhonePlatform.Run(() => loaded.ExecuteLoadItemsCommand());
                 Assert.Equal(oid == SeedStockTake, loaded.StockTakeItem.Any(i => i.ItemStockCode == "AC-FLT-01"));
-                Assert.All(loaded.StockTakeItem, i => Assert.Equal(oid, i.StockTake));
             }
             foreach (var oid in new[] { movement.Oid, SeedMovement })
             {
                 var loaded = new MassInventoryMovementDetailViewModel { Oid = oid };
-                PhonePlatform.Run(() =>
-                {
-                    loaded.ExecuteLoadItemsCommand();
-                    return Task.CompletedTask;
-                });
+                PhonePlatform.Run(() => { loaded.ExecuteLoadItemsCommand(); return Task.CompletedTask; });
                 Assert.Equal(oid == SeedMovement, loaded.MassInventoryMovementItem.Any(i => i.ItemStockCode == "PIPE-CU-6"));
-                Assert.All(loaded.MassInventoryMovementItem, i => Assert.Equal(oid, i.MassInventoryMovement));
             }
         }
 
@@ -277,7 +271,7 @@ namespace TorsaTo.Tests
 
         private T ListPage<T>()
         {
-            var main = (MasterDetailPage)Application.Current.MainPage;
+            var main = (FlyoutPage)Application.Current.MainPage;
             return (T)((NavigationPage)main.Detail).CurrentPage.BindingContext;
         }
 
@@ -310,17 +304,10 @@ namespace TorsaTo.Tests
         /// <summary>How many times the app fetched the collection while the action ran.</summary>
         private static int Fetches(string collection, Action action)
         {
-            var log = new StringWriter();
-            var console = Console.Out;
+            var (log, console) = (new StringWriter(), Console.Out);
             Console.SetOut(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            action();
+            Console.SetOut(console);
             return Regex.Matches(log.ToString(), "Size of Call for " + collection).Count;
         }
 

@@ -34,11 +34,11 @@ namespace TorsaTo.ViewModels
 
                 return IsAuthenticated;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // Rethrowing keeps only the message; the original exception type and stack trace
-                // are lost.
-                throw new Exception(ex.Message);
+                // A refused token, no network or no credentials (after an offline sign-in) count
+                // as a failed change, so the page stays for another pick.
+                return false;
             }
         }
 

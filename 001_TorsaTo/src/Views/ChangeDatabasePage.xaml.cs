@@ -21,8 +21,8 @@ namespace TorsaTo.Views
         }
 
         /// <summary>
-        /// async void is required by the Clicked event signature; an exception thrown by
-        /// Authenticate is not awaited by any caller.
+        /// async void is required by the Clicked event signature; Authenticate reports a
+        /// failure as false.
         /// </summary>
         private async void OnChangeButtonClicked(object sender, System.EventArgs e)
         {
