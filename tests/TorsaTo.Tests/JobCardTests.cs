@@ -28,6 +28,7 @@ namespace TorsaTo.Tests
     [Collection("App")]
     public class JobCardTests
     {
+        // Seed records: employees, a team and a client location.
         const string Tech = "e1000000-000a-4000-8000-000000000001", Sipho = "e1000000-000a-4000-8000-000000000003",
             Lerato = "e1000000-000a-4000-8000-000000000004", Maintenance = "7ea30000-000a-4000-8000-000000000002",
             Loop = "10c00000-000a-4000-8000-000000000001";
@@ -55,6 +56,8 @@ namespace TorsaTo.Tests
 
         private static Guid Status(string description) => LocalRepository.StatusList.Single(s => s.StatusDescription == description).Oid;
 
+        private static string Id(string status) => Status(status).ToString();
+
         /// <summary>A job card of the signed-in user made on the service, with its assignees, loaded into the list.</summary>
         private JobCard NewCard(DateTime booked, double hours = 1, string location = Loop, params string[] employees)
         {
@@ -81,6 +84,8 @@ namespace TorsaTo.Tests
         /// <summary>The service's rows of a collection whose field holds the oid.</summary>
         private List<JsonNode> Rows(string collection, string field, Guid oid) =>
             JsonNode.Parse(Send(HttpMethod.Get, collection)).AsArray().Where(r => (string)r[field] == oid.ToString()).ToList();
+
+        private JsonNode Saved(Guid oid) => Rows("JobCards", "Oid", oid).Single();
 
         /// <summary>Runs a screen command on the control whose line on the screen holds the text.</summary>
         private string Act(string verb, string text, string arg = "")
@@ -155,10 +160,9 @@ namespace TorsaTo.Tests
             FillNewCard("Service", new DateTime(2031, 2, 3, 9, 0, 0));
             var oid = ((JobCardDetailViewModel)Detail.BindingContext).JobCard.Oid;
             Act("tap", "Save");
-            var card = Rows("JobCards", "Oid", oid).Single();
-            Assert.Equal(Status("Not Started").ToString(), (string)card["Status"]);
-            Assert.Equal(new DateTime(2031, 2, 3, 9, 0, 0), DateTime.Parse((string)card["BookedTime"]));
-            Assert.Equal(new DateTime(2031, 2, 3, 10, 0, 0), DateTime.Parse((string)card["BookedTimeEnd"]));
+            var card = Saved(oid);
+            Assert.Equal(Id("Not Started"), (string)card["Status"]);
+            Assert.Equal((new DateTime(2031, 2, 3, 9, 0, 0), new DateTime(2031, 2, 3, 10, 0, 0)), ((DateTime)card["BookedTime"], (DateTime)card["BookedTimeEnd"]));
             Assert.Contains(Rows("TeamEmployees", "JobCard", oid), t => (string)t["Employee"] == Tech);
             var checklists = Rows("JobCardChecklists", "JobCard", oid);
             Assert.Equal(new[] { "Service Report", "Site Safety" }, checklists.Select(c => (string)c["Description"]).OrderBy(d => d));
@@ -186,18 +190,15 @@ namespace TorsaTo.Tests
             SignIn();
             var card = NewCard(new DateTime(2031, 3, 1, 9, 0, 0));
             Popup(card, "View Job");
-            Assert.Equal("Inspection", Detail.FindByName<Picker>("JobTypePicker").SelectedItem);
-            Assert.Equal("Type of work", Detail.FindByName<Picker>("JobTypePicker").Title);
-            Assert.Equal("Job status", Detail.FindByName<Picker>("StatusPicker").Title);
+            var (jobType, status) = (Detail.FindByName<Picker>("JobTypePicker"), Detail.FindByName<Picker>("StatusPicker"));
+            Assert.Equal(("Inspection", "Type of work", "Job status"), ((string)jobType.SelectedItem, jobType.Title, status.Title));
             Assert.False(Detail.FindByName<DatePicker>("BookedDate").IsEnabled);
             Act("pick", "[Job status]", "On Hold");
             Act("type", "[Notes]", "Gate code 1234");
             Act("type", "[Resolution]", "Waiting for parts");
             Act("tap", "Save");
-            var saved = Rows("JobCards", "Oid", card.Oid).Single();
-            Assert.Equal(Status("On Hold").ToString(), (string)saved["Status"]);
-            Assert.Equal("Gate code 1234", (string)saved["Notes"]);
-            Assert.Equal("Waiting for parts", (string)saved["Resolution"]);
+            var saved = Saved(card.Oid);
+            Assert.Equal((Id("On Hold"), "Gate code 1234", "Waiting for parts"), ((string)saved["Status"], (string)saved["Notes"], (string)saved["Resolution"]));
             Assert.Equal(LocalRepository.StatusList.Single(s => s.StatusDescription == "On Hold").Color, JobCards.JobCards.Single(j => j.Oid == card.Oid).StatusColor);
         }
 
@@ -216,7 +217,7 @@ namespace TorsaTo.Tests
             Act("pick", "[Job status]", "Completed");
             Act("tap", "Save");
             Assert.Equal(message, Detail.FindByName<Label>("ValidationHeader").Text);
-            Assert.Equal(Status("Not Started").ToString(), (string)Rows("JobCards", "Oid", card.Oid).Single()["Status"]);
+            Assert.Equal(Id("Not Started"), (string)Saved(card.Oid)["Status"]);
         }
 
         [Fact]
@@ -242,7 +243,7 @@ namespace TorsaTo.Tests
             SignIn();
             var card = NewCard(new DateTime(2031, 5, 1, 9, 0, 0));
             Popup(card, "Cancel Job");
-            Assert.Equal(Status("Cancelled").ToString(), (string)Rows("JobCards", "Oid", card.Oid).Single()["Status"]);
+            Assert.Equal(Id("Cancelled"), (string)Saved(card.Oid)["Status"]);
             Assert.DoesNotContain(JobCards.JobCards, j => j.Oid == card.Oid);
         }
 
@@ -258,20 +259,14 @@ namespace TorsaTo.Tests
             Popup(card, "Start");
             Act("pick", "[Status]", "In Progress");
             Act("tap", "Save");
-            var log = Rows("JobCardTimeLogs", "JobCard", card.Oid).Single();
-            Assert.True((bool)log["InProgress"]);
-            var saved = Rows("JobCards", "Oid", card.Oid).Single();
-            Assert.Equal(Status("In Progress").ToString(), (string)saved["Status"]);
-            Assert.True((bool)saved["Opened"]);
+            Assert.True((bool)Rows("JobCardTimeLogs", "JobCard", card.Oid).Single()["InProgress"]);
+            Assert.Equal((Id("In Progress"), true), ((string)Saved(card.Oid)["Status"], (bool)Saved(card.Oid)["Opened"]));
             Popup(card, "Finish");
             Act("pick", "[End Status]", "On Hold");
             Act("tap", "Save");
-            log = Rows("JobCardTimeLogs", "JobCard", card.Oid).Single();
-            Assert.False((bool)log["InProgress"]);
-            Assert.Equal(Status("On Hold").ToString(), (string)log["EndStatus"]);
-            saved = Rows("JobCards", "Oid", card.Oid).Single();
-            Assert.Equal(Status("On Hold").ToString(), (string)saved["Status"]);
-            Assert.False((bool)saved["Opened"]);
+            var log = Rows("JobCardTimeLogs", "JobCard", card.Oid).Single();
+            Assert.Equal((false, Id("On Hold")), ((bool)log["InProgress"], (string)log["EndStatus"]));
+            Assert.Equal((Id("On Hold"), false), ((string)Saved(card.Oid)["Status"], (bool)Saved(card.Oid)["Opened"]));
         }
 
         [Theory]
@@ -282,18 +277,11 @@ namespace TorsaTo.Tests
             SignIn();
             var card = NewCard(new DateTime(2031, 7, 1, 9, 0, 0), 1, location);
             Popup(card, "View Job");
-            var output = Console.Out;
-            var printed = new StringWriter();
+            var (output, printed) = (Console.Out, new StringWriter());
             Console.SetOut(printed);
-            try
-            {
-                Act("tap", "Navigate");
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
-            Assert.Equal(opened, printed.ToString().Split('\n').FirstOrDefault(l => l.StartsWith("[map]"))?.Trim() ?? "");
+            Act("tap", "Navigate");
+            Console.SetOut(output);
+            Assert.Equal(opened, Regex.Match(printed.ToString(), @"\[map\].*").Value.Trim());
             Assert.Empty(PhonePlatform.Errors);
         }
 
@@ -357,10 +345,8 @@ namespace TorsaTo.Tests
             FillNewCard("Service", new DateTime(2031, 9, 1, 9, 0, 0));
             var oid = ((JobCardDetailViewModel)Detail.BindingContext).JobCard.Oid;
             Act("tap", "Save");
-            var queued = BlobCache.LocalMachine.GetAllObjects<CachedObject>().Wait().ToList();
-            Assert.Contains(queued, c => c.Operation == CacheOperation.Create && c.Url == "/JobCards");
-            Assert.Contains(queued, c => c.Operation == CacheOperation.Create && c.Url == "/TeamEmployees");
-            Assert.Contains(queued, c => c.Operation == CacheOperation.Create && c.Url == "/JobCardChecklistItems");
+            var queued = BlobCache.LocalMachine.GetAllObjects<CachedObject>().Wait().Where(c => c.Operation == CacheOperation.Create).Select(c => c.Url);
+            Assert.Superset(new HashSet<string> { "/JobCards", "/TeamEmployees", "/JobCardChecklists", "/JobCardChecklistItems" }, queued.ToHashSet());
             var card = JobCards.JobCards.Single(j => j.Oid == oid);
             Popup(card, "View Job");
             Act("tap", "Save");

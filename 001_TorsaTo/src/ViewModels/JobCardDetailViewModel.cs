@@ -127,6 +127,7 @@ namespace TorsaTo.ViewModels
                     JobCard.Oid = Guid.NewGuid();
                     JobCard.User = App.CurrentUser.Oid;
                     StatusDescription = defaultStatus?.StatusDescription ?? "";
+                    JobCard.Status = defaultStatus?.Oid ?? Guid.Empty;
                     // A new card is booked from now for one hour, e.g. 14:20 to 15:20.
                     BookedTime = DateTime.Now;
                     BookedTimeEnd = DateTime.Now.AddHours(1);
@@ -1597,7 +1598,7 @@ namespace TorsaTo.ViewModels
 
                 if (_employee != null)
                 {
-                    var jc_teamEmployee = TeamEmployeeList.Where(t => t.Employee == _employee.Oid)?.FirstOrDefault();
+                    var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Employee == _employee.Oid)?.FirstOrDefault();
 
                     if (jc_teamEmployee == null)
                     {
@@ -1622,7 +1623,7 @@ namespace TorsaTo.ViewModels
 
                     if (_team != null)
                     {
-                        var jc_teamEmployee = TeamEmployeeList.Where(t => t.Team == _team.Oid)?.FirstOrDefault();
+                        var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Team == _team.Oid)?.FirstOrDefault();
                         if (jc_teamEmployee == null)
                         {
                             jc_teamEmployee = new Models.TeamEmployee()

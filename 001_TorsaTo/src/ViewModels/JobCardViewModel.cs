@@ -379,7 +379,7 @@ namespace TorsaTo.ViewModels
             // start-to-end range, bounds included, or the other card spans this one. For example,
             // with this card booked 09:00–11:00, cards booked 10:30–12:00, 11:00–12:00 and
             // 08:00–12:00 all match.
-            var conflict = jobCardsWithConflict.Where((j) => ((j.BookedTime >= jobCard.BookedTime && j.BookedTime <= jobCard.BookedTimeEnd) || ((j.BookedTimeEnd >= jobCard.BookedTime && j.BookedTimeEnd <= jobCard.BookedTimeEnd)))).FirstOrDefault();
+            var conflict = jobCardsWithConflict.Where((j) => ((j.BookedTime >= jobCard.BookedTime && j.BookedTime <= jobCard.BookedTimeEnd) || ((j.BookedTimeEnd >= jobCard.BookedTime && j.BookedTimeEnd <= jobCard.BookedTimeEnd)) || (j.BookedTime <= jobCard.BookedTime && j.BookedTimeEnd >= jobCard.BookedTimeEnd))).FirstOrDefault();
 
             if (conflict != null)
             {

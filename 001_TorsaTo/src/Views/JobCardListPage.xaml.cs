@@ -21,7 +21,6 @@ namespace TorsaTo.Views
             popupLayout.PopupView.ShowFooter = false;
             popupLayout.PopupView.ShowHeader = false;
             this.BindingContext = viewModel = new JobCardViewModel();
-            this.pullToRefresh.Refreshing += PullToRefresh_Refreshing;
             this.popupLayout.Closed += PopupLayout_Closed;
 
             // Each MessagingCenter message is keyed by sender type, argument type and name, so the
@@ -50,14 +49,16 @@ namespace TorsaTo.Views
 
             // A saved time log marks its job card as opened; an updated one marks it closed. The
             // flag is set before UpdateJobCard so the stored job card carries it.
-            Xamarin.Forms.MessagingCenter.Subscribe<JobCardTimeLogDetailPage, JobCard>(this, "SaveTimeLog", async (sender, jobCard) =>
+            Xamarin.Forms.MessagingCenter.Subscribe<JobCardTimeLogDetailPage, JobCardTimeLog>(this, "SaveTimeLog", async (sender, jobCardTimeLog) =>
             {
+                var jobCard = this.viewModel.JobCards.First(j => j.Oid == jobCardTimeLog.JobCard);
                 jobCard.Opened = true;
                 await this.viewModel.UpdateJobCard(jobCard);
             });
 
-            Xamarin.Forms.MessagingCenter.Subscribe<JobCardTimeLogDetailPage, JobCard>(this, "UpdateTimeLog", async (sender, jobCard) =>
+            Xamarin.Forms.MessagingCenter.Subscribe<JobCardTimeLogDetailPage, JobCardTimeLog>(this, "UpdateTimeLog", async (sender, jobCardTimeLog) =>
             {
+                var jobCard = this.viewModel.JobCards.First(j => j.Oid == jobCardTimeLog.JobCard);
                 jobCard.Opened = false;
 
                 await this.viewModel.UpdateJobCard(jobCard);
@@ -206,7 +207,7 @@ namespace TorsaTo.Views
                     this.JobCardListView.ItemsSource = this.viewModel.JobCards.Where(x =>
                         (!string.IsNullOrEmpty(x.JobCardNumber) && x.JobCardNumber.ToLower().Contains(e.NewTextValue.ToLower())) ||
                         (!string.IsNullOrEmpty(x.ClientFirstName) && x.ClientFirstName.ToLower().Contains(e.NewTextValue.ToLower())) ||
-                        (!string.IsNullOrEmpty(x.ClientFirstName) && x.ClientFirstName.ToLower().Contains(e.NewTextValue.ToLower())) ||
+                        (!string.IsNullOrEmpty(x.ClientLastName) && x.ClientLastName.ToLower().Contains(e.NewTextValue.ToLower())) ||
                         (!string.IsNullOrEmpty(x.ClientCompany) && x.ClientCompany.ToLower().Contains(e.NewTextValue.ToLower()))
                     );
                 }
