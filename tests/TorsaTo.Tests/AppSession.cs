@@ -42,6 +42,9 @@ namespace TorsaTo.Tests
             {
                 Environment.SetEnvironmentVariable("STANDIN_DATA_DIR", Path.Combine(Path.GetTempPath(), "torsato-tests", Guid.NewGuid().ToString("N")));
             }
+            // A new process starts signed out and without settings; both are static.
+            App.IsAuthenticated = false;
+            App.Settings = null;
             CrossConnectivity.Current.IsConnected = true;
             PhonePlatform.Dialogs.Clear();
             PhonePlatform.Errors.Clear();

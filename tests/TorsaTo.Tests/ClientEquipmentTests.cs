@@ -35,8 +35,6 @@ namespace TorsaTo.Tests
         /// <summary>Signs in on a clean device and opens a screen from the side menu.</summary>
         private Page Open(string title)
         {
-            // A new process starts signed out; the sign-in flag is static.
-            App.IsAuthenticated = false;
             session.StartApp();
             var main = (MainPage)session.SignIn();
             var menu = ((MenuPage)main.Master).FindByName<ListView>("ListViewMenu");

@@ -25,7 +25,6 @@ namespace TorsaTo.Tests
         public JobCardDetailTests(AppSession session)
         {
             this.session = session;
-            App.IsAuthenticated = false;
         }
 
         private static Page Top => ((NavigationPage)PhonePlatform.TopPage()).CurrentPage;
@@ -176,6 +175,8 @@ namespace TorsaTo.Tests
         public void ItemAndChecklistChangesRemoveTheSignaturesWhenTheSettingsSaySo(string change, bool delete)
         {
             var card = Card(OpenCard());
+            // The settings download lands in the background; this test's settings must come after it.
+            PhonePlatform.PumpUntil(() => App.Settings != null, TimeSpan.FromSeconds(10));
             App.Settings = new Settings { ChangesToJobCardDeleteSignatureMobile = delete };
             PhonePlatform.Run(() => card.CreateJobCardSignatureAsync(new JobCardSignatureDetailViewModel(card.JobCard, "Pieter Botha").JobCardSignature));
             PhonePlatform.Run(() => change == "item"

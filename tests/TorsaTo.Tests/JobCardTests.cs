@@ -48,7 +48,6 @@ namespace TorsaTo.Tests
 
         private void SignIn()
         {
-            App.IsAuthenticated = false;
             session.StartApp();
             list = (JobCardListPage)((NavigationPage)((MasterDetailPage)session.SignIn()).Detail).CurrentPage;
             screen = new Screen();
@@ -150,6 +149,8 @@ namespace TorsaTo.Tests
             Assert.Contains(card, found);
             Assert.All(found, j => Assert.Contains(term, $"{j.JobCardNumber}|{j.ClientFirstName}|{j.ClientLastName}|{j.ClientCompany}", StringComparison.OrdinalIgnoreCase));
             Act("type", "search");
+            JobCards.ExecuteLoadJobCardsCommand();
+            PhonePlatform.Pump();
             Assert.Same(JobCards.JobCards, list.FindByName<SfListView>("JobCardListView").ItemsSource);
         }
 
@@ -293,7 +294,6 @@ namespace TorsaTo.Tests
         [InlineData(11.25, 12, false)]
         public void BookingConflictCountsBoundsAndBookingsThatEncloseOrAreEnclosed(double start, double end, bool conflict)
         {
-            App.IsAuthenticated = false;
             session.StartApp();
             var jobCards = new JobCardViewModel();
             var day = new DateTime(2031, 8, 1);

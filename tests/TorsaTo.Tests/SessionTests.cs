@@ -28,8 +28,6 @@ namespace TorsaTo.Tests
         public SessionTests(AppSession session)
         {
             this.session = session;
-            // Each test starts the app as a new process would: signed out.
-            App.IsAuthenticated = false;
         }
 
         private static MainPage Main => (MainPage)Application.Current.MainPage;

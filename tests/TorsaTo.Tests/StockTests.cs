@@ -32,7 +32,6 @@ namespace TorsaTo.Tests
         public StockTests(AppSession session)
         {
             this.session = session;
-            App.IsAuthenticated = false;
         }
 
         [Fact]

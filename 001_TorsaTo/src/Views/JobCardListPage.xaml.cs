@@ -191,10 +191,10 @@ namespace TorsaTo.Views
         {
             var viewModel = BindingContext as JobCardViewModel;
 
-            // An empty or cleared search puts back the full JobCards collection.
+            // An empty or cleared search binds the list to JobCards again, so later loads show.
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                this.JobCardListView.ItemsSource = this.viewModel.JobCards;
+                this.JobCardListView.SetBinding(SfListView.ItemsSourceProperty, nameof(JobCardViewModel.JobCards));
             }
             else
             {
