@@ -1,5 +1,5 @@
 // Stand-in for the Akavache library: a cache kept as one file per key, holding the value as
-// Json.NET text with its type name, creation time and expiry.
+// Json.NET text with its type name and creation time.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,16 +26,15 @@ namespace Akavache
         {
             public string Type { get; set; }
             public DateTimeOffset Created { get; set; }
-            public DateTimeOffset? Expires { get; set; }
             public string Value { get; set; }
         }
 
-        public IObservable<Unit> InsertObject<T>(string key, T value, DateTimeOffset? absoluteExpiration = null)
+        public IObservable<Unit> InsertObject<T>(string key, T value)
         {
             return Run(() =>
             {
                 Directory.CreateDirectory(folder);
-                var entry = new Entry { Type = typeof(T).FullName, Created = DateTimeOffset.Now, Expires = absoluteExpiration, Value = JsonConvert.SerializeObject(value) };
+                var entry = new Entry { Type = typeof(T).FullName, Created = DateTimeOffset.Now, Value = JsonConvert.SerializeObject(value) };
                 File.WriteAllText(PathOf(key), JsonConvert.SerializeObject(entry));
                 return Unit.Default;
             });
@@ -50,8 +49,7 @@ namespace Akavache
             });
         }
 
-        public IObservable<T> GetAndFetchLatest<T>(string key, Func<Task<T>> fetchFunc, Func<DateTimeOffset, bool> fetchPredicate = null,
-            DateTimeOffset? absoluteExpiration = null, bool shouldInvalidateOnError = false, Func<T, bool> cacheValidationPredicate = null)
+        public IObservable<T> GetAndFetchLatest<T>(string key, Func<Task<T>> fetchFunc, Func<DateTimeOffset, bool> fetchPredicate)
         {
             return Observable.Create<T>(observer =>
             {
@@ -64,9 +62,9 @@ namespace Akavache
                 {
                     observer.OnNext(JsonConvert.DeserializeObject<T>(cached.Value));
                 }
-                if (cached == null || fetchPredicate == null || fetchPredicate(cached.Created))
+                if (cached == null || fetchPredicate(cached.Created))
                 {
-                    _ = FetchAsync(observer, key, fetchFunc, absoluteExpiration, shouldInvalidateOnError, cacheValidationPredicate);
+                    _ = FetchAsync(observer, key, fetchFunc);
                 }
                 else
                 {
@@ -76,8 +74,7 @@ namespace Akavache
             });
         }
 
-        private async Task FetchAsync<T>(IObserver<T> observer, string key, Func<Task<T>> fetchFunc, DateTimeOffset? absoluteExpiration,
-            bool shouldInvalidateOnError, Func<T, bool> cacheValidationPredicate)
+        private async Task FetchAsync<T>(IObserver<T> observer, string key, Func<Task<T>> fetchFunc)
         {
             T value;
             try
@@ -88,17 +85,10 @@ namespace Akavache
             {
                 // The callers subscribe with onNext only, so a failed fetch ends the sequence
                 // quietly and the cached entry stays as it was.
-                if (shouldInvalidateOnError)
-                {
-                    _ = Invalidate(key);
-                }
                 observer.OnCompleted();
                 return;
             }
-            if (cacheValidationPredicate == null || cacheValidationPredicate(value))
-            {
-                _ = InsertObject(key, value, absoluteExpiration);
-            }
+            _ = InsertObject(key, value);
             observer.OnNext(value);
             observer.OnCompleted();
         }
@@ -188,21 +178,11 @@ namespace Akavache
         }
 
         /// <summary>
-        /// The entry in the file, or null when there is none or it has expired (then it is removed).
+        /// The entry in the file, or null when there is none.
         /// </summary>
         private static Entry Read(string path)
         {
-            if (!File.Exists(path))
-            {
-                return null;
-            }
-            var entry = JsonConvert.DeserializeObject<Entry>(File.ReadAllText(path));
-            if (entry.Expires <= DateTimeOffset.Now)
-            {
-                File.Delete(path);
-                return null;
-            }
-            return entry;
+            return File.Exists(path) ? JsonConvert.DeserializeObject<Entry>(File.ReadAllText(path)) : null;
         }
     }
 }

@@ -9,10 +9,10 @@ namespace Akavache
 {
     public interface IBlobCache
     {
-        IObservable<Unit> InsertObject<T>(string key, T value, DateTimeOffset? absoluteExpiration = null);
+        IObservable<Unit> InsertObject<T>(string key, T value);
 
         /// <summary>
-        /// The stored value; a missing or expired key ends in KeyNotFoundException.
+        /// The stored value; a missing key ends in KeyNotFoundException.
         /// </summary>
         IObservable<T> GetObject<T>(string key);
 
@@ -20,8 +20,7 @@ namespace Akavache
         /// Emits the cached value (if any), then, when nothing is cached or fetchPredicate(created) is true,
         /// the fetched value, which is stored. A failed fetch only ends the sequence.
         /// </summary>
-        IObservable<T> GetAndFetchLatest<T>(string key, Func<Task<T>> fetchFunc, Func<DateTimeOffset, bool> fetchPredicate = null,
-            DateTimeOffset? absoluteExpiration = null, bool shouldInvalidateOnError = false, Func<T, bool> cacheValidationPredicate = null);
+        IObservable<T> GetAndFetchLatest<T>(string key, Func<Task<T>> fetchFunc, Func<DateTimeOffset, bool> fetchPredicate);
 
         IObservable<IEnumerable<T>> GetAllObjects<T>();
 

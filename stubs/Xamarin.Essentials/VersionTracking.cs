@@ -1,7 +1,5 @@
-// Stand-in for Xamarin.Essentials: version tracking, recording the app's version in a file in the
-// stand-in storage root.
-using System;
-using System.IO;
+// Stand-in for Xamarin.Essentials: version tracking, recording the app's version for the run in
+// which Track is called.
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -18,38 +16,13 @@ namespace Xamarin.Essentials
         public static void Track()
         {
             var assembly = Assembly.GetCallingAssembly();
-            var version = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0]
+            currentVersion = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0]
                 ?? assembly.GetName().Version.ToString();
-            var path = FilePath();
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, version);
-            currentVersion = version;
         }
 
         /// <summary>
-        /// The version Track recorded, in this run or an earlier one; null when none was.
+        /// The version Track recorded in this run; null when it has not been called.
         /// </summary>
-        public static string CurrentVersion
-        {
-            get
-            {
-                var path = FilePath();
-                return currentVersion ?? (File.Exists(path) ? File.ReadAllText(path) : null);
-            }
-        }
-
-        private static string FilePath()
-        {
-            var root = Environment.GetEnvironmentVariable("STANDIN_DATA_DIR");
-            if (string.IsNullOrEmpty(root))
-            {
-                root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            }
-            if (string.IsNullOrEmpty(root))
-            {
-                root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share");
-            }
-            return Path.Combine(root, "VersionTracking.txt");
-        }
+        public static string CurrentVersion => currentVersion;
     }
 }

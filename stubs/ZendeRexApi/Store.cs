@@ -305,12 +305,6 @@ namespace ZendeRexApi
                         Set(o, "Description", $"{make} {model} ({Str(Get(o, "SerialNumber"))})".Trim());
                     }
                     break;
-                case "Clients":
-                    if (string.IsNullOrWhiteSpace(Str(Get(o, "FullName"))))
-                    {
-                        Set(o, "FullName", $"{Str(Get(o, "FirstName"))} {Str(Get(o, "LastName"))}".Trim());
-                    }
-                    break;
             }
             return o;
         }

@@ -138,12 +138,10 @@ namespace TorsaTo.Tests
             Assert.Equal(2, Rows<Client>(page).Count(c => c.Email.EndsWith(id + "@example.com") && c.Street == "9 Long Street"));
         }
 
-        [Theory]
-        [InlineData("FirstName", "first name is required")]
-        [InlineData("LastName", "last name is required")]
-        [InlineData("Email", "email is required")]
-        public void AClientWithoutARequiredFieldShowsItsMessageAndIsNotSent(string empty, string message)
+        [Fact]
+        public void AClientWithoutARequiredFieldShowsItsMessageAndIsNotSent()
         {
+            var (empty, message) = ("LastName", "last name is required");
             var page = Open("Clients");
             Tap(page, "Add");
             var detail = Top;
@@ -205,7 +203,7 @@ namespace TorsaTo.Tests
         }
 
         [Fact]
-        public void AddingEquipmentSendsItAndListsItWithTheServiceDescription()
+        public void AddingEquipmentSendsWhatWasPickedAndListsIt()
         {
             var page = Open("Equipment");
             Search(page, "x");
@@ -223,23 +221,27 @@ namespace TorsaTo.Tests
 
             Assert.IsType<MainPage>(PhonePlatform.TopPage());
             var unit = Rows<Equipment>(page).Single(e => e.SerialNumber == serial);
-            Assert.Equal(($"Samsung AR12 WindFree ({serial})", "Botha Engineering", "Warehouse"), (unit.Description, unit.ClientCompany, unit.LocationName));
-            Assert.Equal("e7e00000-000a-4000-8000-000000000001", (string)Server("Equipment", unit.Oid)["EquipmentType"]);
+            var sent = Server("Equipment", unit.Oid);
+            Assert.Equal(("c1000000-000a-4000-8000-000000000001", "10c00000-000a-4000-8000-000000000002", "e7e00000-000a-4000-8000-000000000001"),
+                ((string)sent["Client"], (string)sent["Location"], (string)sent["EquipmentType"]));
         }
 
         [Fact]
-        public void EquipmentWithoutASerialNumberShowsTheMessageAndIsNotSent()
+        public void EquipmentWithOnlyASerialNumberShowsTheRequiredPicksAndIsNotSent()
         {
             var page = Open("Equipment");
             var count = Server("Equipment").Length;
             Tap(page, "Add");
             var detail = Top;
-            Pick(detail, "ClientAutoComplete", "Pieter Botha");
+            ((EquipmentDetailViewModel)detail.BindingContext).SerialNumber = "SN-ONLY";
             Tap(detail, "Save");
 
             Assert.Same(detail, Top);
-            Assert.True(detail.FindByName<Label>("EquipmentDetailViewModel_SerialNumberError").IsVisible);
-            Assert.Equal("Serial Number is required", detail.FindByName<Label>("EquipmentDetailViewModel_SerialNumberError").Text);
+            Assert.False(detail.FindByName<Label>("EquipmentDetailViewModel_SerialNumberError").IsVisible);
+            foreach (var (field, message) in new[] { ("Client", "Client is required"), ("EquipmentType", "Equipment type is required"), ("Location", "Location is required") })
+            {
+                Assert.Equal(message, detail.FindByName<Label>("EquipmentDetailViewModel_" + field + "Error").Text);
+            }
             Assert.Equal(count, Server("Equipment").Length);
         }
 

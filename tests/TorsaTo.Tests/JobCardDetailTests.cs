@@ -239,14 +239,20 @@ namespace TorsaTo.Tests
         {
             var page = OpenCard();
             Tap(page, "Add image");
-            Assert.Equal(9, ((JobCardImageDetailViewModel)Top.BindingContext).Image.Length);
             Walk(Top).OfType<Editor>().Single().Text = "Broken fan blade";
+            Top.FindByName<SfImageEditor>("FileImage").Draw(new Point(20, 40), new Point(180, 60));
             Save(Top);
+            var added = Assert.Single(Stored<JobCardImage>(Card(page).Oid)).Image;
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, added.Take(4));
 
             Do(() => List(page, "JobCardImagesListView").SelectedItem = Rows<JobCardImage>(page, "JobCardImagesListView").Single());
             Walk(Top).OfType<Editor>().Single().Text = "Broken fan blade, close-up";
+            Top.FindByName<SfImageEditor>("FileImage").Draw(new Point(20, 80), new Point(180, 100));
             Save(Top);
-            Assert.Equal("Broken fan blade, close-up", Assert.Single(Stored<JobCardImage>(Card(page).Oid)).Description);
+            var edited = Assert.Single(Stored<JobCardImage>(Card(page).Oid));
+            Assert.Equal("Broken fan blade, close-up", edited.Description);
+            Assert.NotEqual(added, edited.Image);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, edited.Image.Take(4));
             Assert.Equal("Broken fan blade, close-up", Assert.Single(new JobCardDetailViewModel(Card(page).JobCard).JobCardImages).Description);
         }
 
@@ -259,6 +265,7 @@ namespace TorsaTo.Tests
             var equipment = equipmentPage.FindByName<Picker>("EquipmentPicker");
             Assert.All(equipment.Items, d => Assert.Equal(Card(page).Client, LocalRepository.EquipmentList.First(e => e.Description == d).Client));
             Do(() => equipment.SelectedItem = "Daikin FTXM35 (DK-35-00981)");
+            Walk(equipmentPage).OfType<Entry>().First().Text = "DK-35-00981";
             Do(() => equipmentPage.FindByName<Picker>("FaultTypePicker").SelectedItem = "Water leak");
             Walk(equipmentPage).OfType<Editor>().First().Text = "Drips onto carpet";
             Walk(equipmentPage).OfType<DatePicker>().First().Date = new DateTime(2026, 12, 15);

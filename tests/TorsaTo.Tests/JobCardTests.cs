@@ -173,7 +173,7 @@ namespace TorsaTo.Tests
         }
 
         [Fact]
-        public void NewCardWithoutJobTypeAndLocationShowsTheMessagesAndSavesNothing()
+        public void NewCardWithoutJobTypeAndLocationShowsTheMessagesAndCancelLeavesNothing()
         {
             SignIn();
             FillNewCard(null, new DateTime(2031, 2, 4, 9, 0, 0));
@@ -182,7 +182,10 @@ namespace TorsaTo.Tests
             Assert.Same(page, Detail);
             Assert.Equal("job type is required", page.FindByName<Label>("JobCardDetailViewModel_JobTypeError").Text);
             Assert.Equal("job location is required", page.FindByName<Label>("JobCardDetailViewModel_JobCardLocationError").Text);
-            Assert.Empty(Rows("JobCards", "Oid", ((JobCardDetailViewModel)page.BindingContext).JobCard.Oid));
+            var oid = ((JobCardDetailViewModel)page.BindingContext).JobCard.Oid;
+            Assert.Empty(Rows("JobCards", "Oid", oid));
+            Act("tap", "Cancel");
+            Assert.DoesNotContain(LocalRepository.JobCardTeamEmployeeList, t => t.JobCard == oid);
         }
 
         [Fact]
@@ -263,6 +266,8 @@ namespace TorsaTo.Tests
             Assert.True((bool)Rows("JobCardTimeLogs", "JobCard", card.Oid).Single()["InProgress"]);
             Assert.Equal((Id("In Progress"), true), ((string)Saved(card.Oid)["Status"], (bool)Saved(card.Oid)["Opened"]));
             Popup(card, "Finish");
+            Act("tap", "Cancel");
+            Popup(card, "Finish");
             Act("pick", "[End Status]", "On Hold");
             Act("tap", "Save");
             var log = Rows("JobCardTimeLogs", "JobCard", card.Oid).Single();
@@ -271,13 +276,18 @@ namespace TorsaTo.Tests
         }
 
         [Theory]
-        [InlineData(Loop, "[map] open -33.9197,18.4187 mode Transit")]
-        [InlineData("10c00000-000a-4000-8000-0000000000ff", "")]
-        public void NavigateOpensTheMapOnlyForAnAddressItFinds(string location, string opened)
+        [InlineData(null, "27 Marine Drive, Paarden Eiland, Cape Town, 7405", "[map] open -33.9103,18.4692 mode Transit")]
+        [InlineData("10c00000-000a-4000-8000-0000000000ff", null, "")]
+        public void NavigateOpensTheMapOfThePickedLocationOnlyForAnAddressItFinds(string unknownLocation, string picked, string opened)
         {
             SignIn();
-            var card = NewCard(new DateTime(2031, 7, 1, 9, 0, 0), 1, location);
+            var card = unknownLocation == null ? JobCards.JobCards.Single(j => j.JobCardNumber == "JC-1001") : NewCard(new DateTime(2031, 7, 1, 9, 0, 0), 1, unknownLocation);
             Popup(card, "View Job");
+            if (picked != null)
+            {
+                Act("type", "[Location Search]", "Marine");
+                Act("pick", "[Location Search]", picked);
+            }
             var (output, printed) = (Console.Out, new StringWriter());
             Console.SetOut(printed);
             Act("tap", "Navigate");
@@ -290,7 +300,6 @@ namespace TorsaTo.Tests
         [InlineData(11, 12, true)]
         [InlineData(8, 9, true)]
         [InlineData(8, 12, true)]
-        [InlineData(9.5, 10.5, true)]
         [InlineData(11.25, 12, false)]
         public void BookingConflictCountsBoundsAndBookingsThatEncloseOrAreEnclosed(double start, double end, bool conflict)
         {

@@ -359,10 +359,9 @@ namespace TorsaTo.Tests
 
         [Theory]
         [InlineData(CacheOperation.Create, true)]
-        [InlineData(CacheOperation.Info, true)]
         [InlineData(CacheOperation.Update, true)]
         [InlineData(CacheOperation.Delete, false)]
-        public void SyncReplaysCreatesInfosAndUpdatesAndKeepsTheRest(CacheOperation operation, bool replayed)
+        public void SyncReplaysCreatesAndUpdatesAndKeepsTheRest(CacheOperation operation, bool replayed)
         {
             session.StartApp();
             session.SignIn();

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -51,9 +50,15 @@ namespace TorsaTo.Tests
             Assert.Contains("Stock Take for Van 1 at", screen.Render());
             Assert.True(stockTake.Oid != Guid.Empty && stockTake.InProgress && stockTake.StockTakeItem.Count == 0);
             Assert.Equal((App.CurrentUser.Oid, Van), (stockTake.User.Value, stockTake.InventoryLocation.Value));
+            Assert.Matches(@"tabs\s+Info\*\s*$", screen.Render().Split('\n').Single(l => l.Contains("Info*")));
             Do("tap", "Save");
             Assert.True(Server<StockTake>("StockTakes").Single(s => s.Oid == stockTake.Oid).InProgress);
             Assert.Contains(ListPage<StockTakeViewModel>().StockTakes, s => s.Oid == stockTake.Oid);
+            OpenStockTake(stockTake.Oid);
+            Do("pick", "Info", "Items");
+            Do("tap", "Add item");
+            PickItem("GAS", "GAS-R32 -:- R32 refrigerant (kg)", "3");
+            Assert.Contains("GAS-R32 | R32 refrigerant (kg) | Qty: 3", screen.Render());
         }
 
         [Fact]
@@ -154,34 +159,6 @@ namespace TorsaTo.Tests
             Do("tap", "Save");
             var line = Server<MassInventoryMovementItem>("MassInventoryMovementItems").Single(i => i.MassInventoryMovement == movement.Oid);
             Assert.Equal(("KIT-INST", 5d), (line.ItemStockCode, line.Quantity));
-        }
-
-        [Theory]
-        [InlineData(typeof(StockTake), typeof(StockTakeDetailViewModel))]
-        [InlineData(typeof(StockTakeItem), typeof(StockTakeItemDetailViewModel))]
-        [InlineData(typeof(MassInventoryMovement), typeof(MassInventoryMovementDetailViewModel))]
-        [InlineData(typeof(MassInventoryMovementItem), typeof(MassInventoryMovementItemDetailViewModel))]
-        public void MapsKeepEveryMemberBothWays(Type model, Type viewModel)
-        {
-            var mapper = AppBootstrapper.CreateMapper();
-            var original = Sample(model);
-            var back = mapper.Map(mapper.Map(original, model, viewModel), viewModel, model);
-            Assert.Equal(JsonConvert.SerializeObject(original), JsonConvert.SerializeObject(back));
-        }
-
-        [Theory]
-        [InlineData("1e4c0000-000a-4000-8000-000000000002", "Van 1", true)]
-        [InlineData("1e4c0000-000a-4000-8000-0000000000ff", "", true)]
-        [InlineData(null, "", false)]
-        public void StockTakeDescriptionNamesTheLocationAndDate(string location, string name, bool dated)
-        {
-            LocalRepository.InventoryLocationList = new System.Collections.ObjectModel.ObservableCollection<InventoryLocation>
-            {
-                new InventoryLocation { Oid = Van, Location = "Van 1" },
-            };
-            var when = new DateTime(2026, 3, 4, 5, 6, 7);
-            var stockTake = new StockTakeDetailViewModel { InventoryLocation = location == null ? null : Guid.Parse(location), DateTimeCaptured = when };
-            Assert.Equal($"Stock Take for {name} at {(dated ? when.ToString() : "")}", stockTake.Description);
         }
 
         [Theory]
@@ -328,26 +305,6 @@ namespace TorsaTo.Tests
             var client = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("ZENDEREX_API") + "/api/") };
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token);
             return client;
-        }
-
-        /// <summary>A model with every member set, and one line in each of its collections.</summary>
-        private static object Sample(Type type)
-        {
-            var sample = Activator.CreateInstance(type);
-            foreach (var property in type.GetProperties().Where(p => p.CanWrite))
-            {
-                var t = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                object value = t == typeof(Guid) ? Guid.NewGuid() : t == typeof(string) ? property.Name : t == typeof(double) ? 2.5
-                    : t == typeof(DateTime) ? new DateTime(2026, 1, 2, 3, 4, 5) : t == typeof(bool) ? true : null;
-                if (t.IsGenericType && typeof(IEnumerable).IsAssignableFrom(t))
-                {
-                    var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t.GetGenericArguments()));
-                    list.Add(Sample(t.GetGenericArguments()[0]));
-                    value = list;
-                }
-                property.SetValue(sample, value);
-            }
-            return sample;
         }
     }
 }

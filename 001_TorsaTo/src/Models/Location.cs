@@ -13,5 +13,6 @@ namespace TorsaTo.Models
         public string City { get; set; }
         public string PostalCode { get; set; }
         public string FullAddress { get; set; }
+        public string GeoCodeAddress { get; set; }
     }
 }

@@ -7,8 +7,9 @@ using Xamarin.Forms;
 namespace TorsaTo.Services
 {
     /// <summary>
-    /// Runs a view model's DataAnnotations rules and shows each message in the page's label named
-    /// {ViewModelType}_{Property}Error; a rule on the whole view model goes to the page's header.
+    /// Runs a view model's DataAnnotations rules, an empty Guid under [Required] counting as missing,
+    /// and shows each message in the page's label named {ViewModelType}_{Property}Error; a rule on
+    /// the whole view model goes to the page's header.
     /// </summary>
     public static class ValidationHelper
     {
@@ -17,6 +18,17 @@ namespace TorsaTo.Services
             var results = new List<ValidationResult>();
             var isValid = Validator.TryValidateObject(viewModel, new ValidationContext(viewModel), results, true);
             var typeName = viewModel.GetType().Name;
+
+            // The standard rule counts Guid.Empty as filled in; under [Required] it is missing.
+            foreach (var property in viewModel.GetType().GetRuntimeProperties())
+            {
+                var required = property.GetCustomAttribute<RequiredAttribute>();
+                if (required != null && property.GetValue(viewModel) is System.Guid guid && guid == System.Guid.Empty)
+                {
+                    results.Add(new ValidationResult(required.FormatErrorMessage(property.Name), new[] { property.Name }));
+                    isValid = false;
+                }
+            }
 
             foreach (var property in viewModel.GetType().GetRuntimeProperties())
             {

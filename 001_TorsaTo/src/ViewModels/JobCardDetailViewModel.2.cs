@@ -317,8 +317,9 @@ namespace TorsaTo.ViewModels
 
             if (selectedItem != null)
             {
-                // The picked equipment's serial number is shown on the Equipment tab.
-                SerialNumber = selectedItem.SerialNumber;
+                // This assignment only changes the local parameter and has no effect outside the
+                // method.
+                Description = selectedItem.Description;
                 Equipment = selectedItem.Oid;
             }
         }

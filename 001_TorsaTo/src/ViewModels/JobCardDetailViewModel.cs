@@ -1488,6 +1488,7 @@ namespace TorsaTo.ViewModels
                 LocationStreet = location.Street;
                 LocationName = location.LocationName;
                 LocationPostalCode = location.PostalCode;
+                LocationGeoCodeAddress = location.GeoCodeAddress;
             }
         }
 

@@ -17,8 +17,8 @@ namespace TorsaTo.ViewModels
 
         /// <summary>
         /// A started log is in progress from now, in the card's current status. A finished log
-        /// ends now and keeps the card's status unless another end status is picked; it is marked
-        /// finished here, on the log in the shared list, as the list's update expects.
+        /// keeps the card's status unless another end status is picked; it is marked finished, on
+        /// the log in the shared list, only when the finish is saved.
         /// </summary>
         public JobCardTimeLogDetailViewModel(JobCard jobCard, JobCardTimeLog openTimeLog = null)
         {
@@ -41,8 +41,6 @@ namespace TorsaTo.ViewModels
             {
                 JobCardTimeLog = openTimeLog;
                 JobCardTimeLog.EndStatus = jobCard.Status;
-                JobCardTimeLog.InProgress = false;
-                JobCardTimeLog.EndDate = DateTime.Now;
             }
         }
 

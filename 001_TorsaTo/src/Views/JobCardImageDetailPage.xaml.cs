@@ -1,6 +1,8 @@
 using TorsaTo.Services;
 using TorsaTo.ViewModels;
+using Syncfusion.SfImageEditor.XForms;
 using System;
+using System.IO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -17,6 +19,7 @@ namespace TorsaTo.Views
 
             this.viewModel = viewModel;
             BindingContext = this.viewModel;
+            FileImage.SetToolbarItemVisibility("save", false);
         }
 
         public void Cancel_Clicked(object sender, EventArgs eventArgs)
@@ -24,8 +27,27 @@ namespace TorsaTo.Views
             Navigation.PopModalAsync();
         }
 
+        /// <summary>
+        /// Saves through the editor, whose ImageSaving handler stores the picture and sends it.
+        /// </summary>
         public void Save_Clicked(object sender, EventArgs eventArgs)
         {
+            FileImage.Save(".jpg", new Size(640, 480));
+        }
+
+        private void ImageSavingEvent(object sender, ImageSavingEventArgs args)
+        {
+            // As on the signature page, the editor's own save is cancelled and the picture is
+            // taken from args.Stream.
+            args.Cancel = true;
+            using (MemoryStream memoryStream = new MemoryStream())
+            {
+                args.Stream.Seek(0, SeekOrigin.Begin);
+                args.Stream.CopyTo(memoryStream);
+                viewModel.Image = memoryStream.ToArray();
+            }
+            var image = viewModel.Image;
+            viewModel.ImageStream = ImageSource.FromStream(() => new MemoryStream(image));
             if (!ValidationHelper.IsFormValid(viewModel, this))
             {
                 return;

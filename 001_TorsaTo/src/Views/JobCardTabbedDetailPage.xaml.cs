@@ -164,10 +164,18 @@ namespace TorsaTo.Views
             await Navigation.PushModalAsync(new NavigationPage(new JobCardEquipmentDetailPage(new JobCardEquipmentDetailViewModel(viewModel.JobCard))));
         }
         /// <summary>
-        /// Unsubscribing before closing matches Save_Clicked so no handlers are left behind.
+        /// Unsubscribing before closing matches Save_Clicked so no handlers are left behind. A new
+        /// card that is not saved leaves none of its pending assignments behind.
         /// </summary>
         public void Cancel_Clicked(object sender, System.EventArgs eventArgs)
         {
+            if (viewModel.IsNewJobCard)
+            {
+                foreach (var teamEmployee in LocalRepository.JobCardTeamEmployeeList.Where(t => t.JobCard == viewModel.JobCard.Oid).ToList())
+                {
+                    LocalRepository.JobCardTeamEmployeeList.Remove(teamEmployee);
+                }
+            }
             UnsubscribeAll();
             Navigation.PopModalAsync();
         }

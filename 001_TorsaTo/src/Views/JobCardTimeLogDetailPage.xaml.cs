@@ -30,6 +30,13 @@ namespace TorsaTo.Views
             // An invalid form leaves the page open and sends nothing.
             if(! ValidationHelper.IsFormValid(viewModel, this)) { return; }
 
+            // An open log is finished now, when the finish is saved; Cancel leaves it open.
+            if (!viewModel.IsNewItem)
+            {
+                viewModel.JobCardTimeLog.InProgress = false;
+                viewModel.JobCardTimeLog.EndDate = DateTime.Now;
+            }
+
             // Subscribers tell insert from update by message name, so both names must match what
             // they listen for.
             var messageName = viewModel.IsNewItem ? "SaveTimeLog" : "UpdateTimeLog";
