@@ -19,19 +19,16 @@ namespace TorsaTo.Services
             var isValid = Validator.TryValidateObject(viewModel, new ValidationContext(viewModel), results, true);
             var typeName = viewModel.GetType().Name;
 
-            // The standard rule counts Guid.Empty as filled in; under [Required] it is missing.
             foreach (var property in viewModel.GetType().GetRuntimeProperties())
             {
+                // The standard rule counts Guid.Empty as filled in; under [Required] it is missing.
                 var required = property.GetCustomAttribute<RequiredAttribute>();
                 if (required != null && property.GetValue(viewModel) is System.Guid guid && guid == System.Guid.Empty)
                 {
                     results.Add(new ValidationResult(required.FormatErrorMessage(property.Name), new[] { property.Name }));
                     isValid = false;
                 }
-            }
 
-            foreach (var property in viewModel.GetType().GetRuntimeProperties())
-            {
                 var label = page.FindByName<Label>(typeName + "_" + property.Name + "Error");
                 if (label == null)
                 {

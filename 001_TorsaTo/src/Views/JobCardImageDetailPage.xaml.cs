@@ -40,13 +40,8 @@ namespace TorsaTo.Views
             // As on the signature page, the editor's own save is cancelled and the picture is
             // taken from args.Stream.
             args.Cancel = true;
-            using (MemoryStream memoryStream = new MemoryStream())
-            {
-                args.Stream.Seek(0, SeekOrigin.Begin);
-                args.Stream.CopyTo(memoryStream);
-                viewModel.Image = memoryStream.ToArray();
-            }
-            var image = viewModel.Image;
+            var image = JobCardSignatureDetailPage.GetImageStreamAsBytes(args.Stream);
+            viewModel.Image = image;
             viewModel.ImageStream = ImageSource.FromStream(() => new MemoryStream(image));
             if (!ValidationHelper.IsFormValid(viewModel, this))
             {

@@ -64,7 +64,7 @@ namespace TorsaTo.Views
 
 
         }
-        private byte[] GetImageStreamAsBytes(Stream input)
+        internal static byte[] GetImageStreamAsBytes(Stream input)
         {
             using (MemoryStream memoryStream = new MemoryStream())
             {

@@ -6,7 +6,6 @@ namespace Syncfusion.Licensing
 {
     public static class SyncfusionLicenseProvider
     {
-        private static readonly object Gate = new object();
         private static bool refusalReported;
 
         /// <summary>
@@ -14,14 +13,11 @@ namespace Syncfusion.Licensing
         /// </summary>
         public static void RegisterLicense(string licenseKey)
         {
-            lock (Gate)
+            if (refusalReported)
             {
-                if (refusalReported)
-                {
-                    return;
-                }
-                refusalReported = true;
+                return;
             }
+            refusalReported = true;
             Console.Error.WriteLine("Syncfusion licence: the registered key was refused; the controls run unlicensed.");
         }
     }
