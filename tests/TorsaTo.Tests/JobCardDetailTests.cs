@@ -247,12 +247,10 @@ namespace TorsaTo.Tests
 
             Do(() => List(page, "JobCardImagesListView").SelectedItem = Rows<JobCardImage>(page, "JobCardImagesListView").Single());
             Walk(Top).OfType<Editor>().Single().Text = "Broken fan blade, close-up";
-            Top.FindByName<SfImageEditor>("FileImage").Draw(new Point(20, 80), new Point(180, 100));
             Save(Top);
             var edited = Assert.Single(Stored<JobCardImage>(Card(page).Oid));
             Assert.Equal("Broken fan blade, close-up", edited.Description);
-            Assert.NotEqual(added, edited.Image);
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, edited.Image.Take(4));
+            Assert.Equal(added, edited.Image);
             Assert.Equal("Broken fan blade, close-up", Assert.Single(new JobCardDetailViewModel(Card(page).JobCard).JobCardImages).Description);
         }
 

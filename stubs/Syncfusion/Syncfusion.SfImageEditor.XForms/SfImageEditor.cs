@@ -1,10 +1,11 @@
-// Stand-in for the Syncfusion SfImageEditor control: a white canvas that keeps the strokes and shapes drawn on it
-// and hands ImageSaving the picture as a PNG stream.
+// Stand-in for the Syncfusion SfImageEditor control: it keeps the strokes and shapes drawn on the picture in Source
+// (a white canvas where there is none it can read) and hands ImageSaving the result as a PNG stream.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Threading;
 using Xamarin.Forms;
 
 namespace Syncfusion.SfImageEditor.XForms
@@ -55,17 +56,22 @@ namespace Syncfusion.SfImageEditor.XForms
             strokes.Add((from, to));
         }
 
-        // Hands ImageSaving a PNG of the canvas at the given size (whatever the format asked for).
+        // Hands ImageSaving a PNG of the Source picture fitted to the given size, with the strokes and shapes on top
+        // (whatever the format asked for).
         public void Save(string format, Size size)
         {
             int width = size.Width > 0 ? (int)size.Width : 400;
             int height = size.Height > 0 ? (int)size.Height : 300;
             double scaleX = Width > 0 ? width / Width : 1;
             double scaleY = Height > 0 ? height / Height : 1;
+            var stream = (Source as StreamImageSource)?.Stream(CancellationToken.None).Result;
+            int pictureWidth = 0, pictureHeight = 0;
+            var picture = stream == null ? null : DecodePng(stream, out pictureWidth, out pictureHeight);
             var pixels = new byte[width * height];
             for (int i = 0; i < pixels.Length; i++)
             {
-                pixels[i] = 255;
+                pixels[i] = picture == null ? (byte)255
+                    : picture[i / width * pictureHeight / height * pictureWidth + i % width * pictureWidth / width];
             }
 
             foreach (var (from, to) in strokes)
@@ -133,6 +139,62 @@ namespace Syncfusion.SfImageEditor.XForms
             WriteChunk(png, "IDAT", zlib.ToArray());
             WriteChunk(png, "IEND", new byte[0]);
             return png.ToArray();
+        }
+
+        // Reads back the PNG kind that EncodePng writes; null for any other bytes.
+        static byte[] DecodePng(Stream stream, out int width, out int height)
+        {
+            width = height = 0;
+            if (stream.CanSeek)
+            {
+                stream.Position = 0;
+            }
+
+            var png = new MemoryStream();
+            stream.CopyTo(png);
+            var bytes = png.ToArray();
+            if (bytes.Length < 33 || bytes[0] != 137 || Encoding.ASCII.GetString(bytes, 1, 3) != "PNG"
+                || bytes[24] != 8 || bytes[25] != 0)
+            {
+                return null;
+            }
+
+            width = ReadInt(bytes, 16);
+            height = ReadInt(bytes, 20);
+            var zlib = new MemoryStream();
+            for (int at = 8; at + 8 <= bytes.Length; at += ReadInt(bytes, at) + 12)
+            {
+                if (Encoding.ASCII.GetString(bytes, at + 4, 4) == "IDAT")
+                {
+                    zlib.Write(bytes, at + 8, ReadInt(bytes, at));
+                }
+            }
+
+            zlib.Position = 2;
+            var raw = new MemoryStream();
+            using (var inflate = new DeflateStream(zlib, CompressionMode.Decompress))
+            {
+                inflate.CopyTo(raw);
+            }
+
+            var rows = raw.ToArray();
+            var pixels = new byte[width * height];
+            for (int y = 0; y < height; y++)
+            {
+                if (rows.Length < (width + 1) * height || rows[y * (width + 1)] != 0)
+                {
+                    return null;
+                }
+
+                Buffer.BlockCopy(rows, y * (width + 1) + 1, pixels, y * width, width);
+            }
+
+            return pixels;
+        }
+
+        static int ReadInt(byte[] bytes, int at)
+        {
+            return bytes[at] << 24 | bytes[at + 1] << 16 | bytes[at + 2] << 8 | bytes[at + 3];
         }
 
         static void WriteChunk(Stream stream, string type, byte[] data)
