@@ -9,6 +9,7 @@ using TorsaTo.Services;
 using TorsaTo.ViewModels;
 using TorsaTo.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace TorsaTo.Tests
@@ -64,6 +65,13 @@ namespace TorsaTo.Tests
             card.GetSelectedJobType("Service");
             var list = (JobCardViewModel)((NavigationPage)((MainPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext;
             PhonePlatform.Run(() => list.CreateJobCard(card.JobCard));
+            // Earlier tests' cards share this booking, so the list page may warn of a conflict; it is
+            // answered here, or later work would stop as if it waited on it.
+            foreach (var alert in PhonePlatform.Dialogs.OfType<AlertArguments>().ToList())
+            {
+                PhonePlatform.Dialogs.Remove(alert);
+                alert.SetResult(true);
+            }
             var page = new JobCardTabbedDetailPage(new JobCardDetailViewModel(card.JobCard), false);
             Do(() => Application.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(page)));
             return page;
