@@ -178,10 +178,15 @@ namespace Syncfusion.SfImageEditor.XForms
             }
 
             var rows = raw.ToArray();
+            if (rows.Length < (width + 1) * height)
+            {
+                return null;
+            }
+
             var pixels = new byte[width * height];
             for (int y = 0; y < height; y++)
             {
-                if (rows.Length < (width + 1) * height || rows[y * (width + 1)] != 0)
+                if (rows[y * (width + 1)] != 0)
                 {
                     return null;
                 }
