@@ -81,11 +81,10 @@ namespace Akavache
             {
                 value = await fetchFunc();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // The callers subscribe with onNext only, so a failed fetch ends the sequence
-                // quietly and the cached entry stays as it was.
-                observer.OnCompleted();
+                // A failed fetch ends the sequence with its error; the cached entry stays as it was.
+                observer.OnError(e);
                 return;
             }
             _ = InsertObject(key, value);

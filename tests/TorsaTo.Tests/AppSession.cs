@@ -2,9 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
+using System.Reactive.Disposables;
 using Plugin.Connectivity;
 using ScreenHost;
 using TorsaTo;
+using TorsaTo.Configuration;
+using TorsaTo.Services;
 using TorsaTo.ViewModels;
 using TorsaTo.Views;
 using Xamarin.Forms;
@@ -42,7 +45,10 @@ namespace TorsaTo.Tests
             {
                 Environment.SetEnvironmentVariable("STANDIN_DATA_DIR", Path.Combine(Path.GetTempPath(), "torsato-tests", Guid.NewGuid().ToString("N")));
             }
-            // A new process starts signed out and without settings; both are static.
+            // A new process starts signed out and without settings; both are static. Nor does it
+            // hold the last run's pages, which would still take the messages they subscribed to.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             App.IsAuthenticated = false;
             App.Settings = null;
             CrossConnectivity.Current.IsConnected = true;
@@ -61,6 +67,33 @@ namespace TorsaTo.Tests
             PhonePlatform.Run(async () => login.FindByName<Button>("ViewButton").SendClicked());
             PhonePlatform.Pump(TimeSpan.FromSeconds(1));
             return Application.Current.MainPage;
+        }
+
+        /// <summary>
+        /// Until the returned scope ends, the app's configuration and data store point at an address
+        /// where no service listens: the device has a connection but the web service is down.
+        /// </summary>
+        public static IDisposable ServiceDown()
+        {
+            var (configuration, store) = (DependencyService.Get<IConfiguration>(), DependencyService.Get<IZendeRexDataStore>());
+            DependencyService.RegisterSingleton<IConfiguration>(new DownService());
+            DependencyService.RegisterSingleton<IZendeRexDataStore>(new ZendeRexDataStore());
+            return Disposable.Create(() =>
+            {
+                DependencyService.RegisterSingleton(configuration);
+                DependencyService.RegisterSingleton(store);
+            });
+        }
+
+        private class DownService : IConfiguration
+        {
+            public string ApiBaseDomain => "http://127.0.0.1:9";
+
+            public string ApiBaseAddress => ApiBaseDomain + "/api";
+
+            public string LoginMessage => string.Empty;
+
+            public bool ShowLoginMessage => false;
         }
 
         public void Dispose()

@@ -1,6 +1,10 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using ScreenHost;
 using Syncfusion.SfAutoComplete.XForms;
 using Syncfusion.SfImageEditor.XForms;
@@ -52,13 +56,16 @@ namespace TorsaTo.Tests
         private static List<T> Stored<T>(Guid card) => PhonePlatform.Run(async () => (await new ZendeRexDataStore().GetRemoteObjectsAsync<T>("/jobcard/" + card)).ToList());
 
         /// <summary>
-        /// Signs in, has the list page create a Service card for Pieter Botha (which adds the job
-        /// type's checklists) and opens it as View Job does.
+        /// Signs in (unless signedIn), has the list page create a Service card for Pieter Botha
+        /// (which adds the job type's checklists) and opens it as View Job does.
         /// </summary>
-        private JobCardTabbedDetailPage OpenCard()
+        private JobCardTabbedDetailPage OpenCard(bool signedIn = false)
         {
-            session.StartApp();
-            session.SignIn();
+            if (!signedIn)
+            {
+                session.StartApp();
+                session.SignIn();
+            }
             var card = new JobCardDetailViewModel();
             card.GetSelectedClient("Pieter Botha");
             card.GetSelectedLocation(card.LocationDescriptionList.First());
@@ -92,6 +99,7 @@ namespace TorsaTo.Tests
         public void NotesAreListedWithTheirAuthorStoredAndEdited()
         {
             var page = OpenCard();
+            Assert.False(Card(page).IsBusy);
             foreach (var text in new[] { "Arrived on site", "Unit serviced" })
             {
                 Tap(page, "Add note");
@@ -152,6 +160,16 @@ namespace TorsaTo.Tests
             var item = ((JobCardItemDetailViewModel)itemPage.BindingContext).JobCardItem;
             Assert.Equal(("GAS-R32", "R32 refrigerant (kg)", 1.0, (double?)320, (double?)540), (item.ItemStockCode, item.Description, item.Quantity, item.CostPrice, item.SellingPrice));
             Assert.Equal(LocalRepository.ItemList.Single(i => i.StockCode == "GAS-R32").Oid, item.Item);
+
+            // The box's text edited to one without the separator picks nothing and keeps the item.
+            var box = itemPage.FindByName<SfAutoComplete>("autoComplete");
+            Do(() =>
+            {
+                box.Text = "GAS";
+                itemPage.OnSelectionChanged(box, EventArgs.Empty);
+            });
+            Assert.Empty(PhonePlatform.Errors);
+            Assert.Equal(("R32 refrigerant (kg)", LocalRepository.ItemList.Single(i => i.StockCode == "GAS-R32").Oid), (item.Description, item.Item));
         }
 
         [Theory]
@@ -192,6 +210,18 @@ namespace TorsaTo.Tests
                 : card.UpdateJobCardChecklistAsync(card.JobCardChecklists.First()));
             Assert.Equal(delete ? 0 : 1, card.JobCardSignatures.Count);
             Assert.Equal(delete ? 0 : 1, Stored<JobCardSignature>(card.Oid).Count);
+        }
+
+        [Fact]
+        public void ACardClosedWithTheBackButtonKeepsItsSignaturesWhenTheNextCardGetsAnItem()
+        {
+            var first = Card(OpenCard());
+            PhonePlatform.PumpUntil(() => App.Settings != null, TimeSpan.FromSeconds(10));
+            App.Settings = new Settings { ChangesToJobCardDeleteSignatureMobile = true };
+            PhonePlatform.Run(() => first.CreateJobCardSignatureAsync(new JobCardSignatureDetailViewModel(first.JobCard, "Pieter Botha").JobCardSignature));
+            Do(() => PhonePlatform.TopPage().SendBackButtonPressed());
+            Save(AddItem(OpenCard(true), "KIT-INST -:- Installation kit"));
+            Assert.Single(Stored<JobCardSignature>(first.Oid));
         }
 
         [Fact]
@@ -240,6 +270,28 @@ namespace TorsaTo.Tests
             Assert.Equal("Pieter Botha", stored.Description);
             Assert.Equal(listed.Image, stored.Image);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, stored.Image.Take(4));
+            // Only the drawn stroke is on it.
+            Assert.All(Black(stored.Image), p => Assert.True(p.X >= 20 && p.X <= 180 && p.Y >= 40 && p.Y <= 60, $"{p} lies off the stroke"));
+        }
+
+        /// <summary>The black points of a PNG of the kind the image editor stand-in writes (8-bit grey, filter 0).</summary>
+        private static List<(int X, int Y)> Black(byte[] png)
+        {
+            int width = BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16)), height = BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20));
+            var data = new MemoryStream();
+            for (int i = 8, length; i < png.Length; i += 12 + length)
+            {
+                length = BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(i));
+                if (Encoding.ASCII.GetString(png, i + 4, 4) == "IDAT")
+                {
+                    data.Write(png, i + 8, length);
+                }
+            }
+            data.Position = 0;
+            var pixels = new MemoryStream();
+            new ZLibStream(data, CompressionMode.Decompress).CopyTo(pixels);
+            var rows = pixels.ToArray();
+            return (from y in Enumerable.Range(0, height) from x in Enumerable.Range(0, width) where rows[y * (width + 1) + 1 + x] == 0 select (x, y)).ToList();
         }
 
         [Fact]
@@ -270,20 +322,26 @@ namespace TorsaTo.Tests
             var equipmentPage = Top;
             var equipment = equipmentPage.FindByName<Picker>("EquipmentPicker");
             Assert.All(equipment.Items, d => Assert.Equal(Card(page).Client, LocalRepository.EquipmentList.First(e => e.Description == d).Client));
+            // Another client's unit with the same description, ahead of it in the register.
+            var unit = LocalRepository.EquipmentList.First(e => e.Description == "Daikin FTXM35 (DK-35-00981)");
+            LocalRepository.EquipmentList.Insert(0, new Equipment { Oid = Guid.NewGuid(), Client = Guid.NewGuid(), Description = unit.Description });
             Do(() => equipment.SelectedItem = "Daikin FTXM35 (DK-35-00981)");
             Walk(equipmentPage).OfType<Entry>().First().Text = "DK-35-00981";
             Do(() => equipmentPage.FindByName<Picker>("FaultTypePicker").SelectedItem = "Water leak");
             Walk(equipmentPage).OfType<Editor>().First().Text = "Drips onto carpet";
-            Walk(equipmentPage).OfType<DatePicker>().First().Date = new DateTime(2026, 12, 15);
+            // A day other than today, which the picker already shows and would not report as a change.
+            var bookedIn = DateTime.Today.AddDays(-7);
+            Walk(equipmentPage).OfType<DatePicker>().First().Date = bookedIn;
             Save(equipmentPage);
             var row = Assert.Single(Rows<JobCardEquipment>(page, "JobCardEquipmentListView"));
-            Assert.Equal(("DK-35-00981", (DateTime?)new DateTime(2026, 12, 15)), (row.SerialNumber, row.DateBookedIn));
+            Assert.Equal(("DK-35-00981", (DateTime?)bookedIn), (row.SerialNumber, row.DateBookedIn));
 
             Do(() => List(page, "JobCardEquipmentListView").SelectedItem = row);
             Walk(Top).OfType<Editor>().Last().Text = "Cleaned drain line";
             Save(Top);
             var stored = Assert.Single(Stored<JobCardEquipment>(Card(page).Oid));
             Assert.Equal(("DK-35-00981", (Guid?)WaterLeak, "Drips onto carpet", "Cleaned drain line"), (stored.SerialNumber, stored.FaultType, stored.FaultDescription, stored.RepairsDone));
+            Assert.Equal(unit.Oid, stored.Equipment);
         }
     }
 }

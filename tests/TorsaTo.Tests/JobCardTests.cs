@@ -197,12 +197,17 @@ namespace TorsaTo.Tests
             var (jobType, status) = (Detail.FindByName<Picker>("JobTypePicker"), Detail.FindByName<Picker>("StatusPicker"));
             Assert.Equal(("Inspection", "Type of work", "Job status"), ((string)jobType.SelectedItem, jobType.Title, status.Title));
             Assert.False(Detail.FindByName<DatePicker>("BookedDate").IsEnabled);
+            // Pickers whose choice is cleared (their items reset) leave the card's values alone.
+            PhonePlatform.Post(() => jobType.SelectedIndex = status.SelectedIndex = -1);
+            PhonePlatform.Pump();
+            Assert.Empty(PhonePlatform.Errors);
             Act("pick", "[Job status]", "On Hold");
             Act("type", "[Notes]", "Gate code 1234");
             Act("type", "[Resolution]", "Waiting for parts");
             Act("tap", "Save");
             var saved = Saved(card.Oid);
             Assert.Equal((Id("On Hold"), "Gate code 1234", "Waiting for parts"), ((string)saved["Status"], (string)saved["Notes"], (string)saved["Resolution"]));
+            Assert.Equal(card.JobType.ToString(), (string)saved["JobType"]);
             Assert.Equal(LocalRepository.StatusList.Single(s => s.StatusDescription == "On Hold").Color, JobCards.JobCards.Single(j => j.Oid == card.Oid).StatusColor);
         }
 
@@ -231,13 +236,14 @@ namespace TorsaTo.Tests
             NewCard(new DateTime(2031, 4, 1, 8, 0, 0), 4, Loop, Lerato);
             var card = NewCard(new DateTime(2031, 4, 1, 9, 0, 0), 1, Loop, Sipho);
             Popup(card, "View Job");
-            foreach (var name in new[] { "Sipho", "Lerato", "Maintenance", "Anna", "Anna" })
+            // Picking a name that is on the card takes it off; Sipho is taken off and put back.
+            foreach (var name in new[] { "Sipho", "Lerato", "Maintenance", "Anna", "Anna", "Sipho" })
             {
                 Act("pick", "[Team / Employee Search]", name);
             }
             Act("tap", "Save");
             var assigned = Rows("TeamEmployees", "JobCard", card.Oid).Select(t => (string)t["Employee"] ?? (string)t["Team"]);
-            Assert.Equal(new[] { Maintenance, Tech, Lerato }.OrderBy(a => a), assigned.OrderBy(a => a));
+            Assert.Equal(new[] { Maintenance, Tech, Lerato, Sipho }.OrderBy(a => a), assigned.OrderBy(a => a));
             Assert.Contains(PhonePlatform.Dialogs, d => d is AlertArguments a && a.Title == "Notice: Job Conflict");
         }
 
@@ -246,6 +252,15 @@ namespace TorsaTo.Tests
         {
             SignIn();
             var card = NewCard(new DateTime(2031, 5, 1, 9, 0, 0));
+            using (AppSession.ServiceDown())
+            {
+                Popup(card, "Cancel Job");
+            }
+            var error = PhonePlatform.Dialogs.OfType<AlertArguments>().Single(a => a.Title == "Error");
+            PhonePlatform.Dialogs.Remove(error);
+            error.SetResult(true);
+            PhonePlatform.Pump();
+            Assert.Equal(Id("Not Started"), (string)Saved(card.Oid)["Status"]);
             Popup(card, "Cancel Job");
             Assert.Equal(Id("Cancelled"), (string)Saved(card.Oid)["Status"]);
             Assert.DoesNotContain(JobCards.JobCards, j => j.Oid == card.Oid);
@@ -273,6 +288,24 @@ namespace TorsaTo.Tests
             var log = Rows("JobCardTimeLogs", "JobCard", card.Oid).Single();
             Assert.Equal((false, Id("On Hold")), ((bool)log["InProgress"], (string)log["EndStatus"]));
             Assert.Equal((Id("On Hold"), false), ((string)Saved(card.Oid)["Status"], (bool)Saved(card.Oid)["Opened"]));
+
+            // A log whose card is no longer in the cached list is still recorded, with no error.
+            var other = new JobCardTimeLog { Oid = Guid.NewGuid(), JobCard = Guid.NewGuid(), User = App.CurrentUser.Oid, Status = Status("In Progress"), InProgress = true, StartDate = DateTime.Now };
+            PhonePlatform.Run(() => JobCards.CreateJobCardTimeLog(other));
+            Assert.Single(Rows("JobCardTimeLogs", "Oid", other.Oid));
+            Assert.DoesNotContain(PhonePlatform.Dialogs, d => d is AlertArguments a && a.Title == "Error");
+        }
+
+        [Fact]
+        public void AWorkOrderIdOpensItsCard()
+        {
+            SignIn();
+            var card = JobCards.JobCards.Single(j => j.JobCardNumber == "JC-1001");
+            PhonePlatform.Post(() => Application.Current.MainPage.Navigation.PushModalAsync(new NavigationPage(new JobCardTabbedDetailPage(card.Oid.ToString()))));
+            PhonePlatform.Pump();
+            Assert.Equal(card.Oid, ((JobCardDetailViewModel)Detail.BindingContext).JobCard.Oid);
+            Assert.Contains("\"JC-1001\"", screen.Render());
+            Assert.Empty(PhonePlatform.Errors);
         }
 
         [Theory]
@@ -322,10 +355,12 @@ namespace TorsaTo.Tests
         [InlineData("Completed", "Not Started", false)]
         [InlineData("Completed", null, false)]
         [InlineData("In Progress", "Not Started", true)]
+        [InlineData(null, "Not Started", true)]
         public void ChecklistsMustBeCompletedOnlyWhenTheCardIs(string cardStatus, string checklistStatus, bool valid)
         {
             SignIn();
-            var viewModel = new JobCardDetailViewModel(new JobCard { Oid = Guid.NewGuid(), Status = Status(cardStatus) });
+            // A card status of null stands for one the status list does not hold.
+            var viewModel = new JobCardDetailViewModel(new JobCard { Oid = Guid.NewGuid(), Status = cardStatus == null ? Guid.NewGuid() : Status(cardStatus) });
             PhonePlatform.Pump();
             foreach (var status in new[] { "Completed", checklistStatus })
             {

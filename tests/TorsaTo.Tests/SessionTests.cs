@@ -8,7 +8,6 @@ using System.Reactive.Linq;
 using Akavache;
 using Plugin.Connectivity;
 using ScreenHost;
-using TorsaTo.Configuration;
 using TorsaTo.Helpers;
 using TorsaTo.Models;
 using TorsaTo.Services;
@@ -212,32 +211,15 @@ namespace TorsaTo.Tests
             Assert.Empty(PhonePlatform.Dialogs);
         }
 
-        private class ServiceDown : IConfiguration
-        {
-            public string ApiBaseDomain => "http://127.0.0.1:9";
-
-            public string ApiBaseAddress => ApiBaseDomain + "/api";
-
-            public string LoginMessage => string.Empty;
-
-            public bool ShowLoginMessage => false;
-        }
-
         [Fact]
         public void GoOnlineWithTheServiceDownSaysItCannotConnect()
         {
             session.StartApp();
             session.SignIn();
             Choose("Go Offline");
-            var configuration = DependencyService.Get<IConfiguration>();
-            DependencyService.RegisterSingleton<IConfiguration>(new ServiceDown());
-            try
+            using (AppSession.ServiceDown())
             {
                 Choose("Go Online");
-            }
-            finally
-            {
-                DependencyService.RegisterSingleton(configuration);
             }
             Assert.Equal("No Connection: Cannot connect to the ZendeRex API, please try again later", Answer());
             Assert.False(LocalRepository.IsOnline);
@@ -276,6 +258,27 @@ namespace TorsaTo.Tests
             card.PolicyNumber += "-online";
             PhonePlatform.Run(() => Store.UpdateJobCardAsync(card));
             Assert.Contains(card.PolicyNumber, Server("JobCards"));
+        }
+
+        [Fact]
+        public void SyncSendsTheOtherChangesPastAnEntryWhoseTypeIsUnknown()
+        {
+            session.StartApp();
+            session.SignIn();
+            Choose("Go Offline");
+            var note = new JobCardNote { Oid = Guid.NewGuid(), JobCard = Card("JC-1002").Oid, Description = "Offline " + Guid.NewGuid(), DateTime = DateTime.Now };
+            PhonePlatform.Run(async () =>
+            {
+                await Store.AddNoteAsync(note);
+                await BlobCache.LocalMachine.InsertObject(Guid.NewGuid().ToString(), new CachedObject { Oid = Guid.NewGuid(), Operation = CacheOperation.Create, Url = "/JobCardNotes" });
+            });
+            Choose("Go Online");
+            Answer();
+
+            Choose("Sync Data");
+            Tap(Shown, "Sync");
+            Assert.Contains(note.Description, Server("JobCardNotes"));
+            Assert.True(Queued());
         }
 
         [Fact]

@@ -14,6 +14,7 @@ using TorsaTo.Services;
 using TorsaTo.ViewModels;
 using TorsaTo.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace TorsaTo.Tests
@@ -74,11 +75,23 @@ namespace TorsaTo.Tests
         public void CountedItemIsSentAndItsEditToo()
         {
             Open("Stock Take");
+            // Opened before and closed: only the page now open handles the item below.
+            OpenStockTake(SeedStockTake);
+            Do("tap", "Cancel");
             OpenStockTake(SeedStockTake);
             Do("pick", "Info", "Items");
             Do("tap", "Add item");
             Do("tap", "Save");
             Assert.Contains("Item is required", screen.Render());
+            // An item the web service cannot be reached for is not listed, and the user is told.
+            using (AppSession.ServiceDown())
+            {
+                PickItem("GAS", "GAS-R32 -:- R32 refrigerant (kg)", "6");
+            }
+            Assert.Single(PhonePlatform.Dialogs, d => d is AlertArguments a && a.Title == "Error");
+            Assert.DoesNotContain("Qty: 6", screen.Render());
+            screen.Do("ok");
+            Do("tap", "Add item");
             PickItem("GAS", "GAS-R32 -:- R32 refrigerant (kg)", "7");
             Assert.Contains("GAS-R32 | R32 refrigerant (kg) | Qty: 7", screen.Render());
             var line = Server<StockTakeItem>("StockTakeItems").Last(i => i.StockTake == SeedStockTake && i.ItemStockCode == "GAS-R32");

@@ -709,16 +709,19 @@ namespace TorsaTo.Services
                     offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0,0)).Subscribe(subscribedClients =>
                     {
                         // A null fetch, from an error status or a 401, clears the cached copy so a
-                        // later start does not show data that is known to be stale.
+                        // later start does not show data that is known to be stale; the lists in
+                        // memory stay as they are. A fetch that throws (offline, for example) ends
+                        // in the empty error handler, which keeps them too.
                         if (subscribedClients == null)
                         {
                             cache.Invalidate("clients");
+                            return;
                         }
                         LocalRepository.ClientList = new ObservableCollection<Client>(subscribedClients);
                         // Clients with an empty FullName are left out of the name list. A null
                         // FullName still passes this filter.
                         LocalRepository.ClientFullNameList = new ObservableCollection<string>(LocalRepository.ClientList.Where(l => l.FullName != string.Empty).Select(l => l.FullName).ToList());
-                    });
+                    }, ex => { });
 
             }
             catch (Exception e)
@@ -746,9 +749,10 @@ namespace TorsaTo.Services
                         if (subscribedMobilePropertyOverrides == null)
                         {
                             cache.Invalidate("mobilePropertyOverrides");
+                            return;
                         }
                         LocalRepository.MobilePropertyOverrideList = new ObservableCollection<MobilePropertyOverride>(subscribedMobilePropertyOverrides);
-                    });
+                    }, ex => { });
 
             }
             catch (Exception e)
@@ -809,9 +813,10 @@ namespace TorsaTo.Services
                     if (subscribedJobCardNotes == null)
                     {
                         cache.Invalidate("jobCardNotes");
+                        return;
                     }
                     LocalRepository.JobCardNotesFull = new ObservableCollection<JobCardNote>(subscribedJobCardNotes);
-                });
+                }, ex => { });
             }
             catch (Exception e)
             {
@@ -836,11 +841,12 @@ namespace TorsaTo.Services
                     if (subscribedMakes == null)
                     {
                         cache.Invalidate("makes");
+                        return;
                     }                                       
                     // Makes are shown in Name order. The same pattern orders Models by Name and
                     // EquipmentTypes by Type.
                     LocalRepository.MakeList = new ObservableCollection<Make>(new ObservableCollection<Make>(subscribedMakes).OrderBy(j => j.Name));
-                });
+                }, ex => { });
         }
         #endregion Make
 
@@ -860,9 +866,10 @@ namespace TorsaTo.Services
                     if (subscribedModels == null)
                     {
                         cache.Invalidate("models");
+                        return;
                     }
                     LocalRepository.ModelList = new ObservableCollection<Model>(new ObservableCollection<Model>(subscribedModels).OrderBy(j => j.Name));
-                });
+                }, ex => { });
         }
         #endregion Model
 
@@ -882,9 +889,10 @@ namespace TorsaTo.Services
                     if (subscribedEquipmentTypes == null)
                     {
                         cache.Invalidate("equipmentTypes");
+                        return;
                     }
                     LocalRepository.EquipmentTypeList = new ObservableCollection<EquipmentType>(new ObservableCollection<EquipmentType>(subscribedEquipmentTypes).OrderBy(j => j.Type));
-                });
+                }, ex => { });
         }
         #endregion EquipmentType
 
@@ -1223,11 +1231,12 @@ namespace TorsaTo.Services
                         if (subscribedJobCards == null)
                         {
                             cache.Invalidate("jobCards");
+                            return;
                         }
 
                         //Order By BookedTime Descending
                         LocalRepository.JobCardList = new ObservableCollection<JobCard>(new ObservableCollection<JobCard>(subscribedJobCards).OrderByDescending(j => j.BookedTime));
-                    });
+                    }, ex => { });
 
             }
             catch (Exception e)
@@ -1269,9 +1278,10 @@ namespace TorsaTo.Services
                         if (subscribedLocations == null)
                         {
                             cache.Invalidate("locations");
+                            return;
                         }
                         LocalRepository.LocationList = new ObservableCollection<Location>(subscribedLocations);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1298,9 +1308,10 @@ namespace TorsaTo.Services
                         if (subscribedClientContacts == null)
                         {
                             cache.Invalidate("clientContacts");
+                            return;
                         }
                         LocalRepository.ClientContactList = new ObservableCollection<ClientContact>(subscribedClientContacts);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1327,9 +1338,10 @@ namespace TorsaTo.Services
                         if (subscribedChecklists == null)
                         {
                             cache.Invalidate("checklists");
+                            return;
                         }
                         LocalRepository.ChecklistList = new ObservableCollection<Checklist>(subscribedChecklists);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1361,13 +1373,14 @@ namespace TorsaTo.Services
                         if (subscribedItems == null)
                         {
                             cache.Invalidate("items");
+                            return;
                         }
                         LocalRepository.ItemList = new ObservableCollection<Item>(subscribedItems);
                         // Each entry has the form "<StockCode> -:- <Description>", for example
                         // "A100 -:- Filter". Code that splits this text must use the same
                         // separator.
                         LocalRepository.StockCodeList = new ObservableCollection<string>(LocalRepository.ItemList.Select(l => l.StockCode + " -:- " + l.Description).ToList());
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1407,9 +1420,10 @@ namespace TorsaTo.Services
                         if (subscribedJobCardItems == null)
                         {
                             cache.Invalidate("jobCardItems");
+                            return;
                         }
                         LocalRepository.JobCardItemsFull = new ObservableCollection<JobCardItem>(subscribedJobCardItems);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1455,9 +1469,10 @@ namespace TorsaTo.Services
                     if (subscribedChildItems == null)
                     {
                         cache.Invalidate("childItems");
+                        return;
                     }
                     LocalRepository.ChildItemListFull = new ObservableCollection<ChildItem>(subscribedChildItems);
-                });
+                }, ex => { });
             }
             catch (Exception e)
             {
@@ -1577,9 +1592,10 @@ namespace TorsaTo.Services
                         if (subscribedJobCardEquipment == null)
                         {
                             cache.Invalidate("jobCardEquipment");
+                            return;
                         }
                         LocalRepository.JobCardEquipmentFull = new ObservableCollection<JobCardEquipment>(subscribedJobCardEquipment);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1599,9 +1615,10 @@ namespace TorsaTo.Services
                         if (subscribedJobCardImages == null)
                         {
                             cache.Invalidate("jobCardImages");
+                            return;
                         }
                         LocalRepository.JobCardImagesFull = new ObservableCollection<JobCardImage>(subscribedJobCardImages);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1648,9 +1665,10 @@ namespace TorsaTo.Services
                         if (subscribedEquipment == null)
                         {
                             cache.Invalidate("equipment");
+                            return;
                         }
                         LocalRepository.EquipmentList = new ObservableCollection<Equipment>(subscribedEquipment);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1676,9 +1694,10 @@ namespace TorsaTo.Services
                         if (subscribedFaultTypes == null)
                         {
                             cache.Invalidate("faultTypes");
+                            return;
                         }
                         LocalRepository.FaultTypeList = new ObservableCollection<FaultType>(subscribedFaultTypes);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1704,10 +1723,11 @@ namespace TorsaTo.Services
                         if (subscribedStatuses == null)
                         {
                             cache.Invalidate("statuses");
+                            return;
                         }
                         LocalRepository.StatusList = new ObservableCollection<Status>(subscribedStatuses);
                         LocalRepository.StatusDescriptionList = new ObservableCollection<string>(LocalRepository.StatusList.Where(i => i.StatusDescription != string.Empty).Select(l => l.StatusDescription).ToList());
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1754,9 +1774,10 @@ namespace TorsaTo.Services
                         if (subscribedTeams == null)
                         {
                             cache.Invalidate("teams");
+                            return;
                         }
                         LocalRepository.TeamList = new ObservableCollection<Team>(subscribedTeams);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1776,9 +1797,10 @@ namespace TorsaTo.Services
                         if (subscribedEmployees == null)
                         {
                             cache.Invalidate("employees");
+                            return;
                         }
                         LocalRepository.EmployeeList = new ObservableCollection<Employee>(subscribedEmployees);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1798,9 +1820,10 @@ namespace TorsaTo.Services
                        if (subscribedTeamEmployees == null)
                        {
                            cache.Invalidate("teamEmployees");
+                           return;
                        }
                        LocalRepository.JobCardTeamEmployeeList = new ObservableCollection<TeamEmployee>(subscribedTeamEmployees);
-                   });
+                   }, ex => { });
 
             }
             catch (Exception)
@@ -1827,10 +1850,11 @@ namespace TorsaTo.Services
                         if(subscribedJobTypes == null )
                         {
                             cache.Invalidate("jobTypes");
+                            return;
                         }
                         LocalRepository.JobTypeList = new ObservableCollection<JobType>(subscribedJobTypes);
                         LocalRepository.JobTypeDescriptionList = new ObservableCollection<string>(LocalRepository.JobTypeList.Where(l => l.Type != string.Empty).Select(l => l.Type).ToList());
-                    });
+                    }, ex => { });
             }
             catch (Exception)
             {
@@ -1850,10 +1874,11 @@ namespace TorsaTo.Services
                         if (subscribedSettings == null)
                         {
                             cache.Invalidate("settingsObject");
+                            return;
                         }
                         // Only the first Settings record is used.
                         App.Settings = new ObservableCollection<Settings>(subscribedSettings).FirstOrDefault();
-                    });
+                    }, ex => { });
             }
             catch (Exception)
             {
@@ -1896,9 +1921,11 @@ namespace TorsaTo.Services
             }
 
             // The time log is saved before the job card, so a job card save that fails does not
-            // prevent the log from being recorded.
+            // prevent the log from being recorded. A job card that is not in the cached list is
+            // not saved.
             await CreateObjectAsync<JobCardTimeLog>(jobCardTimeLog);
-            await UpdateJobCardAsync(jobCard);
+            if (jobCard != null)
+                await UpdateJobCardAsync(jobCard);
         }
 
         public async Task UpdateJobCardTimeLogAsync(JobCardTimeLog jobCardTimeLog)
@@ -1913,7 +1940,8 @@ namespace TorsaTo.Services
             }
 
             await UpdateObjectAsync<JobCardTimeLog>(jobCardTimeLog);
-            await UpdateJobCardAsync(jobCard);
+            if (jobCard != null)
+                await UpdateJobCardAsync(jobCard);
         }
 
         private void PopulateJobCardTimeLogs()
@@ -1924,8 +1952,10 @@ namespace TorsaTo.Services
 
                 cache.GetAndFetchLatest("jobCardTimeLogs", GetRemoteJobCardTimeLogsAsync,
                     offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedPosts => {
+                        if (subscribedPosts == null)
+                            return;
                         LocalRepository.JobCardTimeLogsFull = new ObservableCollection<JobCardTimeLog>(subscribedPosts);
-                    });
+                    }, ex => { });
             }
             catch (Exception e)
             {
@@ -1961,8 +1991,10 @@ namespace TorsaTo.Services
 
             cache.GetAndFetchLatest("jobCardChecklists", GetRemoteJobCardChecklistsAsync,
                 offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedPosts => {
+                    if (subscribedPosts == null)
+                        return;
                     LocalRepository.JobCardChecklistsFull = new ObservableCollection<JobCardChecklist>(subscribedPosts);
-                });
+                }, ex => { });
         }
         #endregion JobCardChecklists
 
@@ -2013,10 +2045,11 @@ namespace TorsaTo.Services
                         if (subscribedInventoryLocations == null)
                         {
                             cache.Invalidate("inventoryLocations");
+                            return;
                         }
                         LocalRepository.InventoryLocationList = new ObservableCollection<InventoryLocation>(subscribedInventoryLocations);
                         LocalRepository.InventoryLocationDescriptionList = new ObservableCollection<string>(LocalRepository.InventoryLocationList.Select(l => l.Location).ToList());
-                    });
+                    }, ex => { });
             }
             catch (Exception)
             {
@@ -2038,8 +2071,10 @@ namespace TorsaTo.Services
             var cache = BlobCache.LocalMachine;
 
             cache.GetAndFetchLatest("quantitiesOnHand", GetRemoteQuantityOnHandAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedPosts => {
+                if (subscribedPosts == null)
+                    return;
                 LocalRepository.QuantityOnHandList = new ObservableCollection<QuantityOnHand>(subscribedPosts);
-            });
+            }, ex => { });
         }
 
         #region StockTake
@@ -2063,11 +2098,12 @@ namespace TorsaTo.Services
                         if (subscribedStockTakes == null)
                         {
                             cache.Invalidate("stockTakes");
+                            return;
                         }
 
                         //Order By Dat etTime Descending
                         LocalRepository.StockTakeList = new ObservableCollection<StockTake>(new ObservableCollection<StockTake>(subscribedStockTakes).OrderByDescending(j => j.DateTimeCaptured));
-                    });
+                    }, ex => { });
 
             }
             catch (Exception e)
@@ -2104,10 +2140,11 @@ namespace TorsaTo.Services
                         if (subscribedStockTakeItems == null)
                         {
                             cache.Invalidate("stockTakeItems");
+                            return;
                         }
 
                         LocalRepository.StockTakeItemList = new ObservableCollection<StockTakeItem>(new ObservableCollection<StockTakeItem>(subscribedStockTakeItems));
-                    });
+                    }, ex => { });
 
             }
             catch (Exception e)
@@ -2148,10 +2185,11 @@ namespace TorsaTo.Services
                         if (subscribedMassInventoryMovements == null)
                         {
                             cache.Invalidate("massInventoryMovements");
+                            return;
                         }
 
                         LocalRepository.MassInventoryMovementList = new ObservableCollection<MassInventoryMovement>(new ObservableCollection<MassInventoryMovement>(subscribedMassInventoryMovements).OrderByDescending(j => j.DateOfIssue));
-                    });
+                    }, ex => { });
 
             }
             catch (Exception e)
@@ -2188,10 +2226,11 @@ namespace TorsaTo.Services
                         if (subscribedMassInventoryMovementItems == null)
                         {
                             cache.Invalidate("massInventoryMovementItems");
+                            return;
                         }
 
                         LocalRepository.MassInventoryMovementItemList = new ObservableCollection<MassInventoryMovementItem>(new ObservableCollection<MassInventoryMovementItem>(subscribedMassInventoryMovementItems));
-                    });
+                    }, ex => { });
 
             }
             catch (Exception e)

@@ -29,11 +29,11 @@ namespace TorsaTo.ViewModels
             {
                 IsBusy = false;
 
-                // An empty Guid marks a new address and AddressBase is left unassigned on this
-                // path.
+                // An empty Guid marks a new address, which starts as an empty AddressBase.
                 if (Oid == Guid.Empty)
                 {
                     IsNewAddress = true;
+                    AddressBase = new AddressBase();
                 }
                 else
                 {

@@ -109,7 +109,7 @@ namespace TorsaTo.ViewModels
             var cache = BlobCache.LocalMachine;
             // The cached list is emitted first. The server is asked again only when the cache
             // entry is more than ten minutes old, and then the subscriber fires a second time with
-            // the fresh list.
+            // the fresh list. A fetch that fails (offline, for example) leaves Clients as it is.
             cache.GetAndFetchLatest("clients",
                         ZendeRexDataStore.GetRemoteClientsAsync,
                         offset => DateTimeOffset.Now - offset > new TimeSpan(0, 10, 0)).
@@ -125,7 +125,7 @@ namespace TorsaTo.ViewModels
                     // The whole collection is replaced rather than edited in place, and the
                     // Clients setter raises the change for bindings.
                     Clients = new ObservableCollection<Client>(subscribedClients);
-                });
+                }, ex => { });
         }
     }
 }

@@ -86,7 +86,7 @@ namespace TorsaTo.ViewModels
                     }
                     LocalRepository.EquipmentList = new ObservableCollection<Equipment>(equipment);
                     OnPropertyChanged(nameof(EquipmentList));
-                });
+                }, ex => { });
         }
     }
 }

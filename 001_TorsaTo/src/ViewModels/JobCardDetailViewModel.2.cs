@@ -234,8 +234,8 @@ namespace TorsaTo.ViewModels
         }
         /// <summary>
         /// ClientOid must be set before PopulateEquipmentList, because that list is filtered by
-        /// client. Without a job card, ClientOid stays Guid.Empty and creating new equipment throws
-        /// when reading jobCard.Oid.
+        /// client. Without a job card, ClientOid stays Guid.Empty and new equipment is linked to no
+        /// job card (Guid.Empty).
         /// </summary>
         public JobCardEquipmentDetailViewModel(JobCardEquipment jobCardEquipment = null, JobCard jobCard = null)
         {
@@ -255,7 +255,7 @@ namespace TorsaTo.ViewModels
                     Oid = Guid.NewGuid(),
                     DateBookedIn = DateTime.Now,
                     DateReturned = DateTime.Now,
-                    JobCard = jobCard.Oid,
+                    JobCard = jobCard?.Oid ?? Guid.Empty,
                 };
             }
             else
@@ -307,13 +307,13 @@ namespace TorsaTo.ViewModels
             catch (Exception) { }
         }
         /// <summary>
-        /// Matches on description against the full equipment list rather than the client-filtered
-        /// one, so when descriptions are duplicated the first match wins. An unmatched description
-        /// leaves Equipment unchanged.
+        /// Matches on description among this card's client's equipment, the list that is offered,
+        /// so when that client's descriptions are duplicated the first match wins. An unmatched
+        /// description leaves Equipment unchanged.
         /// </summary>
         public void GetSelectedEquipment(string Description)
         {
-            var selectedItem = LocalRepository.EquipmentList.Where(i => i.Description == Description).FirstOrDefault();
+            var selectedItem = LocalRepository.EquipmentList.Where(i => i.Client == this.ClientOid && i.Description == Description).FirstOrDefault();
 
             if (selectedItem != null)
             {

@@ -210,14 +210,14 @@ namespace TorsaTo.ViewModels
         }
 
         /// <summary>
-        /// This throws if JobCard.Status matches no status, because FirstOrDefault returns null
-        /// before IsCompleted is read. A null IsCompleted counts as not completed.
+        /// A JobCard.Status that matches no status, or a null IsCompleted, counts as not
+        /// completed.
         /// </summary>
         public bool StatusCompleted
         {
             get
             {
-                statusCompleted = LocalRepository.StatusList.Where(s => s.Oid == JobCard.Status)?.FirstOrDefault().IsCompleted == true;
+                statusCompleted = LocalRepository.StatusList.Where(s => s.Oid == JobCard.Status)?.FirstOrDefault()?.IsCompleted == true;
                 return statusCompleted;
             }
         }
@@ -1052,9 +1052,8 @@ namespace TorsaTo.ViewModels
 
         /// <summary>
         /// Signatures are only removed when the setting ChangesToJobCardDeleteSignatureMobile is
-        /// true. Each one is deleted from the data store first, and the local collection is cleared
-        /// only after every delete succeeds. A failure is logged and the rest of the signatures
-        /// stay in place.
+        /// true. Each one is deleted from the data store first and then leaves the local collection.
+        /// A failure is logged and the signatures not yet deleted stay in place.
         /// </summary>
         public async Task DeleteJobCardSignatures()
         {
@@ -1062,12 +1061,13 @@ namespace TorsaTo.ViewModels
             {
                 if (JobCardSignatures != null && App.Settings != null && App.Settings.ChangesToJobCardDeleteSignatureMobile == true)
                 {
-                    foreach (var jobCardSignature in JobCardSignatures)
+                    foreach (var jobCardSignature in JobCardSignatures.ToList())
                     {
                         if (jobCardSignature != null)
                         {
                             await ZendeRexDataStore.DeleteJobCardSignatureAsync(jobCardSignature);
                         }
+                        JobCardSignatures.Remove(jobCardSignature);
                     }
                     JobCardSignatures.Clear();
                 }
@@ -1272,16 +1272,17 @@ namespace TorsaTo.ViewModels
                 {
                     if (item.Team != null)
                     {
-                        // A team or employee that no longer exists in the lists gives null and
-                        // throws here. The exception is swallowed, so the remaining rows are not
-                        // added.
+                        // A team or employee that no longer exists in the lists is skipped, and the
+                        // remaining rows are still added.
                         Team _team = TeamList.Where(t => t.Oid == item.Team).FirstOrDefault();
-                        SelectedTeamEmployeeDescriptionList.Add(_team.TeamName);
+                        if (_team != null)
+                            SelectedTeamEmployeeDescriptionList.Add(_team.TeamName);
                     }
                     else if (item.Employee != null)
                     {
                         Employee _employee = EmployeeList.Where(t => t.Oid == item.Employee).FirstOrDefault();
-                        SelectedTeamEmployeeDescriptionList.Add(_employee.FullName);
+                        if (_employee != null)
+                            SelectedTeamEmployeeDescriptionList.Add(_employee.FullName);
                     }
                 }
             }
@@ -1294,8 +1295,7 @@ namespace TorsaTo.ViewModels
         {
             if (IsNotesBusy)
                 return;
-            // This sets IsBusy, while the guard and finally use IsNotesBusy.
-            IsBusy = true;
+            IsNotesBusy = true;
 
             try
             {
@@ -1324,9 +1324,11 @@ namespace TorsaTo.ViewModels
             // LocalRepository is replaced by the fetched set. The subscription is never disposed.
             notes.Subscribe(subscribedNotes =>
             {
+                if (subscribedNotes == null)
+                    return;
                 var notesList = new ObservableCollection<JobCardNote>(subscribedNotes);
                 JobCardNotesFull = new ObservableCollection<JobCardNote>(notesList);
-            });
+            }, ex => { });
         }
 
         void ExecuteLoadImagesCommand()
@@ -1406,9 +1408,7 @@ namespace TorsaTo.ViewModels
         {
             if (IsItemsBusy)
                 return;
-            // This sets IsBusy rather than IsItemsBusy, so the IsItemsBusy guard above never
-            // blocks a second call.
-            IsBusy = true;
+            IsItemsBusy = true;
 
             try
             {
@@ -1504,7 +1504,7 @@ namespace TorsaTo.ViewModels
         /// <summary>
         /// Names are looked up among employees first and then teams, so a team sharing an
         /// employee's name can never be picked. A person or team already linked to this card is not
-        /// added twice.
+        /// added twice, and one whose removal is still pending is linked again.
         /// </summary>
         public void AddSelectedTeamEmployee(string TeamEmployee)
         {
@@ -1514,9 +1514,8 @@ namespace TorsaTo.ViewModels
 
                 if (_employee != null)
                 {
-                    // The lookup uses TeamEmployeeList, which is the snapshot taken at load time,
-                    // so rows added during this session are not found here.
-                    var jc_teamEmployee = TeamEmployeeList.Where(t => t.Employee == _employee.Oid)?.FirstOrDefault();
+                    // The lookup covers this card's rows added or removed during this session too.
+                    var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Employee == _employee.Oid)?.FirstOrDefault();
                     if (jc_teamEmployee == null)
                     {
                         jc_teamEmployee = new Models.TeamEmployee()
@@ -1530,6 +1529,11 @@ namespace TorsaTo.ViewModels
                         SelectedTeamEmployeeDescriptionList.Add(_employee.FullName);
                         LocalRepository.JobCardTeamEmployeeList.Add(jc_teamEmployee);
                     }
+                    else if (jc_teamEmployee.Operation == ApiOperation.Remove)
+                    {
+                        jc_teamEmployee.Operation = ApiOperation.Add;
+                        SelectedTeamEmployeeDescriptionList.Add(_employee.FullName);
+                    }
                 }
                 else
                 {
@@ -1537,7 +1541,7 @@ namespace TorsaTo.ViewModels
 
                     if (_team != null)
                     {
-                        var jc_teamEmployee = TeamEmployeeList.Where(t => t.Team == _team.Oid)?.FirstOrDefault();
+                        var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Team == _team.Oid)?.FirstOrDefault();
 
                         if (jc_teamEmployee == null)
                         {
@@ -1552,6 +1556,11 @@ namespace TorsaTo.ViewModels
                             SelectedTeamEmployeeDescriptionList.Add(_team.TeamName);
                             LocalRepository.JobCardTeamEmployeeList.Add(jc_teamEmployee);
                         }
+                        else if (jc_teamEmployee.Operation == ApiOperation.Remove)
+                        {
+                            jc_teamEmployee.Operation = ApiOperation.Add;
+                            SelectedTeamEmployeeDescriptionList.Add(_team.TeamName);
+                        }
                     }
                 }
             }
@@ -1565,8 +1574,8 @@ namespace TorsaTo.ViewModels
         {
             // Matching on both Team and Employee means a team row only finds the same team, and an
             // employee row only finds the same employee. The current job card is left out so a job
-            // never clashes with itself.
-            var teamEmployees = LocalRepository.JobCardTeamEmployeeList.Where(t => t.Team == teamEmployee.Team && t.Employee == teamEmployee.Employee && t.JobCard != teamEmployee.JobCard);
+            // never clashes with itself, and so are rows whose removal is pending.
+            var teamEmployees = LocalRepository.JobCardTeamEmployeeList.Where(t => t.Team == teamEmployee.Team && t.Employee == teamEmployee.Employee && t.JobCard != teamEmployee.JobCard && t.Operation != ApiOperation.Remove);
             var count = teamEmployees.Count();
 
             // This query is lazy, so teamEmployees is enumerated again for each job card checked.

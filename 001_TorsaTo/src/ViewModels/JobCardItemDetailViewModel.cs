@@ -265,7 +265,7 @@ namespace TorsaTo.ViewModels
 
         /// <summary>
         /// With no location stored, the user's assigned location takes precedence over the default
-        /// one. If neither is found, an empty string is returned. App.CurrentUser must not be null
+        /// one when it is in the list. If neither is found, an empty string is returned. App.CurrentUser must not be null
         /// on this path.
         /// </summary>
         public string LocationDescription
@@ -277,7 +277,7 @@ namespace TorsaTo.ViewModels
                 {
                     inventoryLocation = InventoryLocationList.Where(i => i.DefaultLocation == true).FirstOrDefault();
                     if (App.CurrentUser.AssignedInventoryLocation != null && App.CurrentUser.AssignedInventoryLocation != Guid.Empty)
-                        inventoryLocation = InventoryLocationList.Where(i => i.Oid == App.CurrentUser.AssignedInventoryLocation).FirstOrDefault();
+                        inventoryLocation = InventoryLocationList.Where(i => i.Oid == App.CurrentUser.AssignedInventoryLocation).FirstOrDefault() ?? inventoryLocation;
                 }
                 else 
                     inventoryLocation = InventoryLocationList.Where(i => i.Oid == this.JobCardItem.InventoryLocation).FirstOrDefault();

@@ -278,8 +278,10 @@ namespace TorsaTo.ViewModels
                     await ZendeRexDataStore.UpdateJobCardAsync(CurrentJobCard);
                 }
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                Crashes.TrackError(ex);
+                await Application.Current.MainPage.DisplayAlert("Error", $"An error has occurred while cancelling the job card. The error is {ex.Message}", "OK");
                 return;
             }
             finally
@@ -344,7 +346,8 @@ namespace TorsaTo.ViewModels
                     (offset) => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobCards =>
                     {
                         // A null result clears the cache key so that stale data is not served on
-                        // the next load. The on-screen list is left as it is.
+                        // the next load. The on-screen list is left as it is, as it is when the
+                        // fetch fails (offline, for example).
                         if (subscribedJobCards == null)
                         {
                             cache.Invalidate("jobCards");
@@ -356,7 +359,7 @@ namespace TorsaTo.ViewModels
                         // the change notification. It also writes the shared repository list.
                         // Cards are ordered with the newest booking first.
                         JobCards = new ObservableCollection<JobCard>(from j in data orderby j.BookedTime descending select j);
-                    });
+                    }, ex => { });
             }
             catch(Exception ex)
             {
@@ -368,8 +371,8 @@ namespace TorsaTo.ViewModels
         public void NotifyIfBookingConflict(TeamEmployee teamEmployee, JobCard jobCard)
         {
             // Finds the same employee in the same team on every other job card, leaving out the
-            // assignment being processed.
-            var currentJobCardEmployeers = LocalRepository.JobCardTeamEmployeeList.Where(t => ((t.Team == teamEmployee.Team) && (t.Employee == teamEmployee.Employee) && (t.JobCard != teamEmployee.JobCard)));
+            // assignment being processed and rows whose removal is pending.
+            var currentJobCardEmployeers = LocalRepository.JobCardTeamEmployeeList.Where(t => ((t.Team == teamEmployee.Team) && (t.Employee == teamEmployee.Employee) && (t.JobCard != teamEmployee.JobCard) && (t.Operation != ApiOperation.Remove)));
             var employeesCount = currentJobCardEmployeers.Count();
 
             var jobCardsWithConflict = JobCards.Where(j => currentJobCardEmployeers.Select(t => t.JobCard).Contains(j.Oid));
@@ -401,6 +404,9 @@ namespace TorsaTo.ViewModels
                 try
                 {
                     await ZendeRexDataStore.CreateTeamEmployeeAsync(teamEmployee);
+                    // The pending flag is cleared only once the add is sent or queued, so a failed
+                    // add is tried again on a later save.
+                    teamEmployee.Operation = null;
 
                     NotifyIfBookingConflict(teamEmployee, jobCard);
                 }
@@ -409,22 +415,18 @@ namespace TorsaTo.ViewModels
                     Crashes.TrackError(ex);
                     await Application.Current.MainPage.DisplayAlert("Error", $"Could create the employee. The error is {ex.Message}", "Ok");
                 }
-                finally
-                {
-                    // The pending flag is cleared whether or not the server call succeeded, so a
-                    // failed add is not tried again on a later save.
-                    teamEmployee.Operation = null;
-                }
             }
 
             // Removals are not caught here. The first failure stops the loop and passes to the
-            // caller's handler. Remove entries keep their Operation value.
-            teamEmployees = LocalRepository.JobCardTeamEmployeeList.Where(t => t.Operation == ApiOperation.Remove);
+            // caller's handler, and the entries not yet sent keep their Remove flag. A sent
+            // removal leaves the list, so it is not sent again on a later save.
+            teamEmployees = LocalRepository.JobCardTeamEmployeeList.Where(t => t.Operation == ApiOperation.Remove).ToList();
             foreach (var teamEmployee in teamEmployees)
             {
                 try
                 {
                     await ZendeRexDataStore.DeleteTeamEmployeeAsync(teamEmployee);
+                    LocalRepository.JobCardTeamEmployeeList.Remove(teamEmployee);
                 }
                 catch (Exception)
                 {

@@ -38,7 +38,7 @@ namespace TorsaTo.ViewModels
             Title = "Login";
             // This must run before Username and Password are set, because those setters write into
             // this object.
-            Credentials = new Credentials();
+            Credentials = credentials ?? new Credentials();
             areCredentialsInvalid = false;
             Online = true;
 

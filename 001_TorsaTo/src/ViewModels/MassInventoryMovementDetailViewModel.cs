@@ -150,7 +150,7 @@ namespace TorsaTo.ViewModels
                             return;
                         }
                         MassInventoryMovementItem = new ObservableCollection<MassInventoryMovementItemDetailViewModel>(_mapper.Map<IEnumerable<MassInventoryMovementItemDetailViewModel>>(items.Where(i => i.MassInventoryMovement == Oid)));
-                    });
+                    }, ex => { });
             }
             catch (Exception ex)
             {

@@ -57,9 +57,10 @@ namespace TorsaTo.ViewModels
                            BlobCache.LocalMachine;
                     // The staleness check is true for any cache age above zero, so the cached copy
                     // is shown first and a server fetch always follows. The subscriber can
-                    // therefore run twice, and both runs replace the whole collection.
+                    // therefore run twice, and both runs replace the whole collection. A null fetch
+                    // (an error status) or a failed one (offline) leaves the list as it is.
                     cache.GetAndFetchLatest("massInventoryMovements", ZendeRexDataStore.GetRemoteMassInventoryMovementsAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
-                        .Subscribe(massInventoryMovementList => { MassInventoryMovements = new ObservableCollection<MassInventoryMovementDetailViewModel>(_mapper.Map<IEnumerable<MassInventoryMovementDetailViewModel>>(massInventoryMovementList.OrderByDescending(j => j.DateOfIssue))); });
+                        .Subscribe(massInventoryMovementList => { if (massInventoryMovementList == null) return; MassInventoryMovements = new ObservableCollection<MassInventoryMovementDetailViewModel>(_mapper.Map<IEnumerable<MassInventoryMovementDetailViewModel>>(massInventoryMovementList.OrderByDescending(j => j.DateOfIssue))); }, ex => { });
                 }
                 catch (Exception ex)
                 {

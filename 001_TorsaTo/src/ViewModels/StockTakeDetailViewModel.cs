@@ -109,20 +109,23 @@ namespace TorsaTo.ViewModels {
         {
             try
             {
-                // The item is added to the list and cached before the server call. If creation
-                // fails, it stays there. The error is tracked, but no alert is shown.
+                // The item is sent (or queued offline) before it is listed and cached, so an item
+                // whose server call fails is neither, and the user is told.
+                await ZendeRexDataStore.CreateStockTakeItemAsync(_mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel));
                 StockTakeItem.Add(stockTakeItemDetailViewModel);
                 var cache = Akavache.BlobCache.LocalMachine;
+                // The cache key holds every stock take's items, as the server fetch under the same
+                // key does, so the new item is added to them; they are filtered by Oid on loading.
+                var cachedItems = await cache.GetObject<List<StockTakeItem>>("stockTakeItems").Catch(Observable.Return(new List<StockTakeItem>()));
+                cachedItems.Add(_mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel));
                 await cache.Invalidate("stockTakeItems");
-                // The cache key holds only this stock take's items. The server fetch under the
-                // same key holds all items, which are filtered by Oid when they arrive.
-                await cache.InsertObject("stockTakeItems", StockTakeItem);
-                await ZendeRexDataStore.CreateStockTakeItemAsync(_mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel));
+                await cache.InsertObject("stockTakeItems", cachedItems);
                 await ExecuteLoadItemsCommand();
             }
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                await Application.Current.MainPage.DisplayAlert("Error", $"An error has occurred while creating the stock take item. The error is {ex.Message}", "OK");
             }
             
         }
@@ -138,8 +141,9 @@ namespace TorsaTo.ViewModels {
             {
                 PopulateStockTakeItemList();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Application.Current.MainPage.DisplayAlert("Refresh Unsuccessful", $"The stock take's items could not be loaded. The error is {ex.Message}", "Ok");
                 return;
             }
             finally
@@ -154,9 +158,10 @@ namespace TorsaTo.ViewModels {
             {
                 var cache = Akavache.BlobCache.LocalMachine;
                 // With a zero threshold, every cached copy counts as stale, so the cached items
-                // are shown first and then replaced by the fetched ones.
+                // are shown first and then replaced by the fetched ones. A null fetch (an error
+                // status) or a failed one (offline) leaves the items as they are.
                 cache.GetAndFetchLatest("stockTakeItems", ZendeRexDataStore.GetRemoteStockTakeItemsAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
-                    .Subscribe(stockTakeItems => { StockTakeItem = new ObservableCollection<StockTakeItemDetailViewModel>(_mapper.Map<IEnumerable<StockTakeItemDetailViewModel>>(stockTakeItems.Where(i => i.StockTake == Oid))); });
+                    .Subscribe(stockTakeItems => { if (stockTakeItems == null) return; StockTakeItem = new ObservableCollection<StockTakeItemDetailViewModel>(_mapper.Map<IEnumerable<StockTakeItemDetailViewModel>>(stockTakeItems.Where(i => i.StockTake == Oid))); }, ex => { });
             }
             catch (Exception ex)
             {

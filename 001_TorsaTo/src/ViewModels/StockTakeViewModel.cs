@@ -62,7 +62,7 @@ namespace TorsaTo.ViewModels
                         return;
                     }
                     StockTakes = new ObservableCollection<StockTakeDetailViewModel>(_mapper.Map<IEnumerable<StockTakeDetailViewModel>>(stockTakeList.OrderByDescending(s => s.DateTimeCaptured)));
-                });
+                }, ex => { });
         }
 
         /// <summary>

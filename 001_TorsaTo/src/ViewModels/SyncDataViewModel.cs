@@ -69,9 +69,9 @@ namespace TorsaTo.ViewModels
                         // snapshot.
                         var dataList = await dataStore.GetAllObjects<CachedObject>().FirstOrDefaultAsync();
                         // OrderBy is stable, so the second sort wins: entries run grouped by type
-                        // name, and within a type by the operation's name. The query is deferred
-                        // and is re-run each time it is enumerated.
-                        var dataToSync = dataList.Where(c => c.SyncResult == false).OrderBy(c => c.Operation.ToString()).OrderBy(c=>c.ObjectType.Name);
+                        // name, and within a type by the operation's name; entries with no type come
+                        // first. The query is deferred and is re-run each time it is enumerated.
+                        var dataToSync = dataList.Where(c => c.SyncResult == false).OrderBy(c => c.Operation.ToString()).OrderBy(c=>c.ObjectType?.Name);
                         foreach (var c in dataToSync)
                         {
                             if (c.Url != string.Empty && c.ObjectType != null)

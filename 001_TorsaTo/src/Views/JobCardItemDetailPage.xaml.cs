@@ -71,9 +71,12 @@ namespace TorsaTo.Views
         public void OnSelectionChanged(object sender, EventArgs eventArgs)
         {
             // The text is expected to hold "<code> -:- <description>"; the extra -1 drops the
-            // space before the separator, so "AB12 -:- Bolt" gives "AB12". If the separator is
-            // absent or sits at index 0, Substring throws.
-            string stockCode = autoComplete.Text.Substring(0, autoComplete.Text.IndexOf("-:-") - 1);
+            // space before the separator, so "AB12 -:- Bolt" gives "AB12". Text without the
+            // separator after a code, such as a cleared or edited field, picks nothing.
+            int separator = autoComplete.Text?.IndexOf("-:-") ?? -1;
+            if (separator < 1)
+                return;
+            string stockCode = autoComplete.Text.Substring(0, separator - 1);
             viewModel.GetSelectedItem(stockCode);
         }
 

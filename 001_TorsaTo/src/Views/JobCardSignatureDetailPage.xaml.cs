@@ -20,8 +20,8 @@ namespace TorsaTo.Views
             this.viewModel = viewModel;
             BindingContext = this.viewModel;
             FileImage.SetToolbarItemVisibility("save,text,shape,transform", false);
-            // Only the editor opened for an existing view model gets this circle shape.
-            FileImage.AddShape(ShapeType.Circle, null);
+            // Only the editor opened for an existing view model is set to freehand drawing.
+            FileImage.AddShape(ShapeType.Path, null);
         }
         public JobCardSignatureDetailPage()
         {

@@ -132,13 +132,13 @@ namespace TorsaTo.Views
         }
 
         /// <summary>
-        /// Workorder detail
+        /// Workorder detail: the job card whose Oid is the given id, opened as View Job opens it.
         /// </summary>
         #region Constructor
 
         public JobCardTabbedDetailPage(string workOrderId)
+            : this(new JobCardDetailViewModel(LocalRepository.JobCardList.FirstOrDefault(j => j.Oid.ToString() == workOrderId)), false)
         {
-            this.InitializeComponent();
         }
         #endregion
 
@@ -435,6 +435,15 @@ namespace TorsaTo.Views
         }
 
         /// <summary>
+        /// Closing the page with the back button unsubscribes as Cancel and Save do.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            UnsubscribeAll();
+            return base.OnBackButtonPressed();
+        }
+
+        /// <summary>
         /// Every subscription made in SubscribeAll must be removed here with the same sender type,
         /// argument type and message name, or this page stays registered and keeps handling
         /// messages after it closes.
@@ -495,12 +504,16 @@ namespace TorsaTo.Views
         }
         public void OnSelectedJobTypeChanged(object sender, System.EventArgs eventArgs)
         {
-            // SelectedItem is dereferenced without a null check, so a cleared picker selection
-            // throws here.
+            // A cleared picker selection leaves the job type as it is.
+            if (JobTypePicker.SelectedItem == null)
+                return;
             viewModel.GetSelectedJobType(JobTypePicker.SelectedItem.ToString());
         }
         public void OnSelectedStatusChanged(object sender, System.EventArgs eventArgs)
         {
+            // A cleared picker selection leaves the status as it is.
+            if (StatusPicker.SelectedItem == null)
+                return;
             viewModel.GetSelectedStatus(StatusPicker.SelectedItem.ToString());
         }
         public void OnBookedTimeChanged(object sender, System.EventArgs eventArgs)

@@ -21,8 +21,7 @@ namespace TorsaTo.Views
             _mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
             VersionTracking.Track();
             BindingContext = viewModel = new LoginViewModel(null);
-            // The "Alert" subscription is never removed, so the data store's alerts keep reaching
-            // this page after it is replaced.
+            // The "Alert" subscription is removed when a sign-in replaces this page.
             MessagingCenter.Subscribe<Services.ZendeRexDataStore, string>(this, "Alert", async (sender, arg) =>
             {
                 await DisplayAlert("Alert", arg, "OK");
@@ -44,6 +43,7 @@ namespace TorsaTo.Views
                     }
 
                     viewModel.PopulateLists();
+                    MessagingCenter.Unsubscribe<Services.ZendeRexDataStore, string>(this, "Alert");
                     // Replacing MainPage discards this login page; lookup lists are started first,
                     // and PopulateLists is not awaited here.
                     Application.Current.MainPage = new MainPage(_mapper);

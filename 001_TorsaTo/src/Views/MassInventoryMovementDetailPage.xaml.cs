@@ -60,6 +60,13 @@ namespace TorsaTo.Views
             Navigation.PopModalAsync();
         }
 
+        // Closing with the back button removes the item subscriptions as Cancel and Save do.
+        protected override bool OnBackButtonPressed()
+        {
+            UnsubscribeAll();
+            return base.OnBackButtonPressed();
+        }
+
         private void UnsubscribeAll()
         {
             MessagingCenter.Unsubscribe<MassInventoryMovementItemDetailPage, MassInventoryMovementItemDetailViewModel>(this, "UpdateItem");

@@ -38,8 +38,8 @@ namespace TorsaTo.Views
             BindingContext = this.viewModel;
             _mapper = AppBootstrapper.CreateMapper();
 
-            // Subscriptions are keyed on this page and never removed here, so each page built adds
-            // another live handler for these messages.
+            // Subscriptions are keyed on this page and removed when it closes (Cancel, Save or the
+            // back button), so item pages opened later reach only the page that is open.
             MessagingCenter.Subscribe<StockTakeItemDetailPage, StockTakeItemDetailViewModel>(this, "UpdateItem", async (sender, stockTakeItem) =>
             {
                 await viewModel.UpdateStockTakeItem(stockTakeItem);
@@ -55,7 +55,20 @@ namespace TorsaTo.Views
 
         public void Cancel_Clicked(object sender, EventArgs eventArgs)
         {
+            UnsubscribeAll();
             this.Navigation.PopModalAsync();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            UnsubscribeAll();
+            return base.OnBackButtonPressed();
+        }
+
+        private void UnsubscribeAll()
+        {
+            MessagingCenter.Unsubscribe<StockTakeItemDetailPage, StockTakeItemDetailViewModel>(this, "UpdateItem");
+            MessagingCenter.Unsubscribe<StockTakeItemDetailPage, StockTakeItemDetailViewModel>(this, "SaveItem");
         }
 
         public void Save_Clicked(object sender, EventArgs eventArgs)
@@ -71,6 +84,7 @@ namespace TorsaTo.Views
             string messageKey = viewModel.IsNewStockTake ? "SaveStockTake" : "UpdateStockTake";
            
             MessagingCenter.Send(this, messageKey, viewModel);
+            UnsubscribeAll();
             // The page closes without waiting for the save; the count goes out through the message
             // only.
             this.Navigation.PopModalAsync();

@@ -132,7 +132,10 @@ namespace ScreenHost
                 case SfAutoComplete auto:
                     // The suggestions drop down while the user types, until one is picked.
                     var suggestions = dropDowns.Contains(auto) ? auto.Suggestions.Select(i => Display(auto, i)).ToList() : new List<string>();
-                    Add(auto, "autocomplete", label ?? auto.Watermark, Quote(auto.Text) + (suggestions.Count == 0
+                    // In token mode the picked items stand in the box as tokens.
+                    var tokens = auto.MultiSelectMode == MultiSelectMode.Token && auto.SelectedItem is System.Collections.IList picked && picked.Count > 0
+                        ? " tokens " + string.Join(" | ", picked.Cast<object>().Select(i => Display(auto, i))) : "";
+                    Add(auto, "autocomplete", label ?? auto.Watermark, Quote(auto.Text) + tokens + (suggestions.Count == 0
                         ? "" : " suggests " + string.Join(" | ", suggestions.Take(10)) + (suggestions.Count > 10 ? $" (+{suggestions.Count - 10})" : "")), auto.IsEnabled);
                     break;
                 case SfImageEditor editor:

@@ -1,4 +1,4 @@
-// Stand-in for the Syncfusion SfImageEditor control: it keeps the strokes and shapes drawn on the picture in Source
+// Stand-in for the Syncfusion SfImageEditor control: it keeps the freehand strokes drawn on the picture in Source
 // (a white canvas where there is none it can read) and hands ImageSaving the result as a PNG stream.
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace Syncfusion.SfImageEditor.XForms
 {
     public enum ShapeType
     {
-        Circle
+        Path
     }
 
     public class ImageSavingEventArgs : EventArgs
@@ -28,7 +28,6 @@ namespace Syncfusion.SfImageEditor.XForms
             BindableProperty.Create(nameof(Source), typeof(ImageSource), typeof(SfImageEditor));
 
         readonly List<(Point From, Point To)> strokes = new List<(Point From, Point To)>();
-        readonly List<ShapeType> shapes = new List<ShapeType>();
 
         public ImageSource Source
         {
@@ -45,9 +44,9 @@ namespace Syncfusion.SfImageEditor.XForms
             // The stand-in draws no toolbar, so there is nothing to show or hide.
         }
 
+        // A Path is freehand drawing; the stand-in takes every stroke as freehand, so it adds nothing.
         public void AddShape(ShapeType shapeType, object settings)
         {
-            shapes.Add(shapeType);
         }
 
         // A stroke in the editor's coordinates; before any layout (Width <= 0) in those of the saved image.
@@ -56,7 +55,7 @@ namespace Syncfusion.SfImageEditor.XForms
             strokes.Add((from, to));
         }
 
-        // Hands ImageSaving a PNG of the Source picture fitted to the given size, with the strokes and shapes on top
+        // Hands ImageSaving a PNG of the Source picture fitted to the given size, with the strokes on top
         // (whatever the format asked for).
         public void Save(string format, Size size)
         {
@@ -80,16 +79,6 @@ namespace Syncfusion.SfImageEditor.XForms
                 for (int i = 0; i <= steps; i++)
                 {
                     Plot(pixels, width, height, (from.X + (to.X - from.X) * i / steps) * scaleX, (from.Y + (to.Y - from.Y) * i / steps) * scaleY);
-                }
-            }
-
-            // A circle shape is put in the middle of the image.
-            double radius = Math.Min(width, height) / 4.0;
-            for (int s = 0; s < shapes.Count; s++)
-            {
-                for (int i = 0; i < 720; i++)
-                {
-                    Plot(pixels, width, height, width / 2.0 + radius * Math.Cos(i * Math.PI / 360), height / 2.0 + radius * Math.Sin(i * Math.PI / 360));
                 }
             }
 
