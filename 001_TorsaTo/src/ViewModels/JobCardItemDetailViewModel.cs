@@ -265,8 +265,8 @@ namespace TorsaTo.ViewModels
 
         /// <summary>
         /// With no location stored, the user's assigned location takes precedence over the default
-        /// one when it is in the list. If neither is found, an empty string is returned. App.CurrentUser must not be null
-        /// on this path.
+        /// one when it is in the list. If neither is found, an empty string is returned.
+        /// App.CurrentUser must not be null on this path.
         /// </summary>
         public string LocationDescription
         {
