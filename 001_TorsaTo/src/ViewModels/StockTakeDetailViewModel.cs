@@ -111,13 +111,14 @@ namespace TorsaTo.ViewModels {
             {
                 // The item is sent (or queued offline) before it is listed and cached, so an item
                 // whose server call fails is neither, and the user is told.
-                await ZendeRexDataStore.CreateStockTakeItemAsync(_mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel));
+                var item = _mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel);
+                await ZendeRexDataStore.CreateStockTakeItemAsync(item);
                 StockTakeItem.Add(stockTakeItemDetailViewModel);
                 var cache = Akavache.BlobCache.LocalMachine;
                 // The cache key holds every stock take's items, as the server fetch under the same
                 // key does, so the new item is added to them; they are filtered by Oid on loading.
                 var cachedItems = await cache.GetObject<List<StockTakeItem>>("stockTakeItems").Catch(Observable.Return(new List<StockTakeItem>()));
-                cachedItems.Add(_mapper.Map<StockTakeItem>(stockTakeItemDetailViewModel));
+                cachedItems.Add(item);
                 await cache.Invalidate("stockTakeItems");
                 await cache.InsertObject("stockTakeItems", cachedItems);
                 await ExecuteLoadItemsCommand();
