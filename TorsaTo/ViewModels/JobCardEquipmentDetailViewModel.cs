@@ -5,6 +5,7 @@ using TorsaTo.Views;
 using Microsoft.AppCenter.Crashes;
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Xamarin.Forms;
 
