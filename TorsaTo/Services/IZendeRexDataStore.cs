@@ -13,8 +13,8 @@ namespace TorsaTo.Services
         Task<bool> Authenticate(Credentials credentials);
         Task<bool> Authenticate(Credentials credentials, string database);
         void PopulateLists();
-        Task<string> CreateRemoteObjectAsync(string EndPoint, object Object);
-        Task<string> UpdateRemoteObjectAsync(string url, object Object);
+        Task<string> CreateRemoteObjectAsync(string EndPoint, object objectToCreate);
+        Task<string> UpdateRemoteObjectAsync(string url, object objectToUpdate);
         Task<IEnumerable<Client>> GetRemoteClientsAsync();
         Task CreateClientAsync(Client client);
         Task UpdateClientAsync(Client client);

@@ -83,8 +83,7 @@ namespace TorsaTo.Services
                         };
                         // If the body is JSON null, the result is a null list. Callers get the
                         // same result as for a failed request.
-                        var result = await Task.FromResult(JsonConvert.DeserializeObject<List<T>>(json, settings));
-                        return result;
+                        return await Task.FromResult(JsonConvert.DeserializeObject<List<T>>(json, settings));
                     }
                     else if(response.StatusCode == HttpStatusCode.Unauthorized)
                     { 
@@ -138,8 +137,7 @@ namespace TorsaTo.Services
                 if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected && LocalRepository.IsOnline)
                 {
                     var url = GetUrl<T>(CacheOperation.Create);
-                    var result = await CreateRemoteObjectAsync(url, objectToCreate);
-                    return result;
+                    return await CreateRemoteObjectAsync(url, objectToCreate);
                 }
                 else
                 {
@@ -173,7 +171,7 @@ namespace TorsaTo.Services
         /// POSTs the serialized object to apiBaseAddress + EndPoint. EndPoint must start with "/".
         /// Returns "Success", "Not Updated" or "Failed - &lt;body&gt;".
         /// </summary>
-        public async Task<string> CreateRemoteObjectAsync(string EndPoint, Object Object)
+        public async Task<string> CreateRemoteObjectAsync(string EndPoint, Object objectToCreate)
         {
             try
             {
@@ -181,10 +179,10 @@ namespace TorsaTo.Services
                 // direct write could reach the service ahead of older queued changes. A running
                 // sync replays through this same method, which is why IsSyncInProgress lets it
                 // through.
-                var initalUploadAttemptCheck = await CacheHelper.IsDataCached();
+                var isDataCached = await CacheHelper.IsDataCached();
 
                 //Before chancing updating online to make sure we dont need to swap online status need to check if we even have cached data
-                if (initalUploadAttemptCheck && LocalRepository.IsSyncInProgress == false)
+                if (isDataCached && LocalRepository.IsSyncInProgress == false)
                 {
                     await Application.Current.MainPage.DisplayAlert("Cached data needs to be synced before you can update data online", "Please sync it before using the app in online mode", "Ok");
                     return "Not Updated";
@@ -192,7 +190,7 @@ namespace TorsaTo.Services
                 }
                 else
                 {
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(Object), Encoding.UTF8, "application/json");
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(objectToCreate), Encoding.UTF8, "application/json");
 
                     var _client = new HttpClient(new NativeMessageHandler());
                     _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token);
@@ -240,13 +238,11 @@ namespace TorsaTo.Services
             {
                 if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected && LocalRepository.IsOnline)
                 {
-                    var result = await UpdateRemoteObjectAsync(typeof(T), objectToUpdate);
-                    return result;
+                    return await UpdateRemoteObjectAsync(typeof(T), objectToUpdate);
                 }
                 else
                 {
-                    var result = await UpdateCachedObjectAsync<T>(objectToUpdate);
-                    return result;
+                    return await UpdateCachedObjectAsync<T>(objectToUpdate);
                 }
             }
             catch (Exception e)
@@ -260,14 +256,14 @@ namespace TorsaTo.Services
         /// Sends a PUT for an object whose type must be mapped in GetURLPrefix and must have a
         /// public Oid property.
         /// </summary>
-        public async Task<string> UpdateRemoteObjectAsync(Type type, Object Object)
+        public async Task<string> UpdateRemoteObjectAsync(Type type, Object objectToUpdate)
         {
             try
             {
-                var initalUploadAttemptCheck = await CacheHelper.IsDataCached();
+                var isDataCached = await CacheHelper.IsDataCached();
 
                 //Before chancing updating online to make sure we dont need to swap online status need to check if we even have cached data
-                if (initalUploadAttemptCheck && LocalRepository.IsSyncInProgress == false)
+                if (isDataCached && LocalRepository.IsSyncInProgress == false)
                 {
                     await Application.Current.MainPage.DisplayAlert("Cached data needs to be synced before you can update data online", "Please sync it before using the app in online mode", "Ok");
                     return "Not Updated";
@@ -278,10 +274,10 @@ namespace TorsaTo.Services
                     // No oid is passed, so GetUrl returns "/<Prefix>/" and the Oid is appended
                     // below. For a JobCard this gives "/JobCards/" + "3f2a…".
                     var EndPoint = GetUrl(type, CacheOperation.Update);
-                    var OidValue = type.GetProperty("Oid").GetValue(Object);
+                    var OidValue = type.GetProperty("Oid").GetValue(objectToUpdate);
                     string Oid = OidValue.ToString();
 
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(Object), Encoding.UTF8, "application/json");
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(objectToUpdate), Encoding.UTF8, "application/json");
 
                     var _client = new HttpClient(new NativeMessageHandler());
                     _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token);
@@ -313,14 +309,14 @@ namespace TorsaTo.Services
         /// Sends a PUT to a path the caller built in full, including any oid. Unlike the Type
         /// overload, it does not look up the prefix or the Oid.
         /// </summary>
-        public async Task<string> UpdateRemoteObjectAsync(string url, Object Object)
+        public async Task<string> UpdateRemoteObjectAsync(string url, Object objectToUpdate)
         {
             try
             {
-                var initalUploadAttemptCheck = await CacheHelper.IsDataCached();
+                var isDataCached = await CacheHelper.IsDataCached();
 
                 //Before chancing updating online to make sure we dont need to swap online status need to check if we even have cached data
-                if (initalUploadAttemptCheck && LocalRepository.IsSyncInProgress == false)
+                if (isDataCached && LocalRepository.IsSyncInProgress == false)
                 {
                     await Application.Current.MainPage.DisplayAlert("Cached data needs to be synced before you can update data online", "Please sync it before using the app in online mode", "Ok");
                     return "Not Updated";
@@ -328,7 +324,7 @@ namespace TorsaTo.Services
                 }
                 else
                 {
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(Object), Encoding.UTF8, "application/json");
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(objectToUpdate), Encoding.UTF8, "application/json");
 
                     var _client = new HttpClient(new NativeMessageHandler());
                     _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token);
@@ -419,19 +415,19 @@ namespace TorsaTo.Services
         {
             string result = "";
 
-            string calssName = typeof(T).Name;
+            string className = typeof(T).Name;
 
             // With a null oid this yields "/<Prefix>/", which callers then complete by appending
             // the Oid.
             if(Operation == CacheOperation.Update)
             {
-                var objectUrl = GetURLPrefix(calssName);
+                var objectUrl = GetURLPrefix(className);
                 result = "/" + objectUrl + "/" + oid;
             }
 
             if(Operation == CacheOperation.Create)
             {                                        
-                var objectUrl = GetURLPrefix(calssName);
+                var objectUrl = GetURLPrefix(className);
                 result = "/" + objectUrl;
             }
 
@@ -448,17 +444,17 @@ namespace TorsaTo.Services
         {
             string result = "";
 
-            string calssName = type.Name;
+            string className = type.Name;
 
             if (Operation == CacheOperation.Update || Operation == CacheOperation.Delete)
             {
-                var objectUrl = GetURLPrefix(calssName);
+                var objectUrl = GetURLPrefix(className);
                 result = "/" + objectUrl + "/" + oid;
             }
 
             if (Operation == CacheOperation.Create)
             {
-                var objectUrl = GetURLPrefix(calssName);
+                var objectUrl = GetURLPrefix(className);
                 result = "/" + objectUrl;
             }
 
@@ -557,8 +553,7 @@ namespace TorsaTo.Services
         {
             if (Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
             {
-                var result = await DeleteRemoteObjectAsync(typeof(T), objectToDelete);
-                return result;
+                return await DeleteRemoteObjectAsync(typeof(T), objectToDelete);
             }
             else
             {
@@ -594,12 +589,12 @@ namespace TorsaTo.Services
         /// Sends DELETE to "/&lt;Prefix&gt;/&lt;oid&gt;". A non-success status is returned as
         /// "Failed - &lt;body&gt;" and never shown to the user.
         /// </summary>
-        public async Task<string> DeleteRemoteObjectAsync(Type type , Object Object)
+        public async Task<string> DeleteRemoteObjectAsync(Type type , Object objectToDelete)
         {
             try
             {
                 var EndPoint = GetUrl(type, CacheOperation.Delete);
-                var OidValue = type.GetProperty("Oid").GetValue(Object);
+                var OidValue = type.GetProperty("Oid").GetValue(objectToDelete);
                 string Oid = OidValue.ToString();
 
                 var _client = new HttpClient(new NativeMessageHandler());
@@ -706,7 +701,7 @@ namespace TorsaTo.Services
                 // GetAndFetchLatest emits the cached copy first and then the fresh one, so this
                 // subscriber can run twice.
                 cache.GetAndFetchLatest("clients", GetRemoteClientsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0,0)).Subscribe(subscribedClients =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedClients =>
                     {
                         // A null fetch, from an error status or a 401, clears the cached copy so a
                         // later start does not show data that is known to be stale; the lists in
@@ -744,7 +739,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("mobilePropertyOverrides", GetRemoteMobilePropertyOverridesAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedMobilePropertyOverrides =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedMobilePropertyOverrides =>
                     {
                         if (subscribedMobilePropertyOverrides == null)
                         {
@@ -809,7 +804,7 @@ namespace TorsaTo.Services
             {
                 var cache = BlobCache.LocalMachine;
 
-                cache.GetAndFetchLatest("jobCardNotes", GetRemoteJobCardNotesAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobCardNotes => {
+                cache.GetAndFetchLatest("jobCardNotes", GetRemoteJobCardNotesAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCardNotes => {
                     if (subscribedJobCardNotes == null)
                     {
                         cache.Invalidate("jobCardNotes");
@@ -836,7 +831,7 @@ namespace TorsaTo.Services
             var cache = BlobCache.LocalMachine;
 
             cache.GetAndFetchLatest("makes", GetRemoteMakesAsync,
-                offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedMakes =>
+                offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedMakes =>
                 {
                     if (subscribedMakes == null)
                     {
@@ -861,7 +856,7 @@ namespace TorsaTo.Services
             var cache = BlobCache.LocalMachine;
 
             cache.GetAndFetchLatest("models", GetRemoteModelsAsync,
-                offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedModels =>
+                offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedModels =>
                 {
                     if (subscribedModels == null)
                     {
@@ -884,7 +879,7 @@ namespace TorsaTo.Services
             var cache = BlobCache.LocalMachine;
 
             cache.GetAndFetchLatest("equipmentTypes", GetRemoteEquipmentTypesAsync,
-                offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedEquipmentTypes =>
+                offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedEquipmentTypes =>
                 {
                     if (subscribedEquipmentTypes == null)
                     {
@@ -1030,7 +1025,7 @@ namespace TorsaTo.Services
         {
             try
             {
-                bool authSucces = false;
+                bool authSuccess = false;
 
                 if(Plugin.Connectivity.CrossConnectivity.Current.IsConnected)
                 { 
@@ -1040,20 +1035,20 @@ namespace TorsaTo.Services
 
                     if (LocalRepository.IsOnline == true)
                     {
-                        authSucces = await RemoteAuthenticate(credentials);
+                        authSuccess = await RemoteAuthenticate(credentials);
                     }
                     else
                     {
-                        authSucces = await CachedAuthenticate(credentials);
+                        authSuccess = await CachedAuthenticate(credentials);
                     }
                 }
                 else
                 {
                     LocalRepository.IsOnline = false;
-                    authSucces = await CachedAuthenticate(credentials);
+                    authSuccess = await CachedAuthenticate(credentials);
                 }
 
-                return authSucces;
+                return authSuccess;
 
             }
             catch (Exception e)
@@ -1146,8 +1141,7 @@ namespace TorsaTo.Services
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     var json = await response.Content.ReadAsStringAsync();
-                    var result = await Task.FromResult(JsonConvert.DeserializeObject<List<ClientApplication>>(json));
-                    return result;
+                    return await Task.FromResult(JsonConvert.DeserializeObject<List<ClientApplication>>(json));
                 }
                 else
                 {
@@ -1177,9 +1171,7 @@ namespace TorsaTo.Services
                 webclient.Headers.Add("password", password);
                 webclient.Headers.Add("database", database);
 
-                string result = webclient.UploadString(apiBaseAddress + "/Authentication", "POST");
-
-                return result;
+                return webclient.UploadString(apiBaseAddress + "/Authentication", "POST");
             }
             catch (Exception e)
             {
@@ -1226,7 +1218,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("jobCards", GetRemoteJobCardsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobCards =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCards =>
                     {
                         if (subscribedJobCards == null)
                         {
@@ -1273,7 +1265,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("locations", GetRemoteLocationsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedLocations =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedLocations =>
                     {
                         if (subscribedLocations == null)
                         {
@@ -1303,7 +1295,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("clientContacts", GetRemoteClientContactsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedClientContacts =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedClientContacts =>
                     {
                         if (subscribedClientContacts == null)
                         {
@@ -1333,7 +1325,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("checklists", GetRemoteChecklistsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedChecklists =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedChecklists =>
                     {
                         if (subscribedChecklists == null)
                         {
@@ -1368,7 +1360,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("items", GetRemoteItemsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedItems =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedItems =>
                     {
                         if (subscribedItems == null)
                         {
@@ -1391,11 +1383,11 @@ namespace TorsaTo.Services
         #endregion Items
 
         #region JobCardItems
-        public async Task<IEnumerable<JobCardItem>> GetJobCardItemsAsync(Guid JobCardoid)
+        public async Task<IEnumerable<JobCardItem>> GetJobCardItemsAsync(Guid jobCardOid)
         {
             // The Guid goes unquoted into the OData filter, for example "?$filter=JobCard eq
             // 3f2a…".
-            return await GetRemoteObjectsAsync<JobCardItem>(string.Format("?$filter=JobCard eq {0}", JobCardoid));
+            return await GetRemoteObjectsAsync<JobCardItem>(string.Format("?$filter=JobCard eq {0}", jobCardOid));
         }
 
         public async Task<IEnumerable<JobCardItem>> GetRemoteJobCardItemsAsync()
@@ -1415,7 +1407,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("jobCardItems", GetRemoteJobCardItemsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobCardItems =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCardItems =>
                     {
                         if (subscribedJobCardItems == null)
                         {
@@ -1465,7 +1457,7 @@ namespace TorsaTo.Services
             {
                 var cache = BlobCache.LocalMachine;
 
-                cache.GetAndFetchLatest("childItems", GetRemoteChildItemsAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedChildItems => {
+                cache.GetAndFetchLatest("childItems", GetRemoteChildItemsAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedChildItems => {
                     if (subscribedChildItems == null)
                     {
                         cache.Invalidate("childItems");
@@ -1488,9 +1480,9 @@ namespace TorsaTo.Services
         }
 
         [Obsolete]
-        public async Task<IEnumerable<JobCardImage>> GetJobCardImageAsync(Guid JobCardoid)
+        public async Task<IEnumerable<JobCardImage>> GetJobCardImageAsync(Guid jobCardOid)
         {
-            return await GetRemoteObjectsAsync<JobCardImage>(string.Format("?$filter=JobCard eq {0}", JobCardoid));
+            return await GetRemoteObjectsAsync<JobCardImage>(string.Format("?$filter=JobCard eq {0}", jobCardOid));
         }
 
         public async Task AddJobCardImageAsync(JobCardImage jobCardImage)
@@ -1515,9 +1507,9 @@ namespace TorsaTo.Services
         #endregion JobCardImages
 
         #region JobCardSignatures
-        public async Task<IEnumerable<JobCardSignature>> GetJobCardSignatureAsync(Guid JobCardoid)
+        public async Task<IEnumerable<JobCardSignature>> GetJobCardSignatureAsync(Guid jobCardOid)
         {
-            return await GetRemoteObjectsAsync<JobCardSignature>(string.Format("?$filter=JobCard eq {0}", JobCardoid));
+            return await GetRemoteObjectsAsync<JobCardSignature>(string.Format("?$filter=JobCard eq {0}", jobCardOid));
         }
 
         /// <summary>
@@ -1587,7 +1579,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("jobCardEquipment", GetRemoteJobCardEquipmentAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobCardEquipment =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCardEquipment =>
                     {
                         if (subscribedJobCardEquipment == null)
                         {
@@ -1610,7 +1602,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("jobCardImages", GetRemoteJobCardImagesAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobCardImages =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCardImages =>
                     {
                         if (subscribedJobCardImages == null)
                         {
@@ -1660,7 +1652,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("equipment", GetRemoteEquipmentAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedEquipment =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedEquipment =>
                     {
                         if (subscribedEquipment == null)
                         {
@@ -1689,7 +1681,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("faultTypes", GetRemoteFaultTypesAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedFaultTypes =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedFaultTypes =>
                     {
                         if (subscribedFaultTypes == null)
                         {
@@ -1718,7 +1710,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("statuses", GetRemoteStatusesAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedStatuses =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedStatuses =>
                     {
                         if (subscribedStatuses == null)
                         {
@@ -1769,7 +1761,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("teams", GetRemoteTeamsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedTeams =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedTeams =>
                     {
                         if (subscribedTeams == null)
                         {
@@ -1792,7 +1784,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("employees", GetRemoteEmployeesAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedEmployees =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedEmployees =>
                     {
                         if (subscribedEmployees == null)
                         {
@@ -1815,7 +1807,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("teamEmployees", GetRemoteTeamEmployeesAsync,
-                   offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedTeamEmployees =>
+                   offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedTeamEmployees =>
                    {
                        if (subscribedTeamEmployees == null)
                        {
@@ -1845,7 +1837,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("jobTypes", GetRemoteJobTypesAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobTypes =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobTypes =>
                     {
                         if(subscribedJobTypes == null )
                         {
@@ -1869,7 +1861,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("settingsObject", GetRemoteSettingsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedSettings =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedSettings =>
                     {
                         if (subscribedSettings == null)
                         {
@@ -1899,9 +1891,9 @@ namespace TorsaTo.Services
         }
 
         [Obsolete]
-        public async Task<IEnumerable<JobCardTimeLog>> GetJobCardTimeLogsAsync(Guid JobCardoid)
+        public async Task<IEnumerable<JobCardTimeLog>> GetJobCardTimeLogsAsync(Guid jobCardOid)
         {
-            return await GetRemoteObjectsAsync<JobCardTimeLog>(string.Format("?$filter=JobCard eq {0}", JobCardoid));
+            return await GetRemoteObjectsAsync<JobCardTimeLog>(string.Format("?$filter=JobCard eq {0}", jobCardOid));
         }
 
         /// <summary>
@@ -1951,10 +1943,10 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("jobCardTimeLogs", GetRemoteJobCardTimeLogsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedPosts => {
-                        if (subscribedPosts == null)
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCardTimeLogs => {
+                        if (subscribedJobCardTimeLogs == null)
                             return;
-                        LocalRepository.JobCardTimeLogsFull = new ObservableCollection<JobCardTimeLog>(subscribedPosts);
+                        LocalRepository.JobCardTimeLogsFull = new ObservableCollection<JobCardTimeLog>(subscribedJobCardTimeLogs);
                     }, ex => { });
             }
             catch (Exception e)
@@ -1990,10 +1982,10 @@ namespace TorsaTo.Services
             var cache = BlobCache.LocalMachine;
 
             cache.GetAndFetchLatest("jobCardChecklists", GetRemoteJobCardChecklistsAsync,
-                offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedPosts => {
-                    if (subscribedPosts == null)
+                offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCardChecklists => {
+                    if (subscribedJobCardChecklists == null)
                         return;
-                    LocalRepository.JobCardChecklistsFull = new ObservableCollection<JobCardChecklist>(subscribedPosts);
+                    LocalRepository.JobCardChecklistsFull = new ObservableCollection<JobCardChecklist>(subscribedJobCardChecklists);
                 }, ex => { });
         }
         #endregion JobCardChecklists
@@ -2005,9 +1997,9 @@ namespace TorsaTo.Services
             return await GetRemoteObjectsAsync<JobCardChecklistItem>("/mine?userGuid=" + App.CurrentUser.Oid.ToString());
         }
 
-        public async Task<IEnumerable<JobCardChecklistItem>> GetJobCardChecklistItemsAsync(Guid JobCardoid)
+        public async Task<IEnumerable<JobCardChecklistItem>> GetJobCardChecklistItemsAsync(Guid jobCardOid)
         {
-            return await GetRemoteObjectsAsync<JobCardChecklistItem>(string.Format("?$filter=JobCard eq {0}", JobCardoid));
+            return await GetRemoteObjectsAsync<JobCardChecklistItem>(string.Format("?$filter=JobCard eq {0}", jobCardOid));
         }
 
         public async Task CreateJobCardChecklistItemAsync(JobCardChecklistItem jobCardChecklistItem)
@@ -2040,7 +2032,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("inventoryLocations", GetRemoteInventoryLocationsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedInventoryLocations =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedInventoryLocations =>
                     {
                         if (subscribedInventoryLocations == null)
                         {
@@ -2070,10 +2062,10 @@ namespace TorsaTo.Services
         {
             var cache = BlobCache.LocalMachine;
 
-            cache.GetAndFetchLatest("quantitiesOnHand", GetRemoteQuantityOnHandAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedPosts => {
-                if (subscribedPosts == null)
+            cache.GetAndFetchLatest("quantitiesOnHand", GetRemoteQuantityOnHandAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedQuantitiesOnHand => {
+                if (subscribedQuantitiesOnHand == null)
                     return;
-                LocalRepository.QuantityOnHandList = new ObservableCollection<QuantityOnHand>(subscribedPosts);
+                LocalRepository.QuantityOnHandList = new ObservableCollection<QuantityOnHand>(subscribedQuantitiesOnHand);
             }, ex => { });
         }
 
@@ -2093,7 +2085,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("stockTakes", GetRemoteStockTakesAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedStockTakes =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedStockTakes =>
                     {
                         if (subscribedStockTakes == null)
                         {
@@ -2135,7 +2127,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("stockTakeItems", GetRemoteStockTakeItemsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedStockTakeItems =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedStockTakeItems =>
                     {
                         if (subscribedStockTakeItems == null)
                         {
@@ -2180,7 +2172,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("massInventoryMovements", GetRemoteMassInventoryMovementsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedMassInventoryMovements =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedMassInventoryMovements =>
                     {
                         if (subscribedMassInventoryMovements == null)
                         {
@@ -2221,7 +2213,7 @@ namespace TorsaTo.Services
                 var cache = BlobCache.LocalMachine;
 
                 cache.GetAndFetchLatest("massInventoryMovementItems", GetRemoteMassInventoryMovementItemsAsync,
-                    offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedMassInventoryMovementItems =>
+                    offset => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedMassInventoryMovementItems =>
                     {
                         if (subscribedMassInventoryMovementItems == null)
                         {
