@@ -30,17 +30,17 @@ namespace TorsaTo.ViewModels
         public ObservableCollection<ChildItem> ChildItemListFull { get { return LocalRepository.ChildItemListFull; } set { LocalRepository.ChildItemListFull = value; OnPropertyChanged("ChildItemListFull"); } }
         public Command LoadChildItemsCommand { get; set; }
 
-        public ChildItemsViewModel(Guid? ParentItemoid)
+        public ChildItemsViewModel(Guid? parentItemOid)
         {
             Title = "Child Items";
             ChildItems = new ObservableCollection<ChildItem>();
 
             // The parent id is captured when the view model is built; every load filters by that
             // same id.
-            LoadChildItemsCommand = new Command(() => ExecuteLoadChildItemsCommand(ParentItemoid));
+            LoadChildItemsCommand = new Command(() => ExecuteLoadChildItemsCommand(parentItemOid));
         }
 
-        private void ExecuteLoadChildItemsCommand(Guid? ParentItemoid)
+        private void ExecuteLoadChildItemsCommand(Guid? parentItemOid)
         {
             // Skips overlapping loads while one is already running.
             if (IsBusy)
@@ -54,7 +54,7 @@ namespace TorsaTo.ViewModels
                 // raises ChildItems change. A null parent id matches only items whose ParentItem
                 // is also null.
                 ChildItems = new ObservableCollection<ChildItem>(from c in ChildItemListFull
-                                                                 where c.ParentItem == ParentItemoid
+                                                                 where c.ParentItem == parentItemOid
                                                                  select c);
             }
             catch (Exception)

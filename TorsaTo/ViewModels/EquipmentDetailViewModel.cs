@@ -352,9 +352,9 @@ namespace TorsaTo.ViewModels
             }
         }
 
-        public void GetSelectedLocation(string Location)
+        public void GetSelectedLocation(string location)
         {
-            var selectedLocation = LocationList.Where(i => i.FullAddress == Location).FirstOrDefault();
+            var selectedLocation = LocationList.Where(i => i.FullAddress == location).FirstOrDefault();
 
             if (selectedLocation != null)
             {
@@ -365,9 +365,9 @@ namespace TorsaTo.ViewModels
             }
         }
 
-        public void GetSelectedMake(string Make)
+        public void GetSelectedMake(string make)
         {
-            var selectedMake = MakeList.Where(i => i.Name == Make).FirstOrDefault();
+            var selectedMake = MakeList.Where(i => i.Name == make).FirstOrDefault();
 
             if (selectedMake != null)
             {
@@ -379,9 +379,9 @@ namespace TorsaTo.ViewModels
             }
         }
 
-        public void GetSelectedModel(string Model)
+        public void GetSelectedModel(string model)
         {
-            var selectedModel = ModelList.Where(i => i.Name == Model).FirstOrDefault();
+            var selectedModel = ModelList.Where(i => i.Name == model).FirstOrDefault();
 
             if (selectedModel != null)
             {
@@ -389,9 +389,9 @@ namespace TorsaTo.ViewModels
             }
         }
 
-        public void GetSelectedEquipmentType(string EquipmentType)
+        public void GetSelectedEquipmentType(string equipmentType)
         {
-            var selectedEquipmentType = EquipmentTypeList.Where(i => i.Type == EquipmentType).FirstOrDefault();
+            var selectedEquipmentType = EquipmentTypeList.Where(i => i.Type == equipmentType).FirstOrDefault();
 
             if (selectedEquipmentType != null)
             {

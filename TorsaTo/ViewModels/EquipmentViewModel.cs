@@ -76,7 +76,7 @@ namespace TorsaTo.ViewModels
         void LoadEquipment()
         {
             var cache = BlobCache.LocalMachine;
-            cache.GetAndFetchLatest("equipment", ZendeRexDataStore.GetRemoteEquipmentAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
+            cache.GetAndFetchLatest("equipment", ZendeRexDataStore.GetRemoteEquipmentAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero)
                 .Subscribe(equipment =>
                 {
                     if (equipment == null)

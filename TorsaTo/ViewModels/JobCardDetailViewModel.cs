@@ -1274,15 +1274,15 @@ namespace TorsaTo.ViewModels
                     {
                         // A team or employee that no longer exists in the lists is skipped, and the
                         // remaining rows are still added.
-                        Team _team = TeamList.Where(t => t.Oid == item.Team).FirstOrDefault();
-                        if (_team != null)
-                            SelectedTeamEmployeeDescriptionList.Add(_team.TeamName);
+                        Team team = TeamList.Where(t => t.Oid == item.Team).FirstOrDefault();
+                        if (team != null)
+                            SelectedTeamEmployeeDescriptionList.Add(team.TeamName);
                     }
                     else if (item.Employee != null)
                     {
-                        Employee _employee = EmployeeList.Where(t => t.Oid == item.Employee).FirstOrDefault();
-                        if (_employee != null)
-                            SelectedTeamEmployeeDescriptionList.Add(_employee.FullName);
+                        Employee employee = EmployeeList.Where(t => t.Oid == item.Employee).FirstOrDefault();
+                        if (employee != null)
+                            SelectedTeamEmployeeDescriptionList.Add(employee.FullName);
                     }
                 }
             }
@@ -1318,7 +1318,7 @@ namespace TorsaTo.ViewModels
             // twice, once for the cached value and once for the fresh one.
             var notes = BlobCache.LocalMachine.GetAndFetchLatest("jobCardNotes",
                 ZendeRexDataStore.GetRemoteJobCardNotesAsync,
-                offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0));
+                offset => DateTimeOffset.Now - offset > TimeSpan.Zero);
 
             // JobCardNotesFull is replaced as a whole, not merged, so every note stored in
             // LocalRepository is replaced by the fetched set. The subscription is never disposed.
@@ -1437,8 +1437,6 @@ namespace TorsaTo.ViewModels
         /// </summary>
         internal void CalculateBookedTime()
         {
-            var date = bookedTimeDate;
-            var time = BookedTimeTime;
             BookedTime = bookedTimeDate.Date.Add(bookedTimeTime);
         }
 
@@ -1448,8 +1446,6 @@ namespace TorsaTo.ViewModels
         /// </summary>
         internal void CalculateBookedTimeEnd()
         {
-            var date = bookedTimeEndDate;
-            var time = BookedTimeEndTime;
             BookedTimeEnd = bookedTimeEndDate.Date.Add(bookedTimeEndTime);
         }
 
@@ -1506,60 +1502,60 @@ namespace TorsaTo.ViewModels
         /// employee's name can never be picked. A person or team already linked to this card is not
         /// added twice, and one whose removal is still pending is linked again.
         /// </summary>
-        public void AddSelectedTeamEmployee(string TeamEmployee)
+        public void AddSelectedTeamEmployee(string teamEmployeeName)
         {
             try
             {
-                var _employee = EmployeeList.Where(t => t.FullName == TeamEmployee)?.FirstOrDefault();
+                var employee = EmployeeList.Where(t => t.FullName == teamEmployeeName)?.FirstOrDefault();
 
-                if (_employee != null)
+                if (employee != null)
                 {
                     // The lookup covers this card's rows added or removed during this session too.
-                    var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Employee == _employee.Oid)?.FirstOrDefault();
-                    if (jc_teamEmployee == null)
+                    var jobCardTeamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Employee == employee.Oid)?.FirstOrDefault();
+                    if (jobCardTeamEmployee == null)
                     {
-                        jc_teamEmployee = new Models.TeamEmployee()
+                        jobCardTeamEmployee = new Models.TeamEmployee()
                         {
                             Oid = Guid.NewGuid(),
                             JobCard = JobCard.Oid,
-                            Employee = _employee.Oid,
+                            Employee = employee.Oid,
                             Operation = ApiOperation.Add
                         };
 
-                        SelectedTeamEmployeeDescriptionList.Add(_employee.FullName);
-                        LocalRepository.JobCardTeamEmployeeList.Add(jc_teamEmployee);
+                        SelectedTeamEmployeeDescriptionList.Add(employee.FullName);
+                        LocalRepository.JobCardTeamEmployeeList.Add(jobCardTeamEmployee);
                     }
-                    else if (jc_teamEmployee.Operation == ApiOperation.Remove)
+                    else if (jobCardTeamEmployee.Operation == ApiOperation.Remove)
                     {
-                        jc_teamEmployee.Operation = ApiOperation.Add;
-                        SelectedTeamEmployeeDescriptionList.Add(_employee.FullName);
+                        jobCardTeamEmployee.Operation = ApiOperation.Add;
+                        SelectedTeamEmployeeDescriptionList.Add(employee.FullName);
                     }
                 }
                 else
                 {
-                    var _team = TeamList.Where(t => t.TeamName == TeamEmployee)?.FirstOrDefault();
+                    var team = TeamList.Where(t => t.TeamName == teamEmployeeName)?.FirstOrDefault();
 
-                    if (_team != null)
+                    if (team != null)
                     {
-                        var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Team == _team.Oid)?.FirstOrDefault();
+                        var jobCardTeamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Team == team.Oid)?.FirstOrDefault();
 
-                        if (jc_teamEmployee == null)
+                        if (jobCardTeamEmployee == null)
                         {
-                            jc_teamEmployee = new Models.TeamEmployee()
+                            jobCardTeamEmployee = new Models.TeamEmployee()
                             {
                                 Oid = Guid.NewGuid(),
                                 JobCard = JobCard.Oid,
-                                Team = _team.Oid,
+                                Team = team.Oid,
                                 Operation = ApiOperation.Add
                             };
 
-                            SelectedTeamEmployeeDescriptionList.Add(_team.TeamName);
-                            LocalRepository.JobCardTeamEmployeeList.Add(jc_teamEmployee);
+                            SelectedTeamEmployeeDescriptionList.Add(team.TeamName);
+                            LocalRepository.JobCardTeamEmployeeList.Add(jobCardTeamEmployee);
                         }
-                        else if (jc_teamEmployee.Operation == ApiOperation.Remove)
+                        else if (jobCardTeamEmployee.Operation == ApiOperation.Remove)
                         {
-                            jc_teamEmployee.Operation = ApiOperation.Add;
-                            SelectedTeamEmployeeDescriptionList.Add(_team.TeamName);
+                            jobCardTeamEmployee.Operation = ApiOperation.Add;
+                            SelectedTeamEmployeeDescriptionList.Add(team.TeamName);
                         }
                     }
                 }
@@ -1600,57 +1596,57 @@ namespace TorsaTo.ViewModels
         /// Removal keeps a row flagged Remove instead of deleting it, so the removal is sent to the
         /// server. If no row exists, a new Remove row is created for that purpose.
         /// </summary>
-        public void RemoveSelectedTeamEmployee(string TeamEmployee)
+        public void RemoveSelectedTeamEmployee(string teamEmployeeName)
         {
             try
             {
-                var _employee = EmployeeList.Where(t => t.FullName == TeamEmployee)?.FirstOrDefault();
+                var employee = EmployeeList.Where(t => t.FullName == teamEmployeeName)?.FirstOrDefault();
 
-                if (_employee != null)
+                if (employee != null)
                 {
-                    var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Employee == _employee.Oid)?.FirstOrDefault();
+                    var jobCardTeamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Employee == employee.Oid)?.FirstOrDefault();
 
-                    if (jc_teamEmployee == null)
+                    if (jobCardTeamEmployee == null)
                     {
-                        jc_teamEmployee = new Models.TeamEmployee()
+                        jobCardTeamEmployee = new Models.TeamEmployee()
                         {
                             Oid = Guid.NewGuid(),
                             JobCard = JobCard.Oid,
-                            Employee = _employee.Oid,
+                            Employee = employee.Oid,
                             Operation = ApiOperation.Remove
                         };
-                        LocalRepository.JobCardTeamEmployeeList.Add(jc_teamEmployee);
+                        LocalRepository.JobCardTeamEmployeeList.Add(jobCardTeamEmployee);
                     }
                     else
                     {
-                        jc_teamEmployee.Operation = ApiOperation.Remove;
+                        jobCardTeamEmployee.Operation = ApiOperation.Remove;
                     }
-                    SelectedTeamEmployeeDescriptionList.Remove(_employee.FullName);
+                    SelectedTeamEmployeeDescriptionList.Remove(employee.FullName);
                 }
                 else
                 {
-                    var _team = TeamList.Where(t => t.TeamName == TeamEmployee)?.FirstOrDefault();
+                    var team = TeamList.Where(t => t.TeamName == teamEmployeeName)?.FirstOrDefault();
 
-                    if (_team != null)
+                    if (team != null)
                     {
-                        var jc_teamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Team == _team.Oid)?.FirstOrDefault();
-                        if (jc_teamEmployee == null)
+                        var jobCardTeamEmployee = JobCardTeamEmployeeListFull.Where(t => t.JobCard == JobCard.Oid && t.Team == team.Oid)?.FirstOrDefault();
+                        if (jobCardTeamEmployee == null)
                         {
-                            jc_teamEmployee = new Models.TeamEmployee()
+                            jobCardTeamEmployee = new Models.TeamEmployee()
                             {
                                 Oid = Guid.NewGuid(),
                                 JobCard = JobCard.Oid,
-                                Team = _team.Oid,
+                                Team = team.Oid,
                                 Operation = ApiOperation.Remove
                             };
-                            LocalRepository.JobCardTeamEmployeeList.Add(jc_teamEmployee);
+                            LocalRepository.JobCardTeamEmployeeList.Add(jobCardTeamEmployee);
                         }
                         else
                         {
-                            jc_teamEmployee.Operation = ApiOperation.Remove;
+                            jobCardTeamEmployee.Operation = ApiOperation.Remove;
                         }
 
-                        SelectedTeamEmployeeDescriptionList.Remove(_team.TeamName);
+                        SelectedTeamEmployeeDescriptionList.Remove(team.TeamName);
                     }
                 }
             }
@@ -1671,10 +1667,9 @@ namespace TorsaTo.ViewModels
             {
                 status = StatusList.Where(i => i.IsDefault == true)?.FirstOrDefault();
             }
-            Status selectedStatus = status as Status;
-            if (selectedStatus != null)
+            if (status != null)
             {
-                JobCard.Status = selectedStatus.Oid;
+                JobCard.Status = status.Oid;
             }
         }
 

@@ -42,7 +42,7 @@ namespace TorsaTo.ViewModels
             IsNewImage = true;
 
             Title = IsNewImage ? "Add image" : "Edit image";
-            JobCardImage jobCardImage = new JobCardImage()
+            JobCardImage = new JobCardImage()
             {
                 Oid = Guid.NewGuid(),
                 TimeStamp = DateTime.Now,
@@ -50,7 +50,6 @@ namespace TorsaTo.ViewModels
                 JobCard = jobCard.Oid,
                 Description = ""
             };
-            JobCardImage = jobCardImage;
         }
 
         public Guid JobCard

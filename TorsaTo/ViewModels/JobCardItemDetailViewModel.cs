@@ -60,10 +60,9 @@ namespace TorsaTo.ViewModels
 
             Title = IsNewItem ? "Add item" : "Edit item";
 
-            var jobCard = jobCardDetailViewModel;
-            if (jobCard.JobCardSignatures != null)
+            if (jobCardDetailViewModel.JobCardSignatures != null)
             {
-                if (jobCard.JobCardSignatures.Count != 0)
+                if (jobCardDetailViewModel.JobCardSignatures.Count != 0)
                 {
                     HasSignature = true;
                 }
@@ -117,12 +116,12 @@ namespace TorsaTo.ViewModels
             IsNewItem = true;
 
             Title = IsNewItem ? "Add item" : "Edit item";
-            double vat = 0;
-            bool active = false;
+            double vatPercentage = 0;
+            bool vatRegistered = false;
             if (App.Settings != null)
             {
-                vat = App.Settings.VatPercentage / 100;
-                active = App.Settings.VatRegistered;
+                vatPercentage = App.Settings.VatPercentage / 100;
+                vatRegistered = App.Settings.VatRegistered;
             }
 
             this.JobCardItem = new JobCardItem()
@@ -130,8 +129,8 @@ namespace TorsaTo.ViewModels
                 Oid = Guid.NewGuid(),
                 DateTime = DateTime.Now,
                 JobCard = jobCardDetailViewModel.JobCard.Oid,
-                Vat = active,
-                VatPercentage = vat,
+                Vat = vatRegistered,
+                VatPercentage = vatPercentage,
             };
 
             if (Vat == true)

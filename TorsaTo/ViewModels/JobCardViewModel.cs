@@ -343,7 +343,7 @@ namespace TorsaTo.ViewModels
                 // and this callback can run twice.
                 cache.GetAndFetchLatest("jobCards",
                     ZendeRexDataStore.GetRemoteJobCardsAsync,
-                    (offset) => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0)).Subscribe(subscribedJobCards =>
+                    (offset) => DateTimeOffset.Now - offset > TimeSpan.Zero).Subscribe(subscribedJobCards =>
                     {
                         // A null result clears the cache key so that stale data is not served on
                         // the next load. The on-screen list is left as it is, as it is when the
@@ -372,10 +372,10 @@ namespace TorsaTo.ViewModels
         {
             // Finds the same employee in the same team on every other job card, leaving out the
             // assignment being processed and rows whose removal is pending.
-            var currentJobCardEmployeers = LocalRepository.JobCardTeamEmployeeList.Where(t => ((t.Team == teamEmployee.Team) && (t.Employee == teamEmployee.Employee) && (t.JobCard != teamEmployee.JobCard) && (t.Operation != ApiOperation.Remove)));
-            var employeesCount = currentJobCardEmployeers.Count();
+            var otherJobCardTeamEmployees = LocalRepository.JobCardTeamEmployeeList.Where(t => ((t.Team == teamEmployee.Team) && (t.Employee == teamEmployee.Employee) && (t.JobCard != teamEmployee.JobCard) && (t.Operation != ApiOperation.Remove)));
+            var employeesCount = otherJobCardTeamEmployees.Count();
 
-            var jobCardsWithConflict = JobCards.Where(j => currentJobCardEmployeers.Select(t => t.JobCard).Contains(j.Oid));
+            var jobCardsWithConflict = JobCards.Where(j => otherJobCardTeamEmployees.Select(t => t.JobCard).Contains(j.Oid));
             var jobCardsCount = jobCardsWithConflict.Count();
 
             // Two bookings overlap when the other card's start or end falls within this card's
@@ -451,8 +451,8 @@ namespace TorsaTo.ViewModels
                     {
                         // A checklist already on this card is skipped, so calling this again does
                         // not create duplicates.
-                        var checklistExist = (from c in LocalRepository.JobCardChecklistsFull where c.Checklist == jobTypeChecklist.Checklists && c.JobCard == jobCard.Oid select c).FirstOrDefault();
-                        if (checklistExist != null) { continue; }
+                        var existingChecklist = (from c in LocalRepository.JobCardChecklistsFull where c.Checklist == jobTypeChecklist.Checklists && c.JobCard == jobCard.Oid select c).FirstOrDefault();
+                        if (existingChecklist != null) { continue; }
                         var checklist = (from c in LocalRepository.ChecklistList where c.Oid == jobTypeChecklist.Checklists select c).FirstOrDefault();
                         // A checklist id that is not in the local checklist list is skipped.
                         if (checklist == null) { continue; }

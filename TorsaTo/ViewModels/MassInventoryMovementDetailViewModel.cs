@@ -141,7 +141,7 @@ namespace TorsaTo.ViewModels
             try
             {
                 var cache = BlobCache.LocalMachine;
-                cache.GetAndFetchLatest("massInventoryMovementItems", ZendeRexDataStore.GetRemoteMassInventoryMovementItemsAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
+                cache.GetAndFetchLatest("massInventoryMovementItems", ZendeRexDataStore.GetRemoteMassInventoryMovementItemsAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero)
                     .Subscribe(items =>
                     {
                         if (items == null)

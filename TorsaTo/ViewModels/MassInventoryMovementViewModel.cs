@@ -59,7 +59,7 @@ namespace TorsaTo.ViewModels
                     // is shown first and a server fetch always follows. The subscriber can
                     // therefore run twice, and both runs replace the whole collection. A null fetch
                     // (an error status) or a failed one (offline) leaves the list as it is.
-                    cache.GetAndFetchLatest("massInventoryMovements", ZendeRexDataStore.GetRemoteMassInventoryMovementsAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
+                    cache.GetAndFetchLatest("massInventoryMovements", ZendeRexDataStore.GetRemoteMassInventoryMovementsAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero)
                         .Subscribe(massInventoryMovementList => { if (massInventoryMovementList == null) return; MassInventoryMovements = new ObservableCollection<MassInventoryMovementDetailViewModel>(_mapper.Map<IEnumerable<MassInventoryMovementDetailViewModel>>(massInventoryMovementList.OrderByDescending(j => j.DateOfIssue))); }, ex => { });
                 }
                 catch (Exception ex)
@@ -71,23 +71,23 @@ namespace TorsaTo.ViewModels
                 }
             }
 
-            public async Task CreateMassInventoryMovement(MassInventoryMovementDetailViewModel MassInventoryMovementDetailViewModel)
+            public async Task CreateMassInventoryMovement(MassInventoryMovementDetailViewModel massInventoryMovementDetailViewModel)
             {
                 try
                 {
                     // The new entry is added to the visible list before the cache write and the
                     // server calls. If those fail, the entry stays on screen and in the cache.
-                    MassInventoryMovements.Add(MassInventoryMovementDetailViewModel);
+                    MassInventoryMovements.Add(massInventoryMovementDetailViewModel);
                     var cache = Akavache.BlobCache.LocalMachine;
                     await cache.Invalidate("massInventoryMovements");
                     // The cache holds the detail view models, in their current display order,
                     // under the same key the server fetch fills.
                     await cache.InsertObject("massInventoryMovements", MassInventoryMovements);
-                    await ZendeRexDataStore.CreateMassInventoryMovementAsync(_mapper.Map<MassInventoryMovement>(MassInventoryMovementDetailViewModel));
+                    await ZendeRexDataStore.CreateMassInventoryMovementAsync(_mapper.Map<MassInventoryMovement>(massInventoryMovementDetailViewModel));
                     // Items are sent one by one, after the parent movement is created. If one
                     // fails, the items before it are already on the server and the rest are not
                     // sent.
-                    foreach (var item in MassInventoryMovementDetailViewModel.MassInventoryMovementItem)
+                    foreach (var item in massInventoryMovementDetailViewModel.MassInventoryMovementItem)
                     {
                         await ZendeRexDataStore.CreateMassInventoryMovementItemAsync(_mapper.Map<MassInventoryMovementItem>(item));
                     }
@@ -102,7 +102,7 @@ namespace TorsaTo.ViewModels
                 }
             }
 
-            public async Task UpdateMassInventoryMovement(MassInventoryMovementDetailViewModel MassInventoryMovementDetailViewModel)
+            public async Task UpdateMassInventoryMovement(MassInventoryMovementDetailViewModel massInventoryMovementDetailViewModel)
             {
                 try
                 {
@@ -111,7 +111,7 @@ namespace TorsaTo.ViewModels
                     // Caches the list as it is now, which is expected to hold the edits already
                     // made to the view model passed in.
                     await cache.InsertObject("massInventoryMovements", MassInventoryMovements);
-                    await ZendeRexDataStore.UpdateMassInventoryMovementAsync(_mapper.Map<MassInventoryMovement>(MassInventoryMovementDetailViewModel));
+                    await ZendeRexDataStore.UpdateMassInventoryMovementAsync(_mapper.Map<MassInventoryMovement>(massInventoryMovementDetailViewModel));
                     ExecuteLoadMassInventoryMovementsCommand();
                 }
                 catch (Exception ex)

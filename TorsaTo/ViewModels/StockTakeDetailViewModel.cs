@@ -75,7 +75,6 @@ namespace TorsaTo.ViewModels {
                 // shows as blank.
                 if (InventoryLocation != null)
                 {
-                    var dateTimeCaptured = DateTimeCaptured;
                     inventoryLocationString = LocalRepository.InventoryLocationList.Where(i => i.Oid == InventoryLocation).Select(i => i.Location).FirstOrDefault();
                     dateTimeCapturedString = DateTimeCaptured.ToString();
 
@@ -161,7 +160,7 @@ namespace TorsaTo.ViewModels {
                 // With a zero threshold, every cached copy counts as stale, so the cached items
                 // are shown first and then replaced by the fetched ones. A null fetch (an error
                 // status) or a failed one (offline) leaves the items as they are.
-                cache.GetAndFetchLatest("stockTakeItems", ZendeRexDataStore.GetRemoteStockTakeItemsAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
+                cache.GetAndFetchLatest("stockTakeItems", ZendeRexDataStore.GetRemoteStockTakeItemsAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero)
                     .Subscribe(stockTakeItems => { if (stockTakeItems == null) return; StockTakeItem = new ObservableCollection<StockTakeItemDetailViewModel>(_mapper.Map<IEnumerable<StockTakeItemDetailViewModel>>(stockTakeItems.Where(i => i.StockTake == Oid))); }, ex => { });
             }
             catch (Exception ex)
@@ -174,7 +173,7 @@ namespace TorsaTo.ViewModels {
         private bool FilterStockTakeItem(StockTakeItem i)
         {
             // Returns false for items with no stock take, so they never match this one.
-            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+            if ((i.StockTake == null) || (i.StockTake == null))
                 return false;
 
             return ((Guid)i.StockTake == Oid);
@@ -187,7 +186,7 @@ namespace TorsaTo.ViewModels {
 
         private bool filterItems(StockTakeItem i)
         {
-            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+            if ((i.StockTake == null) || (i.StockTake == null))
                 return false;
 
             return ((Guid)i.StockTake == Oid);
@@ -198,7 +197,7 @@ namespace TorsaTo.ViewModels {
         #region Methods
         private bool filterStockTakes(StockTakeItem i)
         {
-            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+            if ((i.StockTake == null) || (i.StockTake == null))
                 return false;
 
             return ((Guid)i.StockTake == Oid);
@@ -206,7 +205,7 @@ namespace TorsaTo.ViewModels {
 
         private bool filter(StockTakeItem i)
         {
-            if (((Guid?)i.StockTake == null) || ((Guid?)i.StockTake == null))
+            if ((i.StockTake == null) || (i.StockTake == null))
                 return false;
 
             return ((Guid)i.StockTake == Oid);

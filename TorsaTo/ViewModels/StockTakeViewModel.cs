@@ -53,7 +53,7 @@ namespace TorsaTo.ViewModels
         {
             var cache = BlobCache.LocalMachine;
             // The cached stock takes are shown first, then replaced by the fetched ones.
-            cache.GetAndFetchLatest("stockTakes", ZendeRexDataStore.GetRemoteStockTakesAsync, offset => DateTimeOffset.Now - offset > new TimeSpan(0, 0, 0))
+            cache.GetAndFetchLatest("stockTakes", ZendeRexDataStore.GetRemoteStockTakesAsync, offset => DateTimeOffset.Now - offset > TimeSpan.Zero)
                 .Subscribe(stockTakeList =>
                 {
                     if (stockTakeList == null)

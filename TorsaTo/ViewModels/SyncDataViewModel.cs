@@ -105,19 +105,19 @@ namespace TorsaTo.ViewModels
                         // Deferred as well, so it is evaluated after the loop and sees the
                         // SyncResult flags set there. Entries skipped for an empty Url or a null
                         // type still count as unsent.
-                        var dataSyncComplete = dataToSync.Where(c => c.SyncResult == false);
+                        var unsyncedData = dataToSync.Where(c => c.SyncResult == false);
                         // Every cached entry is dropped and only the unsent ones are written back
                         // under their Oid. The in-memory list from the earlier read is the only
                         // remaining copy until the reinsert finishes.
                         await dataStore.InvalidateAllObjects<CachedObject>();
-                        foreach (var c in dataSyncComplete)
+                        foreach (var c in unsyncedData)
                         {
                             await dataStore.InsertObject(c.Oid.ToString(), c);
                         }
                         ResultString+= "\nSync Completed";
                         LocalRepository.IsSyncInProgress = false;
                         // False means at least one entry is still cached for the next run.
-                        if (dataSyncComplete.Count() > 0  )
+                        if (unsyncedData.Count() > 0  )
                         {
                             return false;
                         }
