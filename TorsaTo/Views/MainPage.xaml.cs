@@ -54,29 +54,29 @@ namespace TorsaTo.Views {
             {
                 switch (id)
                 {
-                    case 2:
+                    case (int)Models.MenuItemType.JobCards:
                         MenuPages.Add(id, new NavigationPage(new JobCardListPage()));
                         break;
-                    case 0:
+                    case (int)Models.MenuItemType.Clients:
                         MenuPages.Add(id, new NavigationPage(new ClientsPage()));
                         break;
-                    case 1:
+                    case (int)Models.MenuItemType.Equipment:
                         MenuPages.Add(id, new NavigationPage(new EquipmentPage()));
                         break;
-                    case 7:
+                    case (int)Models.MenuItemType.StockTake:
                         MenuPages.Add(id, new NavigationPage(new StockTakeListPage()));
                         break;
-                    case 8:
+                    case (int)Models.MenuItemType.MassInventoryMovement:
                         MenuPages.Add(id, new NavigationPage(new MassInventoryMovementListPage()));
                         break;
-                    case 3:
+                    case (int)Models.MenuItemType.Database:
                         MenuPages.Add(id, new NavigationPage(new ChangeDatabasePage(_mapper)));
                         break;
-                    case 5:
+                    case (int)Models.MenuItemType.Sync:
                         MenuPages.Add(id, new NavigationPage(new SyncDataPage()));
                         break;
                     // Sign-out returns before anything is cached, so it runs on every selection.
-                    case 4:
+                    case (int)Models.MenuItemType.Logout:
                         App.Logout();
                         return;
                 }

@@ -19,7 +19,7 @@ namespace TorsaTo.Views
     {
         MainPage RootPage { get => Application.Current.MainPage as MainPage; }
         List<HomeMenuItem> menuItems;
-        string connectionStatus;
+        string connectionToggleTitle;
 
         public MenuPage()
         {
@@ -45,7 +45,7 @@ namespace TorsaTo.Views
         public void InitialiseMenu()
         {
             // The title names the action the item will take, the opposite of the current mode.
-            connectionStatus = IsOnline ? "Go Offline" : "Go Online";
+            connectionToggleTitle = IsOnline ? "Go Offline" : "Go Online";
             menuItems = new List<HomeMenuItem>
             {
                 new HomeMenuItem {Id = MenuItemType.Clients, Title="Clients" },
@@ -54,7 +54,7 @@ namespace TorsaTo.Views
                 new HomeMenuItem {Id = MenuItemType.StockTake, Title="Stock Take" },
                 new HomeMenuItem {Id = MenuItemType.MassInventoryMovement, Title="Inventory Movement" },
                 new HomeMenuItem {Id = MenuItemType.Sync, Title="Sync Data" },
-                new HomeMenuItem {Id = MenuItemType.GoOnlineOffline, Title=connectionStatus},
+                new HomeMenuItem {Id = MenuItemType.GoOnlineOffline, Title=connectionToggleTitle},
                 new HomeMenuItem {Id = MenuItemType.Database, Title="Change Company" },
                 new HomeMenuItem {Id = MenuItemType.Logout, Title="Logout" }
             };
@@ -76,10 +76,7 @@ namespace TorsaTo.Views
 
             var id = (int)((HomeMenuItem)e.SelectedItem).Id;
             ListViewMenu.SelectedItem = null;
-            // The value 6 is compared against the cast enum value, so this branch assumes
-            // MenuItemType.GoOnlineOffline is 6; reordering that enum sends the toggle to
-            // NavigateFromMenu instead.
-            if (id == 6)
+            if (id == (int)MenuItemType.GoOnlineOffline)
                 await GoOnlineOffline();
             else
                 await RootPage.NavigateFromMenu(id);
