@@ -22,7 +22,7 @@ namespace TorsaTo.Views
                 this.viewModel = viewModel;
                 BindingContext = this.viewModel;
                 // The switch starts disabled in both constructors.
-                @switch.IsEnabled = false;
+                VatSwitch.IsEnabled = false;
             }
             catch (Exception ex) { Exception dd = new Exception(ex.Message); }
         }
@@ -35,7 +35,7 @@ namespace TorsaTo.Views
 
                 viewModel = new JobCardItemDetailViewModel(jobCardDetailViewModel);
                 BindingContext = viewModel;
-                @switch.IsEnabled = false;
+                VatSwitch.IsEnabled = false;
             }
             catch (Exception ex) { throw new Exception(ex.Message); }
 

@@ -106,9 +106,9 @@ namespace TorsaTo.Views
             {
                 // The open time log, if any, is looked up before navigating so the detail page can
                 // finish it instead of starting a new one.
-                var openJobCardDatesHistory = viewModel.FindOpenTimeLog();
+                var openTimeLog = viewModel.FindOpenTimeLog();
 
-                await Navigation.PushModalAsync(new NavigationPage(new JobCardTimeLogDetailPage(new JobCardTimeLogDetailViewModel(viewModel.CurrentJobCard, openJobCardDatesHistory))));
+                await Navigation.PushModalAsync(new NavigationPage(new JobCardTimeLogDetailPage(new JobCardTimeLogDetailViewModel(viewModel.CurrentJobCard, openTimeLog))));
 
                 this.popupLayout.IsOpen = false;
             }

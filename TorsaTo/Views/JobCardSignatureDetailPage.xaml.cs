@@ -36,8 +36,7 @@ namespace TorsaTo.Views
         }
         public void Save_Clicked(object sender, EventArgs eventArgs)
         {
-            Size size = new Size(320, 240);
-            FileImage.Save(".jpg", size);
+            FileImage.Save(".jpg", new Size(320, 240));
 
         }
         private void ImageSavingEvent(object sender, ImageSavingEventArgs args)
@@ -48,8 +47,7 @@ namespace TorsaTo.Views
             // The lambda returns the same stream each time the source loads, so it must not be
             // disposed here.
             viewModel.ImageStream = ImageSource.FromStream(() => { return args.Stream; });
-            byte[] imageData = GetImageStreamAsBytes(args.Stream);
-            viewModel.Image = imageData;
+            viewModel.Image = GetImageStreamAsBytes(args.Stream);
             // On an invalid form the page stays open, but the image bytes are already stored on
             // the view model.
             if (!Services.ValidationHelper.IsFormValid(viewModel, this))
@@ -58,8 +56,8 @@ namespace TorsaTo.Views
             }
             // The message name tells the job card whether to add a new signature or update an
             // existing one.
-            var title = viewModel.IsNewSignature ? "SaveSignature" : "UpdateSignature";
-            MessagingCenter.Send(this, title, viewModel.JobCardSignature);
+            var message = viewModel.IsNewSignature ? "SaveSignature" : "UpdateSignature";
+            MessagingCenter.Send(this, message, viewModel.JobCardSignature);
             Navigation.PopModalAsync();
 
 

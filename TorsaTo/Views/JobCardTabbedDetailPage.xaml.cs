@@ -65,7 +65,7 @@ namespace TorsaTo.Views
                 // stay hidden until the card exists.
                 if (IsNew)
                 {
-                    autoComplete.IsEnabled = true;
+                    ClientAutoComplete.IsEnabled = true;
                     EquipmentTab.IsVisible = false;
                     ItemsTab.IsVisible = false;
                     NotesTab.IsVisible = false;
@@ -78,7 +78,7 @@ namespace TorsaTo.Views
                 {
                     // For an existing job card the client and booked start and end cannot be
                     // changed here.
-                    autoComplete.IsEnabled = false;
+                    ClientAutoComplete.IsEnabled = false;
                     BookedDate.IsEnabled = false;
                     BookedTime.IsEnabled = false;
                     BookedDateEnd.IsEnabled = false;
@@ -362,7 +362,7 @@ namespace TorsaTo.Views
                             pickerControl.IsEnabled = o.Disable.HasValue ? !o.Disable.Value : true;
                             if (!string.IsNullOrEmpty(o.Caption))
                             {
-                                ((Picker)control).Title = o.Caption;
+                                pickerControl.Title = o.Caption;
                             }
                         }
                     }
@@ -466,12 +466,12 @@ namespace TorsaTo.Views
         public void OnSelectedClientChanged(object sender, System.EventArgs eventArgs)
         {
             // The event also fires when the selection is cleared; a null selection is ignored.
-            if (autoComplete.SelectedItem == null)
+            if (ClientAutoComplete.SelectedItem == null)
                 return;
 
             // The client is looked up by the selected item's string form, so that text has to
             // match what GetSelectedClient expects.
-            viewModel.GetSelectedClient(autoComplete.SelectedItem.ToString());
+            viewModel.GetSelectedClient(ClientAutoComplete.SelectedItem.ToString());
         }
 
         protected override void OnDisappearing()
@@ -553,33 +553,31 @@ namespace TorsaTo.Views
         {
             // The factory runs once for each cell the list creates, so every row gets its own
             // labels and layout instead of sharing one set.
-            Xamarin.Forms.DataTemplate template = new Xamarin.Forms.DataTemplate(() =>
+            return new Xamarin.Forms.DataTemplate(() =>
             {
                 Xamarin.Forms.ViewCell viewCell = new Xamarin.Forms.ViewCell();
                 Xamarin.Forms.StackLayout parentStackLayout = new Xamarin.Forms.StackLayout { Padding = 10 };
-                Xamarin.Forms.Label label = new Xamarin.Forms.Label { FontSize = 16, LineBreakMode = LineBreakMode.NoWrap };
-                label.SetBinding(Xamarin.Forms.Label.TextProperty, "Description");
+                Xamarin.Forms.Label descriptionLabel = new Xamarin.Forms.Label { FontSize = 16, LineBreakMode = LineBreakMode.NoWrap };
+                descriptionLabel.SetBinding(Xamarin.Forms.Label.TextProperty, "Description");
                 // The style is looked up by key and reapplied if the resource changes. FontSize
                 // set directly on the label outranks any font size in the style.
-                label.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemDetailTextStyle");
-                Xamarin.Forms.Label label1 = new Xamarin.Forms.Label { FontSize = 8, LineBreakMode = LineBreakMode.NoWrap };
-                label1.SetBinding(Xamarin.Forms.Label.TextProperty, "UserDisplayName");
-                label1.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemTextStyle");
-                Xamarin.Forms.Label label2 = new Xamarin.Forms.Label { FontSize = 8, LineBreakMode = LineBreakMode.NoWrap };
+                descriptionLabel.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemDetailTextStyle");
+                Xamarin.Forms.Label userDisplayNameLabel = new Xamarin.Forms.Label { FontSize = 8, LineBreakMode = LineBreakMode.NoWrap };
+                userDisplayNameLabel.SetBinding(Xamarin.Forms.Label.TextProperty, "UserDisplayName");
+                userDisplayNameLabel.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemTextStyle");
+                Xamarin.Forms.Label dateTimeLabel = new Xamarin.Forms.Label { FontSize = 8, LineBreakMode = LineBreakMode.NoWrap };
                 // With no string format on this binding, the date shows in its default text form.
-                label2.SetBinding(Xamarin.Forms.Label.TextProperty, "DateTime");
-                label2.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemTextStyle");
+                dateTimeLabel.SetBinding(Xamarin.Forms.Label.TextProperty, "DateTime");
+                dateTimeLabel.SetDynamicResource(Xamarin.Forms.VisualElement.StyleProperty, "ListItemTextStyle");
 
                 // The order of adding sets the order from top to bottom: description, then user
                 // name, then date.
-                parentStackLayout.Children.Add(label);
-                parentStackLayout.Children.Add(label1);
-                parentStackLayout.Children.Add(label2);
+                parentStackLayout.Children.Add(descriptionLabel);
+                parentStackLayout.Children.Add(userDisplayNameLabel);
+                parentStackLayout.Children.Add(dateTimeLabel);
                 viewCell.View = parentStackLayout;
                 return viewCell;
             });
-
-            return template;
         }
         #endregion
 

@@ -31,14 +31,14 @@ namespace TorsaTo.Views
 
             // Item edits come back as messages rather than a reload; items are loaded once, in the
             // constructor.
-            MessagingCenter.Subscribe<MassInventoryMovementItemDetailPage, MassInventoryMovementItemDetailViewModel>(this, "UpdateItem", async (sender, MassInventoryMovementItem) =>
+            MessagingCenter.Subscribe<MassInventoryMovementItemDetailPage, MassInventoryMovementItemDetailViewModel>(this, "UpdateItem", async (sender, massInventoryMovementItem) =>
             {
-                await viewModel.UpdateMassInventoryMovementItem(MassInventoryMovementItem);
+                await viewModel.UpdateMassInventoryMovementItem(massInventoryMovementItem);
             });
 
-            MessagingCenter.Subscribe<MassInventoryMovementItemDetailPage, MassInventoryMovementItemDetailViewModel>(this, "SaveItem", async (sender, MassInventoryMovementItem) =>
+            MessagingCenter.Subscribe<MassInventoryMovementItemDetailPage, MassInventoryMovementItemDetailViewModel>(this, "SaveItem", async (sender, massInventoryMovementItem) =>
             {
-                await viewModel.CreateMassInventoryMovementItem(MassInventoryMovementItem);
+                await viewModel.CreateMassInventoryMovementItem(massInventoryMovementItem);
             });
         }
 
@@ -90,14 +90,14 @@ namespace TorsaTo.Views
 
         async void OnMassInventoryMovementItemSelected(object sender, SelectedItemChangedEventArgs args)
         {
-            var MassInventoryMovementItem = args.SelectedItem as MassInventoryMovementItemDetailViewModel;
+            var massInventoryMovementItem = args.SelectedItem as MassInventoryMovementItemDetailViewModel;
 
             // Deselecting the row after the item page is pushed raises this event again with a
             // null item, and this return ignores it.
-            if (MassInventoryMovementItem == null)
+            if (massInventoryMovementItem == null)
                 return;
 
-            await Navigation.PushModalAsync(new NavigationPage(new MassInventoryMovementItemDetailPage(_mapper, MassInventoryMovementItem)));
+            await Navigation.PushModalAsync(new NavigationPage(new MassInventoryMovementItemDetailPage(_mapper, massInventoryMovementItem)));
 
             // Manually deselect item.
             MassInventoryMovementItemsListView.SelectedItem = null;
@@ -106,8 +106,8 @@ namespace TorsaTo.Views
         async public void AddItem_Clicked(object sender, EventArgs eventArgs)
         {
             // The new item carries this movement's Oid to link it to the movement.
-            var MassInventoryMovementItem = new MassInventoryMovementItemDetailViewModel() { MassInventoryMovement = viewModel.Oid, IsNewItem = true };
-            await Navigation.PushModalAsync(new NavigationPage(new MassInventoryMovementItemDetailPage(_mapper, MassInventoryMovementItem)));
+            var massInventoryMovementItem = new MassInventoryMovementItemDetailViewModel() { MassInventoryMovement = viewModel.Oid, IsNewItem = true };
+            await Navigation.PushModalAsync(new NavigationPage(new MassInventoryMovementItemDetailPage(_mapper, massInventoryMovementItem)));
         }
 
         public void OnSelectedFromLocationChanged(object sender, EventArgs eventArgs)

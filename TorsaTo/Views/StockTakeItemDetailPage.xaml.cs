@@ -70,13 +70,13 @@ namespace TorsaTo.Views
         {
             if (autoComplete.Text == null)
                 return;
-            var lengthOfStockCode = autoComplete.Text.IndexOf("-:-");
+            var separatorIndex = autoComplete.Text.IndexOf("-:-");
             // Below 1 means the marker is missing (-1) or starts the text.
-            if (lengthOfStockCode < 1)
+            if (separatorIndex < 1)
                 return;
             // Also drops the character just before the marker: "AB12 -:- Bolt" gives index 5, so
             // the code is "AB12".
-            var stockCode = autoComplete.Text.Substring(0, lengthOfStockCode - 1);
+            var stockCode = autoComplete.Text.Substring(0, separatorIndex - 1);
             viewModel.GetSelectedItem(stockCode);
         }
         public void OnSelectedLocationChanged(object sender, EventArgs eventArgs)

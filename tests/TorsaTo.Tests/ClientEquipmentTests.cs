@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -56,7 +55,7 @@ namespace TorsaTo.Tests
 
         private static List<T> Rows<T>(Page page)
         {
-            return ((IEnumerable)page.FindByName<ListView>(page is ClientsPage ? "ClientsListView" : "EquipmentListView").ItemsSource).Cast<T>().ToList();
+            return page.FindByName<ListView>(page is ClientsPage ? "ClientsListView" : "EquipmentListView").ItemsSource.Cast<T>().ToList();
         }
 
         /// <summary>Types the choice in an autocomplete and picks it from the suggestions it offers.</summary>

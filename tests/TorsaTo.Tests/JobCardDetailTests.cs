@@ -44,7 +44,7 @@ namespace TorsaTo.Tests
 
         private static void Save(Page page) => Do(() => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == "Save")).Activate());
 
-        private static void Tap(Page page, string text) => Do(() => ((IButtonController)Walk(page).OfType<Button>().Single(b => b.Text == text)).SendClicked());
+        private static void Tap(Page page, string text) => Do(() => Walk(page).OfType<Button>().Single(b => b.Text == text).SendClicked());
 
         private static IEnumerable<Element> Walk(Element element) => new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Walk));
 
@@ -182,7 +182,7 @@ namespace TorsaTo.Tests
             var itemPage = AddItem(page);
             var item = ((JobCardItemDetailViewModel)itemPage.BindingContext).JobCardItem;
             Assert.Equal((registered, percentage / 100), (item.Vat, item.VatPercentage));
-            Assert.Equal(registered, itemPage.FindByName<Switch>("switch").IsToggled);
+            Assert.Equal(registered, itemPage.FindByName<Switch>("VatSwitch").IsToggled);
         }
 
         [Fact]
